@@ -1,0 +1,11 @@
+using QuameLor.Core.Bluetooth.Config;
+#nullable disable
+namespace QuameLor.Core.Bluetooth.Model
+{
+  /// <summary>
+  /// Holds no members, so any instance carries no certificate data.
+  /// </summary>
+  public class BTCertificateInfo
+  {
+  }
+}

@@ -1,0 +1,17 @@
+using System.Net;
+
+namespace QuameLor.Core.ClassExtensions
+{
+    public static class HttpWebResponseExtension
+    {
+        /// <summary>
+        /// Only whether the AutoResponder header is present and non-blank counts. An absent header
+        /// reads as an empty string, so such a response gives false.
+        /// </summary>
+        public static bool IsFiddlerAutoResponse(this HttpWebResponse response)
+        {
+            var isFiddlerAutoResponse = !string.IsNullOrWhiteSpace(response.GetResponseHeader("AutoResponder"));
+            return isFiddlerAutoResponse;
+        }
+    }
+}

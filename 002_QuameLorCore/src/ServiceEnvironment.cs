@@ -1,0 +1,33 @@
+namespace QuameLor.Core
+{
+    /// <summary>
+    /// Prostředí webové služby
+    /// </summary>
+    public enum ServiceEnvironment
+    {
+        /// <summary>
+        /// Ostré
+        /// </summary>
+        Prod,
+
+        /// <summary>
+        /// Pre
+        /// </summary>
+        Pre,
+
+        /// <summary>
+        /// Dev
+        /// </summary>
+        Dev,
+
+        /// <summary>
+        /// Test
+        /// </summary>
+        Test,
+
+        /// <summary>
+        /// VITP prostředí CZP
+        /// </summary>
+        Vitp
+    }
+}

@@ -1,0 +1,9 @@
+namespace QuameLor.Core.eToken
+{
+    /// <summary>
+    /// No members.
+    /// </summary>
+    public class eTokenChecker
+    {
+    }
+}
