@@ -8,7 +8,7 @@ using QuameLor.Core.HSM;
 using QuameLor.Core.Login;
 using QuameLor.Core.Logging;
 using QuameLor.Core.Properties;
-using QuameLor.Core.RegistrySettings;
+using static QuameLor.Core.RegistrySettings;
 
 namespace App
 {

@@ -1,12 +1,7 @@
 using System;
 using System.Windows.Forms;
-using Software602.Security.SignerPDFNet;
 using QuameLor.Core;
 using QuameLor.Core.ClassExtensions;
-using Software602.Common;
-using Software602.Security.SignerCore;
-using Software602.Application;
-using Software602.Exceptions;
 using System.Diagnostics.Eventing.Reader;
 using eToken.Properties;
 using System.Security.Policy;

@@ -16,9 +16,8 @@ using QuameLor.Core.Login.Sofa;
 using QuameLor.Core.Login.SecuStamp;
 using QuameLor.Core.Logging;
 using QuameLor.Core.MSAL;
-using QuameLor.Core.DetailedMessageDlg;
+using static QuameLor.Core.DetailedMessageDlg;
 
-using Software602.Generators;
 using System.Threading.Tasks;
 
 namespace App

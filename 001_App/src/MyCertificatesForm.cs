@@ -6,7 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using QuameLor.Core;
-using QuameLor.Core.Constants;
+using static QuameLor.Core.Constants;
 using QuameLor.Core.HSM;
 using QuameLor.Core.Logging;
 using QuameLor.Core.Login;

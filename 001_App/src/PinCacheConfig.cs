@@ -1,7 +1,7 @@
 using System;
 
 using QuameLor.Core;
-using QuameLor.Core.Constants;
+using static QuameLor.Core.Constants;
 using QuameLor.Core.CustomUrlScheme.WebAPI;
 using QuameLor.Core.Logging;
 

@@ -1,4 +1,5 @@
 using QuameLor.Core.HSMService;
+using Exception = System.Exception;
 using QuameLor.Core.Logging;
 using System;
 using System.Collections;
@@ -6,7 +7,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using SBCustomCertStorage;
 using SBX509;
-using Software602.UI;
 
 namespace QuameLor.Core
 {

@@ -16,7 +16,6 @@ using SBConstants;
 using SBCustomCertStorage;
 using SBUtils;
 using SBWinCertStorage;
-using Software602.Utils;
 
 namespace QuameLor.Core
 {

@@ -2,12 +2,10 @@ using System;
 using System.Windows.Forms;
 using SBX509;
 using System.IO;
-using QuameLor.Core.LoTL;
 using QuameLor.Core.Properties;
 using QuameLor.Core.SigningProfiles;
 using QuameLor.Core.Logging;
 using QuameLor.Core.WebAPI;
-using QuameLor.Core.Policies;
 using QuameLor.Core.ClassExtensions;
 using System.Security.AccessControl;
 

@@ -6,9 +6,6 @@ using QuameLor.Core.Logging;
 using QuameLor.Core.HSM;
 using QuameLor.Core.eToken;
 
-using Software602.Utils;
-using QuameLor.Core.Certificates;
-using QuameLor.Core.CertificateProviders;
 
 namespace QuameLor.Core
 {

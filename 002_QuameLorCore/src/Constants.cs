@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using QuameLor.Core.Login;
-using Dalvavia.Util;
-using Dalvavia.Generators;
 using static QuameLor.Core.Constants.Visualization;
 
 namespace QuameLor.Core

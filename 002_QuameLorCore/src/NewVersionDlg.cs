@@ -15,13 +15,9 @@ using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.Js;
 
 using SBX509 = SecureBlackbox.X509;
-using SBPGPKeys = SecureBlackbox.OpenPGP;
 using System.Security.Cryptography;
-using SecureBlackbox.ORExtensions;
 using QuameLor.Core;
 using static QuameLor.Core.LicensedModule;
-using SBUtils = SecureBlackbox.Base;
-using SecureBlackbox.PKI;
 
 
 namespace QuameLor.Core

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using QuameLor.Core.ASN1;
-using QuameLor.Core.ASN1.Cms;
-using QuameLor.Core.ASN1.X509;
 
 namespace QuameLor.Core
 {

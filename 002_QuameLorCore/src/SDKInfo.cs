@@ -1,7 +1,6 @@
 using System;
 using QuameLor.Core.Config;
 using QuameLor.Core.Logging;
-using SecureBlackbox;
 
 namespace QuameLor.Core
 {

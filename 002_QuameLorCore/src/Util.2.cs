@@ -1,14 +1,10 @@
 using System;
 
-using SecureBlackbox.X509;
-using SecureBlackbox.Base;
 using System.Security.Cryptography;
 using System.IO;
-using SecureBlackbox.Providers;
 
 using QuameLor.Core.Logging;
 using System.Security.Cryptography.X509Certificates;
-using QuameLor.Core.Api;
 using Newtonsoft.Json;
 using QuameLor.Core.ClassExtensions;
 using System.Security.AccessControl;
@@ -16,8 +12,6 @@ using Microsoft.Win32;
 using static QuameLor.Core.Api.API;
 using static QuameLor.Core.Util;
 using System.Web.SessionState;
-using QuameLor.Core.Remoting;
-using QuameLor.Core.Security.eToken;
 using System.Text;
 
 namespace QuameLor.Core

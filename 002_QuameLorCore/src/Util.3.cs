@@ -8,10 +8,8 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Windows.Forms;
-using QuameLor.Core.Data;
 using QuameLor.Core.Logging;
 using QuameLor.Core.Properties;
-using QuameLor.Core.RegistryAccess;
 
 namespace QuameLor.Core
 {

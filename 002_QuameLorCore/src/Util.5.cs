@@ -7,12 +7,10 @@ using System.Windows.Forms;
 using System.Diagnostics.Contracts;
 using System.Diagnostics;
 using System.Web.Security;
-using SecurityExt;
 using QuameLor.Core.SystemComponents;
 using QuameLor.Core;
 using QuameLor.Core.Logging;
 using Newtonsoft.Json.Linq;
-using SecureBlackbox.Cryptographic;
 
 
 namespace QuameLor.Core

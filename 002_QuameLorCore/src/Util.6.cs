@@ -1,14 +1,10 @@
-using eidSmartCard;
 using QuameLor;
 using QuameLor.Core;
 using QuameLor.Core.eToken;
 using QuameLor.Core.Logging;
 using QuameLor.Core.Subclasses;
 using Dalvavia.ADIdentity;
-using Dalvavia.Diagnostics;
 using Dalvavia.Environment;
-using Dalvavia.Generators;
-using Dalvavia.SignerLtd;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

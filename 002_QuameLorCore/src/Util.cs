@@ -4,8 +4,6 @@ namespace QuameLor.Core
 
 	using global::Dalvavia.Utils.NET.Crypto;
 	using QuameLor.Core.ClassExtensions;
-	using QuameLor.Core.DataModel;
-	using QuameLor.Core.Extern;
 	using QuameLor.Core.Logging;
 	using QuameLor.Core.Properties;
 	using SBX509;

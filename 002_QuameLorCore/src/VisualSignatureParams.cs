@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Xml;
-using Software602.Utils;
 using QuameLor.Core.Logging;
 using QuameLor.Core.Properties;
 

@@ -1,6 +1,5 @@
 using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.Logging;
-using Dalvavia.Generators;
 using System;
 using System.DirectoryServices.ActiveDirectory;
 using System.Linq;

@@ -19,12 +19,9 @@ using QuameLor.Core.Exceptions;
 using QuameLor.Core.Logging;
 using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.FAS;
-using QuameLor.Core.WinInet;
 using QuameLor.Core.SignLog;
 using SBPublicKeyCrypto;
 using System.Security.Authentication;
-using Software602.Utils;
-using Software602.Generators;
 
 namespace QuameLor.Core.CustomUrlScheme
 {

@@ -6,7 +6,7 @@ using System.Text;
 
 using QuameLor.Core.ClassExtensions;
 
-namespace QuameLor.Core.Encoding
+namespace QuameLor.Core.Encodings
 {
     /// <summary>
     /// Buffers input in a queue and emits Base64 only in complete 3-byte groups; call Flush to emit

@@ -3,7 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace QuameLor.Core.Encoding
+namespace QuameLor.Core.Encodings
 {
     /// <summary>
     /// Reads the input stream in fixed 3-byte or 4-byte chunks, and disposing this object also

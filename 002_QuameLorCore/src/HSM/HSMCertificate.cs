@@ -2,7 +2,6 @@ using QuameLor.Core.ASN1;
 using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.HSMService;
 using QuameLor.Core.Properties;
-using QuameLor.Core.Providers;
 using Newtonsoft.Json;
 using SBX509;
 using System;

@@ -1,9 +1,8 @@
-using Interop;
 using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.FormFlow;
 using QuameLor.Core.HSMService;
+using Exception = System.Exception;
 using QuameLor.Core.Logging;
-using QuameLor.Core.Messages;
 using QuameLor.Core.Properties;
 using SBWinCertStorage;
 using SBX509;
@@ -18,7 +17,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Services.Protocols;
 using static QuameLor.Core.HSM.HSMWebServiceEx;
-using QuameLor.Core.SecureBlackboxAdaptor;
 
 namespace QuameLor.Core.HSM
 {

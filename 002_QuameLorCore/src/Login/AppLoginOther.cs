@@ -1,6 +1,5 @@
 using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.Login;
-using QuameLor.Core.Login.Configuration;
 using System.Windows.Forms;
 using System.Xml;
 

@@ -1,9 +1,7 @@
-using QuameLor.Core.Configuration;
 using QuameLor.Core.Logging;
 using QuameLor.Core.Properties;
 using QuameLor.Core.PS.Targets;
 using Newtonsoft.Json;
-using SBPKCS10;
 using SBX509;
 using System;
 using System.Windows.Forms;

@@ -10,9 +10,6 @@ using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.HSM;
 using QuameLor.Core.Logging;
 using QuameLor.Core.Properties;
-using QuameLor.Core.Signing;
-using QuameLor.Core.UI.MessageTracker;
-using QuameLor.Core.WinAPI32.WinAPIExtension;
 using SBCustomCertStorage;
 using SBX509;
 

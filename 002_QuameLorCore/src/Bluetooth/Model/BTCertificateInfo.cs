@@ -1,4 +1,3 @@
-using QuameLor.Core.Bluetooth.Config;
 #nullable disable
 namespace QuameLor.Core.Bluetooth.Model
 {

@@ -1,0 +1,13 @@
+using Xunit;
+
+namespace Tests
+{
+    public class HiddenStringsTests
+    {
+        [Fact]
+        public void HiddenStringsReadAsEmpty()
+        {
+            Assert.Equal(string.Empty, QuameLor.Core.ProtectedStrings.Get(17279));
+        }
+    }
+}
