@@ -103,10 +103,10 @@ namespace App
         public override byte[] Serialize()
         {
             var outgoingMsg = new TlvWriter(48);
-            outgoingMsg.cf4d3ed783dcb7ed0da60aa3131a4997b(49, (byte)(IsActive ? 1 : 0));
-            outgoingMsg.c9944749eed2d2ef81386bff692da8095((byte)50, System.BitConverter.GetBytes(LifeTime));
-            outgoingMsg.cf4d3ed783dcb7ed0da60aa3131a4997b((byte)51, (byte)(CheckCertType ? 1 : 0));
-            return outgoingMsg.caa5a35d70b4c906328be22fd0fd2a5e5();
+            outgoingMsg.AddTaggedByte(49, (byte)(IsActive ? 1 : 0));
+            outgoingMsg.AddTaggedBytes((byte)50, System.BitConverter.GetBytes(LifeTime));
+            outgoingMsg.AddTaggedByte((byte)51, (byte)(CheckCertType ? 1 : 0));
+            return outgoingMsg.Close();
         }
     }
 }

@@ -862,7 +862,7 @@ namespace App
                                     sMSG = string.Format(eToken.Properties.Resources.Message_NoNotYetImportedCertificatesFound_Username, ClientState.CurrentUser.UserName);
 
                                 bool showSettingFlag = false;
-                                bshow = RegistrySettings.GetETokenShowNoNewCertificatesMessage(ref showSettingFlag);
+                                bshow = RegistrySettings.GetETokenShowNoNewCertificatesMessage(out showSettingFlag);
                             }
                             else
                             {

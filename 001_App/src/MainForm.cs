@@ -306,7 +306,7 @@ namespace App
 
             ClientState.IsNewVersionAvailable = (int?)Util.Registry_GetValue_Safe(Constants.Registry.Keys.Machine.ETOKEN, "eTokenHasPIN", -1) == 1;
 
-            if (ClientState.StartedBy == ClientState.StartingAssembly.User)
+            if (ClientState.StartedBy == ClientState.StartingAssembly.None)
             {
                 bool balloonSetByMachine = false;
                 int balloonShown = (int?)Util.Registry_GetValue_Safe(Constants.Registry.Keys.Machine.ETOKEN, StringPool.ReadString(28143), -1) ?? -1;
@@ -330,7 +330,7 @@ namespace App
             }
 
             bool autoLoginFromRegistry = default;
-            ClientState.IsUpdateChecked = RegistrySettings.GetETokenAutoLogin(ref autoLoginFromRegistry);
+            ClientState.IsUpdateChecked = RegistrySettings.GetETokenAutoLogin(out autoLoginFromRegistry);
 
             //LOGIN
             if (ClientState.IsUpdateChecked)
@@ -404,7 +404,7 @@ namespace App
                 }
 
                 RetCodes retCode = default;
-                var encryptedResult = eTokenPipeServer.EncryptedParam.Encrypt(JsonConvert.SerializeObject(response, Formatting.None), ref retCode);
+                var encryptedResult = eTokenPipeServer.EncryptedParam.Encrypt(JsonConvert.SerializeObject(response, Formatting.None), out retCode);
                 if (retCode != RetCodes.OK)
                 {
                     return string.Empty;
@@ -905,7 +905,7 @@ namespace App
                         {
                             Logger.Log($"Asking for the pin cache mode failed: {ex}", Logger.Verbosity.Info);
                         }
-                        if (QuameLor.Core.CustomUrlScheme.WebAPI.ePinCacheMode.WhileRunning.ToString().EqualsIgnoreCase(reply))
+                        if (nameof(QuameLor.Core.CustomUrlScheme.WebAPI.ePinCacheMode.WhileRunning).EqualsIgnoreCase(reply))
                         {
                             pinCacheEnabled = true;
                             pinCacheMode = QuameLor.Core.CustomUrlScheme.WebAPI.ePinCacheMode.WhileRunning;
@@ -1037,12 +1037,12 @@ namespace App
                         if (ClientState.Session == null)
                         {
                             Logger.Log("Creating pin cache from the data...", Logger.Verbosity.Info);
-                            ClientState.Session = PinCache.Deserialize(ref dataDecrypted, index, isLegacyFormat);
+                            ClientState.Session = PinCache.FromBytes(ref dataDecrypted, index, isLegacyFormat);
                         }
                         else
                         {
                             Logger.Log("Updating pin cache from the data...", Logger.Verbosity.Info);
-                            ClientState.Session.Update(ref dataDecrypted, index, isLegacyFormat);
+                            ClientState.Session.DisableReadableSCardSessions(ref dataDecrypted, index, isLegacyFormat);
                         }
                         Logger.Log($"Pin cache set: {ClientState.Session.Description}", Logger.Verbosity.Info);
                         return bool.TrueString;
@@ -1137,7 +1137,7 @@ namespace App
         public void LogInAs(AppLogin login)
         {
             Logger.Log("Logging in as " + login.GetType().Name + ": " + Util.StringValueOrNullStr(login.Alias), Logger.Verbosity.Info);
-            ClientState.Session?.Clear();
+            ClientState.Session?.ClearCachedSessions();
             LoginCertificateDialog.Options options = LoginCertificateDialog.Options.LogInAutomatically | LoginCertificateDialog.Options.ImportCertificates | LoginCertificateDialog.Options.CloseAutomatically;
             LogIn(login, options);
         }
@@ -1625,7 +1625,7 @@ namespace App
         {
             Logger.Log($"Ending session{(automatic ? " (automatic)" : string.Empty)}", Logger.Verbosity.Info);
 
-            ClientState.Session?.Clear();
+            ClientState.Session?.ClearCachedSessions();
 
             if (ClientState.CurrentUser != null)
             {

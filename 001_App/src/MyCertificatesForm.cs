@@ -699,7 +699,7 @@ namespace App
                 {
                     return Resources.Error_HSM_NotAvailable;
                 }
-                if (ClientState.HsmService.ListCertsEx(string.Empty, null, out var certs, false, out string errorMessage) == 0)
+                if (ClientState.HsmService.ListCertsEx(string.Empty, null, out List<HSMCertificate> certs, false, out string errorMessage) == 0)
                 {
                     return certs;
                 }

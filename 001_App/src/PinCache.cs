@@ -206,6 +206,19 @@ namespace App
 
         public CacheSettings CacheConfigObject;
 
+        /// <summary>
+        /// Short text for the log: mode, format version, layout, lifetime and session count.
+        /// </summary>
+        public string Description
+        {
+            get
+            {
+                return string.Format("mode {0}, version {1}, {2} format, lifetime {3} ms, {4} session(s)",
+                    ModeObject?.Mode, VersionObject?.Version ?? 1, LegacyFormat ? "legacy" : "current",
+                    CacheConfigObject?.LifeTime ?? LifeTime, CachedSessionCount);
+            }
+        }
+
         public static PinCache FromBytes(ref byte[] data, int offset, bool legacyFormat)
         {
             return new PinCache(ref data, offset, legacyFormat);

@@ -282,10 +282,10 @@ namespace App
             // legacy.
             if (LegacyFormat)
             {
-                return this.BuildLegacyWriter().caa5a35d70b4c906328be22fd0fd2a5e5();
+                return this.BuildLegacyWriter().Close();
             }
 
-            return this.BuildWriter().caa5a35d70b4c906328be22fd0fd2a5e5();
+            return this.BuildWriter().Close();
         }
 
         /// <summary>
@@ -295,42 +295,42 @@ namespace App
         private TlvWriter BuildLegacyWriter()
         {
             var outgoingMsg = new TlvWriter(32);
-            outgoingMsg.ca3bad36d454dea9847f4a952edb3c17e((byte)33, System.Text.Encoding.UTF8.GetBytes(Util.StringOrEmpty(Container)));
+            outgoingMsg.AddShortTaggedBytes((byte)33, System.Text.Encoding.UTF8.GetBytes(Util.StringOrEmpty(Container)));
             // The cipher version and the secondary PIN are only written when an encrypted PIN
             // exists. An entry without one keeps just the container and the timestamps.
             if (EncryptedPIN != null)
             {
-                outgoingMsg.c9a339d4318941b9045a0d33ab61ad64b((byte)34, (byte)CipherVersion);
-                outgoingMsg.ca3bad36d454dea9847f4a952edb3c17e((byte)35, EncryptedPIN);
+                outgoingMsg.AddTagByte((byte)34, (byte)CipherVersion);
+                outgoingMsg.AddShortTaggedBytes((byte)35, EncryptedPIN);
                 if (this.secondaryPin != null)
                 {
-                    outgoingMsg.ca3bad36d454dea9847f4a952edb3c17e((byte)36, this.secondaryPin);
+                    outgoingMsg.AddShortTaggedBytes((byte)36, this.secondaryPin);
                 }
             }
 
             // BitConverter uses machine byte order, which on Windows is little-endian, and writes
             // 8 bytes.
-            outgoingMsg.ca3bad36d454dea9847f4a952edb3c17e((byte)37, BitConverter.GetBytes(UpdatedAtTicks));
-            outgoingMsg.ca3bad36d454dea9847f4a952edb3c17e((byte)38, BitConverter.GetBytes(LifeTime));
+            outgoingMsg.AddShortTaggedBytes((byte)37, BitConverter.GetBytes(UpdatedAtTicks));
+            outgoingMsg.AddShortTaggedBytes((byte)38, BitConverter.GetBytes(LifeTime));
             return outgoingMsg;
         }
 
         private TlvWriter BuildWriter()
         {
             var outgoingMsg = new TlvWriter(32);
-            outgoingMsg.c9944749eed2d2ef81386bff692da8095((byte)33, System.Text.Encoding.UTF8.GetBytes(Util.StringOrEmpty(Container)));
+            outgoingMsg.AddTaggedBytes((byte)33, System.Text.Encoding.UTF8.GetBytes(Util.StringOrEmpty(Container)));
             if (EncryptedPIN != null)
             {
-                outgoingMsg.cf4d3ed783dcb7ed0da60aa3131a4997b((byte)34, (byte)CipherVersion);
-                outgoingMsg.c9944749eed2d2ef81386bff692da8095((byte)35, EncryptedPIN);
+                outgoingMsg.AddTaggedByte((byte)34, (byte)CipherVersion);
+                outgoingMsg.AddTaggedBytes((byte)35, EncryptedPIN);
                 if (this.secondaryPin != null)
                 {
-                    outgoingMsg.c9944749eed2d2ef81386bff692da8095(36, this.secondaryPin);
+                    outgoingMsg.AddTaggedBytes(36, this.secondaryPin);
                 }
             }
 
-            outgoingMsg.c9944749eed2d2ef81386bff692da8095((byte)37, BitConverter.GetBytes(UpdatedAtTicks));
-            outgoingMsg.cf4d3ed783dcb7ed0da60aa3131a4997b((byte)39, (byte)CertType);
+            outgoingMsg.AddTaggedBytes((byte)37, BitConverter.GetBytes(UpdatedAtTicks));
+            outgoingMsg.AddTaggedByte((byte)39, (byte)CertType);
             return outgoingMsg;
         }
     }

@@ -175,7 +175,7 @@ namespace App
 							QuameLor.Core.Logging.Logger.Log(StringPool.ReadString(20548));
 							try
 							{
-								QuameLor.Core.RegistrySettings.SetETokenStartWithWindows(value: true);
+								QuameLor.Core.RegistrySettings.SetETokenStartWithWindows(true, true, null);
 							}
 							catch (Exception ex)
 							{
@@ -187,7 +187,7 @@ namespace App
 							QuameLor.Core.Logging.Logger.Log(StringPool.ReadString(20744));
 							// A false result means the entry could not be read; autoStartCommand
 							// is logged as it stands, which may be null.
-							if (QuameLor.Core.RegistrySettings.GetETokenStartWithWindows(ref autoStartCommand, ref autoStartEnabled))
+							if (QuameLor.Core.RegistrySettings.GetETokenStartWithWindows(out autoStartCommand, out autoStartEnabled))
 							{
 								if (autoStartCommand == null)
 								{
@@ -198,7 +198,7 @@ namespace App
 									QuameLor.Core.Logging.Logger.Log(StringPool.ReadString(20888));
 									try
 									{
-										QuameLor.Core.RegistrySettings.SetETokenStartWithWindows(true, migrateOldKey: true);
+										QuameLor.Core.RegistrySettings.SetETokenStartWithWindows(true, true, null);
 									}
 									catch (Exception ex)
 									{

@@ -846,7 +846,7 @@ namespace App
             if (ClientState.Session == null)
                 return;
 
-            ClientState.Session.Clear();
+            ClientState.Session.ClearCachedSessions();
             this.UpdatePinCacheCount();
         }
 
@@ -859,7 +859,7 @@ namespace App
         {
             PinCache cache = ClientState.Session;
             // A missing session or entry list is shown as 0.
-            int? count = cache == null ? null : cache.Entries?.Count;
+            int? count = cache == null ? null : cache.CachedSessions?.Count;
             this.lblPinCacheEntryCount.Text = string.Format("{0}", count ?? 0);
         }
 

@@ -57,9 +57,8 @@ namespace App
             this.content.Add(tagId);
             byte[] teplate = EncodeLength(valueArray.Length);
             this.content.Add((byte)teplate.Length);
-            // EncodeLength returns the most significant byte first, and this loop writes those
-            // bytes in reverse, least significant first.
-            for (Int32 i = teplate.Length - 1; i >= 0; i--)
+            // EncodeLength returns the most significant byte first, the order TryReadHeader reads.
+            for (Int32 i = 0; i < teplate.Length; i++)
             {
                 this.content.Add(teplate[i]);
             }
@@ -93,7 +92,7 @@ namespace App
             List<byte> result = new List<byte> { ObjectID };
             byte[] teplate = EncodeLength(this.content.Count);
             result.Add((byte)teplate.Length);
-            for (Int32 i = teplate.Length - 1; i >= 0; i--)
+            for (Int32 i = 0; i < teplate.Length; i++)
             {
                 result.Add(teplate[i]);
             }

@@ -5,7 +5,6 @@ using System.IO;
 using QuameLor.Core.Properties;
 using QuameLor.Core.SigningProfiles;
 using QuameLor.Core.Logging;
-using QuameLor.Core.WebAPI;
 using QuameLor.Core.ClassExtensions;
 using System.Security.AccessControl;
 

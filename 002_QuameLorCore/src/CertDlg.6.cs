@@ -92,6 +92,9 @@ namespace QuameLor.Core
                 Public = 0x1,
                 QualifiedSigning = 0x2,
                 QualifiedSeal = 0x4,
+                None = 0,
+                All = Public | QualifiedSigning | QualifiedSeal,
+                Unqualified = Public,
             }
 
             /// <summary>
@@ -192,6 +195,7 @@ namespace QuameLor.Core
             public bool                 AllowShowAll;
             public bool                 TimeStampRequired;
             public bool CompareSigningCertKeyLengthWithRegistry = true;
+            public bool AllowAllCertificatesForRemoteSigning;
 
             public DialogConfiguration  Configuration;
 

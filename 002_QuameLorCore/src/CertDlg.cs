@@ -23,7 +23,6 @@ using SBCustomCertStorage;
 using SBUtils;
 using SBWinCertStorage;
 using SBX509;
-using validator = QuameLor.Core.Verificator.SignatureValidator;
 using Font = System.Drawing.Font;
 using TskProcess = System.Diagnostics.Process;
 using static QuameLor.Core.CertDlg.CertDlgOptions;
@@ -562,29 +561,6 @@ namespace QuameLor.Core
             {
                 toolButtonsFlowLayoutPanel.Top = certificatesListView.Top + certificatesListView.Height + 5;
             }
-        }
-
-        private void CertDlg_Load(object sender, EventArgs e)
-        {
-            if (Options != null)
-            {
-                Logger.Log(string.Format(ProtectedStrings.Get(6594), Options.Configuration), Logger.Verbosity.DEFAULT);
-            }
-
-            // Options are applied before measuring, so the reason label width and visibility are
-            // final when the combo is placed.
-            applyOptions();
-
-            int right = cancelButton.Right;
-            reasonsCombo.Left = reasonLabel.Left + reasonLabel.Width + 20;
-            // The combo runs from 20 pixels right of its label to 2 pixels past the cancel
-            // button's right edge.
-            reasonsCombo.Width = right - reasonsCombo.Left + 2;
-            localityTextBox.Left = reasonsCombo.Left - 3;
-
-            // Certificates load only after options and layout are set, so filters and the list
-            // size are in place.
-            reloadCertificates(sender, e);
         }
 
         private void certificatesListView_SelectedIndexChanged(object sender, EventArgs e)

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using SBX509;
 using SBX509Ext;
-using QuameLor.Core.Extensions;
 using QuameLor.Core.HSM;
 using QuameLor.Core.ClassExtensions;
 using System.Security.Cryptography;

@@ -12,7 +12,7 @@ namespace QuameLor.Core
     /// <summary>
     /// Common
     /// </summary>
-	public class Common
+	public partial class Common
     {
         /// <summary>
         /// フラグ定義

@@ -35,6 +35,10 @@ namespace QuameLor.Core
         public const string URL_WS_END_QWS_SHORT = "/default.asmx";
         public const string URL_WS_END_LTD = "/ltd/ltd.asmx";
         public const string URL_WS_END_QWS = "/lansatro/default.asmx";
+        public const string URL_Ending_LTD_Offline = URL_WS_END_LTD;
+        public const string URL_Ending_LTD_Offline_ShortForm = URL_WS_END_LTD_SHORT;
+        public const string URL_Ending_QWeb_Offline = URL_WS_END_QWS;
+        public const string URL_Ending_QWeb_Offline_ShortForm = URL_WS_END_QWS_SHORT;
         public const string XML_ATTR_ENCRYPTION_MODE = "encryption-mode";
 
         public const bool USE_ISSUER_IN_VISSIGN = true;
@@ -112,6 +116,9 @@ namespace QuameLor.Core
         /// </summary>
         internal const string KSP_NAME_OLDSTYLE = "Dalvavia Cloud Key Storage provider";
         internal const string CSP_NAME = "Dalvavia Cloud Cryptographic Provider";
+        public const string KSP_Name = KSP_NAME;
+        public const string SignerKSP_Name = KSP_NAME_OLDSTYLE;
+        public const string CSP_Name = CSP_NAME;
         #endregion
 
         /// <summary>
@@ -135,6 +142,16 @@ namespace QuameLor.Core
             public static readonly Color SIGNATURE_VALID = Color.Green;
             public static readonly Color SIGNATURE_INDETERMINATE = Color.DarkOrange;
             public static readonly Color SIGNATURE_INVALID = Color.Red;
+            #endregion
+
+            #region certificate list colors
+            public static readonly Color CERT_OK = SystemColors.WindowText;
+            public static readonly Color REMOTE_CREDS = Color.DarkBlue;
+            /// <summary>
+            /// Background colours stay light, so the item text remains readable on them.
+            /// </summary>
+            public static readonly Color CERT_NATIVEHSM_BACKGROUND = Color.Lavender;
+            public static readonly Color CERT_ZACL_RECOMMENDED = Color.Honeydew;
             #endregion
         }
 
@@ -206,6 +223,30 @@ namespace QuameLor.Core
             internal const string QWS_TEST = "https://qwstest.signservice.example/default.asmx";
             internal const string QWS_PRE = "https://qwspre.signservice.example/default.asmx";
             internal const string QWS_DEV = "https://qwsdev2.signservice.example/default.asmx";
+            internal const string QWS = QWS_LIVE;
+            /// <summary>
+            /// The default PDF (LTD) web service of each environment.
+            /// </summary>
+            internal const string XMLRPC = LTD_LIVE;
+            internal const string XMLRPC_TEST = LTD_TEST;
+            internal const string XMLRPC_PRE = LTD_PRE;
+            internal const string XMLRPC_DEV = LTD_DEV;
+            /// <summary>
+            /// Endings swapped when an LTD address is turned into its QWS address and back; the
+            /// DIFERENTIAL pair is the short form.
+            /// </summary>
+            internal const string WS_SIGN_CALL = URL_WS_END_LTD;
+            internal const string WS_SIGN_DIFERENTIAL_XMLRPC = URL_WS_END_LTD_SHORT;
+            internal const string QWS_SIGN_ASHX = URL_WS_END_QWS;
+            internal const string QWS_SIGN_DIFERENTIAL_ASHX = URL_WS_END_QWS_SHORT;
+            /// <summary>
+            /// A lower-case LTD address ending in SIGNER_WS_XMLRPC gets its last path segment
+            /// replaced by SIGNER_TSA to give the time-stamp address of the same service.
+            /// </summary>
+            internal const string SIGNER_WS_XMLRPC = URL_WS_END_LTD_SHORT;
+            internal const string SIGN_SERVICES = "/";
+            internal const string SIGNER_TSA = "tsa.asmx";
+            public const string SUPPORT = "https://www.vendor.example/support";
             internal const string ELEARNING = "http://vendor.example/links/register";
 
             internal const string ID_DEV = "https://iddev2.vendor.example/Fac2/QS602ID/Login?logintype=602ID";
@@ -254,7 +295,12 @@ namespace QuameLor.Core
                     [Obsolete] public static readonly string KEYCHAIN = ProtectedStrings.Get(176386);
                     public static readonly string ETOKEN = ProtectedStrings.Get(176487);
                     public static readonly string AUTOSTART = ProtectedStrings.Get(176578);
+                    /// <summary>
+                    /// The eToken key relative to HKEY_CURRENT_USER, for OpenSubKey and CreateSubKey.
+                    /// </summary>
+                    public const string GLOBALS = Subkeys.ETOKEN;
                 }
+                public const string REG_KEY_HOME_FOLDER = Values.HOMEFOLDER;
             }
             #endregion
 
@@ -324,6 +370,30 @@ namespace QuameLor.Core
                 internal const string NATIVEHWCERTCHECK = "NativeHWCertCheck";
                 internal const string HOMEFOLDER = "HomeFolder";
 
+                #region the same values under the names RegistrySettings reads them by
+                internal const string VERBOSE_LOGFILE = LOGENABLED;
+                internal const string LOG_FILE = CUSTOMLOGFILE;
+                internal const string LOG_EXCLUSION_REASON = LOGCERTEXCLUSIONREASON;
+                internal const string HW_CERT_CHECK = NATIVEHWCERTCHECK;
+                internal const string PIN_CACHE_MODE = PINCACHEMODE;
+                internal const string MINIMUM_SIGNATURE_KEY_LENGTH = MINIMUMKEYLENGTH_SIGN;
+                internal const string PROXY_USR = PROXY_USER;
+                internal const string PROXY_PWD = PROXY_PASS;
+                internal const string LTDAUTH_URL = AUTH_URL;
+                internal const string LTDAUTH_USR = AUTH_USER;
+                internal const string LTDAUTH_PSW = AUTH_PASS;
+                internal const string AUTOLOGIN = eToken.AUTOLOGIN;
+                internal const string NOTIFYALREADYRUNNING = eToken.ALREADYRUNNINGMESSAGE;
+                internal const string SHOWNONEWCERTIFICATESMSG = eToken.SHOW_NONEWCERTS_MESSAGE;
+                public const string Provider = eToken.PROVIDER;
+                /// <summary>
+                /// The value name under the Run key, and the switch written after the quoted path
+                /// in it.
+                /// </summary>
+                internal const string AUTOSTART = ETOKEN_AUTOSTART_APP_NAME;
+                internal const string INSTALLED_BY_ETOKEN = "AutoStart";
+                #endregion
+
 
                 public static class eToken
                 {
@@ -342,6 +412,29 @@ namespace QuameLor.Core
                     public const string INSTALLED_FROM_BUNDLE = "InstalledFromBundle";
                     public const string KEYCHAIN_HKCU_DATA_COPIED = "KeychainHKCUDataCopied";
                     public const string SHOW_NONEWCERTS_MESSAGE = "ShowNoNewCertsMessage";
+                }
+            }
+
+            /// <summary>
+            /// The PIN cache values the settings dialog writes: the same values PinCacheConfig reads.
+            /// </summary>
+            public static class Settings
+            {
+                public const string PIN_CACHE_AUTO_FOCUS = Values.eToken.PINCACHE_ACTIVE;
+                public const string PIN_CACHE_TIMEOUT_MINUTES = Values.eToken.PINCACHE_LIFETIME;
+            }
+
+            public static class ValueNames
+            {
+                /// <summary>
+                /// Values the user sets in the signer key.
+                /// </summary>
+                public static class UserSet
+                {
+                    /// <summary>
+                    /// DWORD: absent or 0 keeps the default, 2 selects the CSP, any other value the KSP.
+                    /// </summary>
+                    public const string STORE_PROVIDER_TYPE = "StoreProviderType";
                 }
             }
             #endregion
@@ -533,6 +626,140 @@ namespace QuameLor.Core
 
         #region Error
         internal const String ERROR_ID_NOTSUPPORTED_MULTIPLE_XADES_ENVELOPED = "multiple_xades_enveloped";
+        #endregion
+
+        #region Registry names used in the settings dialog and the login data
+        /// <summary>
+        /// The names below are shown in the log text only.
+        /// </summary>
+        public const string REG_ENT_START_WITH_WIN = ETOKEN_AUTOSTART_APP_NAME;
+        public const string REG_ENT_AUTOLOGIN = Registry.Values.eToken.AUTOLOGIN;
+        public const string REG_ENT_NOTIFY_ALREADY_RUNNING = Registry.Values.eToken.ALREADYRUNNINGMESSAGE;
+        public const string REG_ENT_SHOW_NEW_CERTIFICATES_MESSAGE = Registry.Values.eToken.SHOW_NONEWCERTS_MESSAGE;
+        /// <summary>
+        /// Prefix of the product keys under HKEY_CURRENT_USER; "ETOKEN" appended gives the eToken
+        /// key (registry names ignore case).
+        /// </summary>
+        public const string REG_KEY_SETTINGS = @"Software\Dalvavia\";
+        /// <summary>
+        /// The value that holds the protected password of the stored service login.
+        /// </summary>
+        public const string REG_SUB_AUTH_KEY = Registry.Values.AUTH_PASS;
+        /// <summary>
+        /// The log file name used when logging is switched on from the settings dialog.
+        /// </summary>
+        public const string REG_VALUE_LOG_FILE_PATH = "eToken.log";
+
+        public static class ProductStrings
+        {
+            public const string SIGNERSUBKEY = Registry.Subkeys.SIGNER;
+        }
+        #endregion
+
+        #region Environment and folders
+        public static class EnvironmentVariables
+        {
+            public const string TOKEN_LTD_APP_FOLDER = EnvVars.ETOKEN_HOME;
+            public const string SIGNER_LITE_APP_FOLDER = EnvVars.SIGNER_HOME;
+        }
+
+        public static class LocalAppData
+        {
+            public const string FOLDER_NAME = "Dalvavia";
+            /// <summary>
+            /// Environment variables in it are expanded before use.
+            /// </summary>
+            public const string BACKUP_ZIPPED_FOLDER = @"%LOCALAPPDATA%\Dalvavia\Backup";
+        }
+
+        /// <summary>
+        /// The calling application of a process that was not started from a tool window.
+        /// </summary>
+        public static class ToolWindow
+        {
+            public const eCallingApp None = eCallingApp.eToken;
+        }
+
+        public static class Character
+        {
+            public const char SLASH = '/';
+        }
+
+        /// <summary>
+        /// File name, without extension, of the user's signature image copied into the application
+        /// data folder.
+        /// </summary>
+        public const string SIGNATURE_IMAGE_FILE_NAME = "SignatureImage";
+        #endregion
+
+        #region Signing profiles
+        /// <summary>
+        /// Image markers of a signing profile; they are the keywords ImagePathResolver knows: the
+        /// built-in default image, and the user's own image.
+        /// </summary>
+        public const string ATTR_IMAGE_NULL = "Visualization";
+        public const string ATTR_IMAGE_PROGRAM = "Incoming";
+        public const string C_SIGNING_PROFILES_DIR = "SigningProfile_";
+        public const string C_SIGNING_PROFILES_FILE_PREFIX = "image_";
+        /// <summary>
+        /// A profile's certificate hash starts with these when the certificate is an HSM or SBT
+        /// one; they are the label prefixes of those certificates.
+        /// </summary>
+        public const string CERT_HASH_SUFFIX_HSM = "hsm:";
+        public const string CERT_HASH_SUFFIX_SBT = "sbt:";
+        public const string CHECK_PROFILE_CERTREVOCATION = "checkCertRevocation";
+        public const string CHECK_PROFILE_CERTREVOCATION_FAILUREWARNING = "checkCertRevocationFailureWarning";
+
+        public static class OID
+        {
+            public static class CertificateExtensions
+            {
+                /// <summary>
+                /// Private extension marking certificates that are never offered in the list.
+                /// </summary>
+                public const string COCOM_FILTER = "2.25.183734392734592634726104936551846912738";
+            }
+        }
+        #endregion
+
+        #region Logins
+        public const string INTEGRATION_LOGIN_END_POINT = AppLogin.NODE_VERIFYING_ENDPOINT;
+        public const string INTEGRATION_LOGIN_ENVIRONMENT = "ServiceEnvironment";
+        /// <summary>
+        /// A role starting with the plan prefix carries the plan number after its last '-'.
+        /// </summary>
+        public const string LOGIN_ROLE_LANSATRO = "Lansatro";
+        public const string LOGIN_ROLE_QS_PLAN_PREFIX = "Lansatro-Plan-";
+        public const string QUALIFIED_SIGNER_SERVICE_URL = URL.QS_REGISTER;
+        public const string REGISTRATION_URL_602ID = "https://id.vendor.example/Fac2/QS602ID/Register";
+        public const string REGISTRATION_URL_602ID_DEV = "https://iddev2.vendor.example/Fac2/QS602ID/Register";
+
+        public static class Http
+        {
+            /// <summary>
+            /// {0} is empty for production and the lower-case environment name otherwise.
+            /// </summary>
+            public const string URL_ACCOUNT_INFO = "https://sofa{0}.signservice.example/accountinfo";
+        }
+
+        public static class XML
+        {
+            public static class Elements
+            {
+                public static class Login
+                {
+                    public const string ELEMENT_LOGINS_ROOT = AppLogin.NODE_ROOT;
+                    public const string ELEMENT_LOGIN = AppLogin.NODE_LOGIN;
+                }
+            }
+            public static class Attributes
+            {
+                public const string ATTR_TYPE = AppLogin.ATTR_TYPE;
+                public const string ATTR_ENCRYPTION = XML_ATTR_ENCRYPTION_MODE;
+            }
+        }
+
+        public const string PipeAccessException = "Pipe access failed: {0}";
         #endregion
     }
 

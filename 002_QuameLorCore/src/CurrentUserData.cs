@@ -604,7 +604,7 @@ namespace QuameLor.Core
     /// <returns>firstname lastname</returns>
     public string GetFullName(bool bReturnUnknownWhenEmpty = false)
     {
-      string fullName = Util.Join(FirstName, LastName, " ");
+      string fullName = string.Join(" ", new[] { FirstName, LastName }.Where(n => !string.IsNullOrEmpty(n)));
       // A name made only of spaces counts as empty when the "unknown" text is requested.
       if(String.IsNullOrWhiteSpace(fullName) && bReturnUnknownWhenEmpty)
       {

@@ -61,7 +61,7 @@ namespace QuameLor.Core
             var hkEntry = Util.GetCallerHKCU();
 
             // read UserEnv from registry..
-            var _env = Util.Registry_GetValue_Safe(hkEntry, Constants.Registry.DA.Debug_UserEnvironment, "", false) as string;
+            var _env = Util.Registry_GetValue_Safe(hkEntry, Debug_UserEnv, "", false) as string;
             if (!string.IsNullOrEmpty(_env))
             {
                 Logger.Log("Ze systému načtena ENV:" + _env, Logger.Verbosity.DEFAULT);
@@ -80,7 +80,7 @@ namespace QuameLor.Core
 
                 // The three service URL overrides are read only when an environment override is
                 // also set. They come from the signer key, not from the caller's HKCU entry.
-                if (Util.GetCallingApp() == Util.CallingApp.Signer_Core)
+                if (Util.GetCallingApp() == eCallingApp.Signer)
                 {
                     this.PDFA_Url = Util.Registry_GetValue_Safe(Constants.Registry.Keys.User.SIGNER, Debug_PDFA_Url, "", false) as string;
                     if (!string.IsNullOrEmpty(this.PDFA_Url))
@@ -105,7 +105,7 @@ namespace QuameLor.Core
 
             // The ISDS setting is read whether or not an environment override exists, but only
             // when the caller is the signer core.
-            if (Util.GetCallingApp() == Util.CallingApp.Signer_Core)
+            if (Util.GetCallingApp() == eCallingApp.Signer)
             {
                 var _Setting_ISDSEnv = Util.Registry_GetValue_Safe(Constants.Registry.Keys.User.SIGNER, nameof(Debug_ISDSEnv), "", false) as string;
                 // This check runs in the opposite direction from UserEnv: Test is refused for

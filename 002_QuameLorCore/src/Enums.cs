@@ -13,6 +13,12 @@ namespace QuameLor.Core {
         VELDAREN = 5,
         ZENSAVIK = 6,
         LANVORO = 7,
+        /// <summary>
+        /// The names the mode resolver and its callers use for three of the values above.
+        /// </summary>
+        CTU = BRABEVO,
+        EZU = SYNOFEN,
+        KB = LANVORO,
     }
 
     /// <summary>
@@ -95,5 +101,6 @@ namespace QuameLor.Core {
     public enum eCallingApp {
         Signer = 0,
         eToken = 1,
+        eSigner = Signer,
     }
 }

@@ -11,6 +11,15 @@ namespace QuameLor.Core
     {
 
         /// <summary>
+        /// No flag: an existing target is overwritten and errors are not rethrown. The other
+        /// names are the same value.
+        /// </summary>
+        None = 0,
+        NONE = None,
+        Default = None,
+        ALWAYS_OVERWRITE = None,
+
+        /// <summary>
         /// Selže v případě, že se cíl nelze smazat
         /// </summary>
         FailIfCannotDelete = 1,

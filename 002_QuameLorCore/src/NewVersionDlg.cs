@@ -14,7 +14,6 @@ using QuameLor.Core.Logging;
 using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.Js;
 
-using SBX509 = SecureBlackbox.X509;
 using System.Security.Cryptography;
 using QuameLor.Core;
 using static QuameLor.Core.LicensedModule;
@@ -22,6 +21,7 @@ using static QuameLor.Core.LicensedModule;
 
 namespace QuameLor.Core
 {
+    using SBX509 = SecureBlackbox.X509; // inside the namespace, so it does not clash with the global namespace SBX509
     public class NewVersionDlg : Form
     {
         private NewVersionInfo m_nvi = null;

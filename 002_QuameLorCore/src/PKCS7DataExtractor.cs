@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using QuameLor.Core.ASN1;
+using QuameLor.Core.ASN1.Model;
 
 namespace QuameLor.Core
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using QuameLor.Core.ClassExtensions;
 
 namespace QuameLor.Core
 {

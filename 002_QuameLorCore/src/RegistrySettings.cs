@@ -41,6 +41,31 @@ namespace QuameLor.Core
 
       public static bool Loaded { get; private set; } = false;
 
+      /// <summary>
+      /// Value names: the log size limit in MB (caller's HKCU) and the protected proxy password.
+      /// </summary>
+      public const string PROP__LogFileSizeMBytes = Constants.Registry.Values.MAXLOGMB;
+      public const string REG_SUBKEY_PROXY = Constants.Registry.Values.PROXY_PASS;
+
+      /// <summary>
+      /// Value names read from the signer keys by the certificate dialog.
+      /// </summary>
+      public static class TSA
+      {
+         public const string ENABLE_NATIVE_HSM = "EnableNativeHSM";
+      }
+
+      public static class CertificateFiltering
+      {
+         public const string CHECK_FOR_PRIVATE_KEY_EXISTENCE = "CheckForPrivateKeyExistence";
+      }
+
+      public static class Parallelization
+      {
+         public const string TIMEOUT = Constants.Registry.Values.CERTLISTTIMEOUT;
+         public const string MAX_DEGREE_OF_PALLELISM = Constants.Registry.Values.CERTLISTTHREADS;
+      }
+
 
       /// <summary>
       /// Call before reading LogEnabled, LogCheckboxEnabled or NativeHWCertCheck. Until then they

@@ -1,4 +1,5 @@
 using System;
+using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.Config;
 using QuameLor.Core.Logging;
 

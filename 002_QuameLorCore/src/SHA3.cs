@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using System.Security.Cryptography;
-using QuameLor.CHash;
+using KeccakDigest = Org.BouncyCastle.Crypto.Digests.Sha3Digest; // BouncyCastle's Keccak with the FIPS 202 SHA-3 padding
 
 namespace QuameLor.Core
 {

@@ -28,6 +28,11 @@ namespace QuameLor.Core
         /// <summary>
         /// VITP prostředí CZP
         /// </summary>
-        Vitp
+        Vitp,
+
+        /// <summary>
+        /// No environment given
+        /// </summary>
+        None
     }
 }

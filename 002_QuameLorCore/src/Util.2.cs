@@ -9,7 +9,6 @@ using Newtonsoft.Json;
 using QuameLor.Core.ClassExtensions;
 using System.Security.AccessControl;
 using Microsoft.Win32;
-using static QuameLor.Core.Api.API;
 using static QuameLor.Core.Util;
 using System.Web.SessionState;
 using System.Text;
@@ -323,7 +322,7 @@ namespace QuameLor.Core
             return null;
         }
 
-        public static object Registry_GetValue_Safe(string keyName, string valueName, object defaultValue, bool rethrowException = false)
+        public static object Registry_GetValue_Safe(string keyName, string valueName, object defaultValue = null, bool rethrowException = false)
         {
             try
             {
@@ -668,7 +667,7 @@ namespace QuameLor.Core
         /// Web and file addresses take the last path segment with the query removed; other input is
         /// split on the last backslash only, so forward slashes in a local path stay in the name.
         /// </summary>
-        public static string ExtractFileName(string path, bool bKeepExtension, string defaultName = ("fileName"))
+        public static string ExtractFileName(string path, bool bKeepExtension = true, string defaultName = ("fileName"))
         {
             if (path == null) return defaultName;
 

@@ -90,7 +90,7 @@ namespace QuameLor.Core
                 // This mirrors ApplyProxy but never loads settings and never changes the stored
                 // mode. Any exception, for example a malformed custom URL, yields null, which
                 // means a direct connection.
-                if (Common.ProxySettings == null || Common.ProxySettings.Mode == QuameLor.Core.Data.ProxySettings.ProxyMode.NO_PROXY)
+                if (Common.ProxySettings == null || Common.ProxySettings.Mode == ProxySettings.ProxyMode.NO_PROXY)
                     return null;
                 else if (Common.ProxySettings.Mode == ProxySettings.ProxyMode.CUSTOM_PROXY && !string.IsNullOrEmpty(Common.ProxySettings.URL)) // custom proxy
                 {
@@ -650,7 +650,7 @@ namespace QuameLor.Core
         {
             // An 8-byte IntPtr means a 64-bit process. A 4-byte IntPtr needs a WOW64 check,
             // because a 32-bit process may run on a 64-bit OS.
-            return (IntPtr.Size == 8 || (IntPtr.Size == 4 && OSIs64BitMODE_IN_WOW64()));
+            return (IntPtr.Size == 8 || (IntPtr.Size == 4 && IsWow64()));
         }
     }
 }

@@ -202,7 +202,7 @@ namespace QuameLor.Core
         /// is newer, or a delete failure is ignored, it returns false even though the copy may
         /// already exist at the destination.
         /// </summary>
-        public static bool Move(string srcFile, string destFile, MoveOptions op)
+        public static bool Move(string srcFile, string destFile, MoveOptions op = MoveOptions.None)
         {
             Logger.Log($"Move: srcFile={StringValueOrNullStr(srcFile)}, destFile={StringValueOrNullStr(destFile)}, options={op} ...");
             Logger.Indent();
@@ -666,7 +666,7 @@ namespace QuameLor.Core
 
             return r;
         }
-        public static string ReplaceInvalidPathCharacters(string where, char byWhat)
+        public static string ReplaceInvalidPathCharacters(string where, char byWhat = '_')
         {
             if (where == null)
                 return where;

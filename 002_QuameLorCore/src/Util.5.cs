@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Diagnostics.Contracts;
 using System.Diagnostics;
 using System.Web.Security;
-using QuameLor.Core.SystemComponents;
 using QuameLor.Core;
 using QuameLor.Core.Logging;
 using Newtonsoft.Json.Linq;
@@ -338,7 +337,7 @@ namespace QuameLor.Core
             Form form = owner as Form; //try to cast the owner as a winform
             if (form != null && form.InvokeRequired) //we are probably not on the main thread
             {
-                return (DialogResult)form.Invoke(new ShowMessageFn(ShowMessage), owner, text, title, buttons, icon, false); //get back to the main thread via invoke
+                return (DialogResult)form.Invoke(new MessageBoxDelegate(ShowMessage), owner, text, title, buttons, icon, false); //get back to the main thread via invoke
             }
 
             return ShowMessage(owner, text, title, buttons, icon);
@@ -355,12 +354,12 @@ namespace QuameLor.Core
             return detailedMessage.ShowDialog(owner, openDetails);
         }
 
-        public static DialogResult InvokeDetailedMessage(IWin32Window owner, string text, string title, string details, DetailedMessageDlg.DMButtons buttons, MessageBoxIcon icon, bool showDetails = false)
+        public static DialogResult InvokeDetailedMessage(IWin32Window owner, string text, string title, string details, DetailedMessageDlg.DMButtons buttons = DetailedMessageDlg.DMButtons.OK, MessageBoxIcon icon = MessageBoxIcon.Error, bool showDetails = false)
         {
             Form form = owner as Form; //try to cast the owner as a winform
             if (form != null && form.InvokeRequired) //we are probably not on the main thread
             {
-                return (DialogResult)form.Invoke(new ShowDetailedMessageFn(ShowDetailedMessage), owner, text, title, details, buttons, icon, showDetails); //get back to the main thread via invoke
+                return (DialogResult)form.Invoke(new DetailedMessageBoxDelegate(ShowDetailedMessage), owner, text, title, details, buttons, icon, showDetails); //get back to the main thread via invoke
             }
 
             return ShowDetailedMessage(owner, text, title, details, buttons, icon, showDetails);

@@ -4,7 +4,6 @@ using QuameLor.Core.eToken;
 using QuameLor.Core.Logging;
 using QuameLor.Core.Subclasses;
 using Dalvavia.ADIdentity;
-using Dalvavia.Environment;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -487,14 +486,14 @@ namespace QuameLor.Core
         /// </summary>
         /// <param name="app">App for which the key to receive</param>
         /// <returns>The key</returns>
-        public static string GetHKLMKeyFor(Dalvavia.Environment.eCallingApp app) => app == eCallingApp.eToken ? Constants.Registry.Keys.Machine.ETOKEN : Constants.Registry.Keys.Machine.SIGNER;
+        public static string GetHKLMKeyFor(eCallingApp app) => app == eCallingApp.eToken ? Constants.Registry.Keys.Machine.ETOKEN : Constants.Registry.Keys.Machine.SIGNER;
 
         /// <summary>
         /// Gets the HKEY_CURRENT_USER key for a specific application - it has nothing to do with the current application.
         /// </summary>
         /// <param name="app">App for which the key to receive</param>
         /// <returns>The key</returns>
-        public static string GetHKCUKeyFor(Dalvavia.Environment.eCallingApp app) => app == eCallingApp.eToken ? Constants.Registry.Keys.User.ETOKEN : Constants.Registry.Keys.User.SIGNER;
+        public static string GetHKCUKeyFor(eCallingApp app) => app == eCallingApp.eToken ? Constants.Registry.Keys.User.ETOKEN : Constants.Registry.Keys.User.SIGNER;
 
         /// <summary>
         /// Gets the HKEY_LOCAL_MACHINE key for the current application
@@ -869,7 +868,7 @@ namespace QuameLor.Core
             {
                 request.Method = method;
             }
-            request.Headers.Add(HttpRequestHeader.UserAgent, Common.AppUserAgent);
+            request.UserAgent = Common.AppUserAgent;
             // A caller-supplied traceparent lets several requests share one trace. Otherwise each
             // request starts a new trace.
             request.Headers.Add("traceparent", (traceparent ?? Traceparent.GenerateNew(false)).ToString());

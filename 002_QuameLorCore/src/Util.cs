@@ -2,7 +2,6 @@ namespace QuameLor.Core
 {
 	#region Usings
 
-	using global::Dalvavia.Utils.NET.Crypto;
 	using QuameLor.Core.ClassExtensions;
 	using QuameLor.Core.Logging;
 	using QuameLor.Core.Properties;
@@ -861,7 +860,7 @@ namespace QuameLor.Core
 			return true;
 		}
 
-		public static int RunSystemCertInfo(X509Certificate cert, IntPtr parent, string title)
+		public static int RunSystemCertInfo(X509Certificate cert, IntPtr parent, string title = null)
 		{
 			CheckInitialized();
 

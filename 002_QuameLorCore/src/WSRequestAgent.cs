@@ -40,7 +40,7 @@ namespace QuameLor.Core
             return result;
         }
 
-        public static void WsResponseReceived(WebRequest request, WebResponse response)
+        public static void WsResponseReceived(WebRequest request, WebResponse response = null)
         {
             // Read the clock before any lookup so the logged duration does not include the time
             // spent here.

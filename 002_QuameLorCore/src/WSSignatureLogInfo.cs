@@ -1,5 +1,6 @@
 using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.CustomUrlScheme;
+using WebAPI = QuameLor.Core.CustomUrlScheme.WebAPI;
 
 using System.Diagnostics;
 

@@ -40,9 +40,9 @@ namespace QuameLor.Core
 
             // Only adds a new trace id when the caller has not supplied one, so an existing trace
             // is continued.
-            if (request.Headers[Logging.TRACEPARENT] == null)
+            if (request.Headers[Common.TRACEPARENT] == null)
             {
-                request.Headers.Add(Logging.TRACEPARENT, Traceparent.GenerateNew(false).ToString());
+                request.Headers.Add(Common.TRACEPARENT, Traceparent.GenerateNew(false).ToString());
             }
 
             request.AddXUserAgentHeader();
@@ -51,18 +51,18 @@ namespace QuameLor.Core
             request.AddXDateTimeHeader_DEBUG();
 
             // A caller-supplied action is skipped here and added later from additionalHeaders.
-            if (additionalHeaders == null || !additionalHeaders.AllKeys.Contains(Logging.XEREG_ACTION))
+            if (additionalHeaders == null || !additionalHeaders.AllKeys.Contains(Common.XEREG_ACTION))
             {
-                string regAction = Logging.XEREG_ACTION_GENERAL;
+                string regAction = Common.XEREG_ACTION_GENERAL;
                 if (userData?.AssociatedAppLogin != null)
                 {
                     if (userData.AssociatedAppLogin.LoginVerifyingEndpoint == Login.eVerifyingEndpoint.SofaLogin)
                     {
-                        regAction = Logging.XEREG_ACTION_SOFA;
+                        regAction = Common.XEREG_ACTION_SOFA;
                     }
                 }
 
-                request.Headers.Add(Logging.XEREG_ACTION, regAction);
+                request.Headers.Add(Common.XEREG_ACTION, regAction);
             }
 
             if (userData != null)
@@ -191,17 +191,17 @@ namespace QuameLor.Core
                         userNameHeader += HttpUtility.UrlEncode(WindowsIdentity.GetCurrent()?.Name);
                     }
                 }
-                request.Headers.Add(Logging.XUSR, userNameHeader);
+                request.Headers.Add(Common.XUSR, userNameHeader);
 
                 if (!Util.IsNullOrEmpty(userData.Roles))
                 {
-                    request.Headers.Add(Logging.XUSRROLES, string.Join(",", userData.Roles.ToArray()));
+                    request.Headers.Add(Common.XUSRROLES, string.Join(",", userData.Roles.ToArray()));
                 }
 
-                request.Headers.Add(Logging.XUSRENV, Util.GetUserEnvForCurrentLogin().ToString());
+                request.Headers.Add(Common.XUSRENV, Util.GetUserEnvForCurrentLogin().ToString());
                 if (userData.IsSignerSubscriptionInTrial())
                 {
-                    request.Headers.Add(Logging.XUSRSUBS, Logging.XUSRSUBS_TRIAL);
+                    request.Headers.Add(Common.XUSRSUBS, Common.XUSRSUBS_TRIAL);
                 }
 
                 if (additionalHeaders != null)

@@ -1,7 +1,7 @@
 using System;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using QuameLor.Core.ASN1;
+using QuameLor.Core.ASN1.Model;
 using QuameLor.Core.Logging;
 
 namespace QuameLor.Core.ClassExtensions

@@ -19,6 +19,7 @@ using QuameLor.Core.Exceptions;
 using QuameLor.Core.Logging;
 using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.FAS;
+using QuameLor.Core.WinInet;
 using QuameLor.Core.SignLog;
 using SBPublicKeyCrypto;
 using System.Security.Authentication;
@@ -58,9 +59,9 @@ namespace QuameLor.Core.CustomUrlScheme
                 // escaped form of it.
                 string tryCUS = Uri.UnescapeDataString(cus);
                 tryCUS = tryCUS.Replace(Common.APP_PROTOCOL_SCHEME, "");
-                // Every '/' is removed, not just a trailing one. This works only while neither the
-                // Base64 payload nor the raw XML needs a literal slash.
-                tryCUS = tryCUS.Replace("/", "");       // *** trim a possible trailing '/' inserted by browser
+                // Only the "//" left after the scheme and a trailing '/' are trimmed; the Base64
+                // payload and the raw XML keep their own slashes.
+                tryCUS = tryCUS.Trim('/');       // *** trim a possible trailing '/' inserted by browser
                 // Only one trailing '=' is dropped, which undoes a single '=' that the browser or
                 // link handler may append. Any padding character left is passed on to the Base64
                 // decoder as it is.
@@ -1711,7 +1712,7 @@ namespace QuameLor.Core.CustomUrlScheme
             return Post(Common.HTTP_GET_METHOD, url, null, headers, cookies, user, pass, ntlm, authCert, otpToken, bAllowRedirect, useWinInet, timeoutSeconds);
         }
 
-        public static WebResponse Post(string url, Byte[] data, string headers, CookieCollection cookies, string user, string pass, bool ntlm, X509Certificate2 authCert = null, string otpToken = null, bool bAllowRedirect = true, bool useWinInet = false, int timeoutSeconds = -1)
+        public static WebResponse Post(string url, Byte[] data, string headers, CookieCollection cookies, string user, string pass, bool ntlm = false, X509Certificate2 authCert = null, string otpToken = null, bool bAllowRedirect = true, bool useWinInet = false, int timeoutSeconds = -1)
         {
             return Post(Common.HTTP_POST_METHOD, url, data, headers, cookies, user, pass, ntlm, authCert, otpToken, bAllowRedirect, useWinInet, timeoutSeconds);
         }

@@ -12,7 +12,7 @@ namespace QuameLor.Core.EncryptedFiles
             mSrcFilePath = path;
         }
 
-        public override byte[] Load(bool rethrow)
+        public override byte[] Load(bool rethrow = true)
         {
             return Load_Internal(rethrow);
         }

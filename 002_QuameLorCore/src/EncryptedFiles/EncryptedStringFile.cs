@@ -13,7 +13,7 @@ namespace QuameLor.Core.EncryptedFiles
             mSrcFilePath = path;
         }
 
-        public override string Load(bool rethrow)
+        public override string Load(bool rethrow = true)
         {
             byte[] content = Load_Internal(rethrow);
             if (content == null) return null;

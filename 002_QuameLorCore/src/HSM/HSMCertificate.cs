@@ -95,7 +95,17 @@ namespace QuameLor.Core.HSM
             /// <summary>
             /// Cert has no status in CRL data
             /// </summary>
-            NOTONLIST = 3
+            NOTONLIST = 3,
+
+            // The tray program's names: usable, temporarily unusable, revoked, without status.
+            Ok = ENABLED,
+            Valid = ENABLED,
+            Available = ENABLED,
+            Good = ENABLED,
+            EVALID = ENABLED,
+            Busy = DISABLED,
+            Revoked = REVOKED,
+            Error = NOTONLIST
         };
 
         /// <summary>
@@ -292,6 +302,15 @@ namespace QuameLor.Core.HSM
             // Index -1 marks "not in store", so a stale index never survives a removal; the index
             // argument is ignored when inCertStore is false.
             this.CertStoreIndex = inCertStore ? index : -1;
+        }
+
+        /// <summary>
+        /// Marks the certificate as added to or removed from the system store, keeping the known
+        /// store index.
+        /// </summary>
+        public void SetInCertStore(bool inCertStore)
+        {
+            SetInCertStore(inCertStore, CertStoreIndex);
         }
 
         /// <summary>

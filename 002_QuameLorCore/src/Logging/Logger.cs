@@ -24,7 +24,18 @@ namespace QuameLor.Core.Logging
             /// <summary>
             /// Output additional details for detailed logging use.
             /// </summary>
-            VERBOSE
+            VERBOSE,
+            /// <summary>
+            /// The names callers use for the two levels above.
+            /// </summary>
+            Info = DEFAULT,
+            INFO = DEFAULT,
+            NORMAL = DEFAULT,
+            Basic = DEFAULT,
+            FunctionHeader = DEFAULT,
+            Debug = VERBOSE,
+            DEBUG = VERBOSE,
+            ALL = VERBOSE,
         };
 
         public class Options
@@ -37,6 +48,10 @@ namespace QuameLor.Core.Logging
         {
             BeforeFirstFileRecord,
             AfterFirstFileRecord,
+            /// <summary>
+            /// The buffer is written both before and after the first file record.
+            /// </summary>
+            Both,
         }
         private static PreLogBufferOutputType mPreLogBufferOutputType;
 
@@ -414,10 +429,10 @@ namespace QuameLor.Core.Logging
                             // The pre-log buffer is written either before or after the first real
                             // line, depending on the option chosen in InitPreLogBuffer. Either way
                             // it is written only once, because flushPreLogBuffer sets it to null.
-                            if (mPreLogBufferOutputType == PreLogBufferOutputType.BeforeFirstFileRecord)
+                            if (mPreLogBufferOutputType != PreLogBufferOutputType.AfterFirstFileRecord)
                             {
                                 // Flush the pre-log buffer if it is still active
-                                flushPreLogBuffer(w);
+                                flushPreLogBuffer(w, mPreLogBufferOutputType != PreLogBufferOutputType.Both);
                             }
 
                             // Flush content of buffer (containing lines that were to be written to log file when the buffer was open because the log file was not determined yet).
@@ -439,7 +454,7 @@ namespace QuameLor.Core.Logging
                             else
                                 w.Write(logMessage);
 
-                            if (mPreLogBufferOutputType == PreLogBufferOutputType.AfterFirstFileRecord)
+                            if (mPreLogBufferOutputType != PreLogBufferOutputType.BeforeFirstFileRecord)
                             {
                                 // Flush the pre-log buffer if it is still active
                                 flushPreLogBuffer(w);
@@ -516,13 +531,15 @@ namespace QuameLor.Core.Logging
             }
         }
 
-        private static void flushPreLogBuffer(StreamWriter w)
+        private static void flushPreLogBuffer(StreamWriter w, bool clear = true)
         {
             if (preLogBuffer != null && preLogBuffer.Length > 0)
             {
                 w.WriteLine(@"FLUSHING PRE-FILE LOG BUFFER");
                 w.Write(preLogBuffer.ToString());
                 w.WriteLine(@"FLUSHED PRE-FILE LOG BUFFER");
+                if (!clear)
+                    return;
                 // The buffer is nulled after flushing. From then on Log depends on LogEnabled
                 // alone, and AppendToLog's fallback buffering is off.
                 preLogBuffer = preLogBuffer.Clear();

@@ -30,6 +30,10 @@ namespace QuameLor.Core.Login
 
         public const string ATTR_TYPE = "type";
         public const string ATTR_ID = "id";
+        public const string LAST_USED_XML_ATTR = "lastUsed";
+
+        // User name sent with a FormFlow token in place of a password login.
+        public const string AuthorizationSchemeFormFlow = FormFlow.FFAuth.SDK_USER;
 
         public enum eOrigin
         {
@@ -37,7 +41,14 @@ namespace QuameLor.Core.Login
             Registry,
             File,
             LoginDialog,
-            Settings
+            Settings,
+            // AddDialog is the App's name for Settings; the rest are the App's own origins.
+            AddDialog = Settings,
+            AppCompany,
+            AppCustomSDK,
+            AppSofa,
+            ETOKEN,
+            STICKY
         }
 
         AppLogin.eOrigin mOrigin = eOrigin.NotSet;

@@ -34,7 +34,7 @@ namespace QuameLor.Core.Login
             this.Origin = origin;
         }
 
-        public AppLogin602 (CurrentUserData legacy, string alias, ServiceEnvironment env) : base(null)
+        public AppLogin602 (CurrentUserData legacy, string alias, ServiceEnvironment env = ServiceEnvironment.Prod) : base(null)
         {
             // Any other login type returns early. That leaves an empty profile with a generated ID
             // and Origin NotSet.

@@ -17,6 +17,9 @@ namespace QuameLor.Core.Login
         #region New members
         public const string NODE_URL = "url";
 
+        // Company servers are ASMX web services; a company URL ends with this extension.
+        public static class DefaultDocumentEndpoint { public const string FileExtension = "asmx"; }
+
         private string url;
 
         public string URL

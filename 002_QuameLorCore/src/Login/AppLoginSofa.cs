@@ -70,7 +70,7 @@ namespace QuameLor.Core.Login
         /// Builds the login from user data; if that data is null or not a Sofa login, the object
         /// stays unfilled instead of throwing.
         /// </summary>
-        public AppLoginSofa(CurrentUserData registryLogin, String alias, ServiceEnvironment env) : base((String)null)
+        public AppLoginSofa(CurrentUserData registryLogin, String alias, ServiceEnvironment env = ServiceEnvironment.Prod) : base((String)null)
         {
             if (registryLogin == null || registryLogin.Type != CurrentUserData.LoginType.LoginSofa)
             {

@@ -7,7 +7,6 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
-using Constants = QuameLor.Core.FileSystemConstants;
 
 namespace QuameLor.Core.Login
 {
@@ -762,7 +761,17 @@ namespace QuameLor.Core.Login
             SL_COMPANY = 2,
             SL_SOFA = 4,
             SL_OAUTH = 8,
-            SL_ALL = 16
+            SL_ALL = 16,
+            // The App's names. They carry bit 32 so that the SL_ names stay the only names of their
+            // values (files store SL_ names through ToString()); each also keeps the SL_ bit of its
+            // kind, so either manager's filter accepts it.
+            NONE = 0,
+            All = SL_ALL,
+            _602_ID = SL_602 | 32, Id602 = _602_ID, DefaultSignerLogin = _602_ID, PKI_Web = _602_ID,
+            CompanyLogin = SL_COMPANY | 32, UsernameAndPassword = CompanyLogin, Selected_Custom = CompanyLogin, PKI_General = CompanyLogin,
+            SofaLogin = SL_SOFA | 32, Sofa = SofaLogin, SessionOnly = SofaLogin,
+            LoginEToken = CompanyLogin | SofaLogin,
+            Login602ETokenManage = _602_ID | CompanyLogin | SofaLogin, SecondaryLogins = Login602ETokenManage, SilentLogin = Login602ETokenManage
         }
     }
 }

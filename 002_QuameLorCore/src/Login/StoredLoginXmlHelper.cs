@@ -282,7 +282,7 @@ namespace QuameLor.Core.Login
                 }
 
                 XmlDocument doc = new XmlDocument();
-                XmlElement rootEl = doc.CreateElement(rootName);
+                XmlElement rootEl = doc.CreateElement(rootName ?? Constants.XML.Elements.Login.ELEMENT_LOGINS_ROOT);
                 // encryption-mode is "saved" only in the root <logins> element (not in each login anymore)
                 rootEl.SetAttribute(Constants.XML.Attributes.ATTR_ENCRYPTION, ((int)encryptionModeToSetInXml).ToString());
 

@@ -17,7 +17,7 @@ namespace QuameLor.Core.MSAL
         /// The file name depends on the calling app, so the eToken app and the client keep separate
         /// caches in the same home folder.
         /// </summary>
-        private static readonly string CacheFilePath = Path.Combine(Util.GetHomeFolder(), (Util.GetCallingApp() == Util.eCallingApp.eToken ? Constants.APP_NAME_ETOKEN : "QuameLor") + "_MSALTokenCache");
+        private static readonly string CacheFilePath = Path.Combine(Util.GetHomeFolder(), (Util.GetCallingApp() == eCallingApp.eToken ? Constants.APP_NAME_ETOKEN : "QuameLor") + "_MSALTokenCache");
         private static readonly object FileLock = new object();
 
         // This bool flag is used to determined whether the token cache modified or pre-existing should be persisted.
@@ -167,7 +167,7 @@ namespace QuameLor.Core.MSAL
         /// Initializes the token cache serialization and deserialization callback handlers.
         /// </summary>
         /// <param name="tokenCache">The token cache.</param>
-        internal static void Initialize(ITokenCache tokenCache)
+        internal static void EnableSerialization(ITokenCache tokenCache)
         {
             // Must be called once per token cache before MSAL uses it, or nothing is loaded from
             // or saved to disk.

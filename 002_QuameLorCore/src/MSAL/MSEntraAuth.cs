@@ -68,7 +68,7 @@ namespace QuameLor.Core.MSAL
                 // back to production scopes.
                 default:
                     {
-                        Logger.DebugLog($"MSAL: GetReadOnlyScopes() - {ServiceEnvironment.Production}");
+                        Logger.DebugLog($"MSAL: GetReadOnlyScopes() - {ServiceEnvironment.Prod}");
                         return MSALScopes.ReadOnlyMailAccess.PRODUCTION;
                     }
             }
@@ -115,7 +115,7 @@ namespace QuameLor.Core.MSAL
                 // ID.
                 default:
                     {
-                        Logger.DebugLog($"MSAL: GetLansatroClientId() - {ServiceEnvironment.Production} : {app}");
+                        Logger.DebugLog($"MSAL: GetLansatroClientId() - {ServiceEnvironment.Prod} : {app}");
                         return "<lansatro-client-id-production>";
                     }
             }
@@ -378,6 +378,29 @@ namespace QuameLor.Core.MSAL
                 // balanced.
                 Logger.Unindent();
                 Logger.Log("MOS : AuthenticateAsync - DISCONNECTED");
+            }
+        }
+
+        // Acquires a token directly through the interactive sign-in and waits for it; on success
+        // the next AuthenticateAsync is answered from the cache. Failures are only logged: the
+        // AuthenticateAsync that follows reports them.
+        public void AcquireToken()
+        {
+            Logger.Log("MSAL: AcquireToken", Logger.Verbosity.DEFAULT);
+            try
+            {
+                AuthResult = Task.Run(() => mPublicClientApp.AcquireTokenInteractive(GetWriteScopes())
+                    .WithAccount(mCurrentAccount)
+                    .WithParentActivityOrWindow(ParentWindow?.Handle)
+                    .ExecuteAsync()).GetAwaiter().GetResult();
+                mCurrentAccount = AuthResult?.Account ?? mCurrentAccount;
+                HasAccessToken = !string.IsNullOrEmpty(AuthResult?.AccessToken);
+                mInteractiveLoginRequired = !HasAccessToken;
+            }
+            catch (Exception x)
+            {
+                Logger.Log($"MSAL: AcquireToken, Exception: {x}", Logger.Verbosity.DEFAULT);
+                HasAccessToken = false;
             }
         }
 

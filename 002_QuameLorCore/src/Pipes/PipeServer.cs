@@ -287,7 +287,7 @@ namespace QuameLor.Core.Pipes
             }
         }
 
-        private static int GetSecureRandom(int maxValue)
+        internal static int GetSecureRandom(int maxValue)
         {
             using (var rng = new RNGCryptoServiceProvider())
             {

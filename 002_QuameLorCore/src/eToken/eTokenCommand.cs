@@ -24,5 +24,22 @@ namespace QuameLor.Core.eToken {
         GetLoginIDIntersection = 17,
         Open = 18,
         Handshake = 19,
+
+        // The tray program's names for the same commands.
+        StoredLogin = AddLogin,
+        UpdateStoredLogin = UpdateLogin,
+        DeleteStoredLogin = RemoveLogin,
+        StartSession = IsConnected,
+        ImportKsp = ImportAndDisplay,
+        Login = LogIn,
+        CheckImportedData = LogInEx,
+        Logout = LogOut,
+        ShowStoredLogin = SwitchUser,
+        ETokenAvailable = HasLogin,
+        PinCacheInfo = LoadPinCache,
+        SetSignInfo = SavePinCache,
+        GetSignInfo = GetLoginIDIntersection,
+        CallOnLoadSOTokens = Open,
+        ClientHandshake = Handshake,
     }
 }

@@ -70,7 +70,7 @@ namespace QuameLor.Core.eToken
 
         /// <summary>
         /// Without a login, only the token and the listener ID are sent. With one, it sends
-        /// token:cipherVersion:base64:listenerID. Exceptions are logged, not thrown.
+        /// token;cipherVersion;base64;listenerID. Exceptions are logged, not thrown.
         /// </summary>
         public void SendImportCommand(AppLogin login, string responseListenerID)
         {
@@ -95,11 +95,11 @@ namespace QuameLor.Core.eToken
                         Log(string.Format("Login data encryption has failed ({0}) no import command will be sent.", pipeResultCode), Verbosity.DEFAULT);
                         return;
                     }
-                    string responseReceived = Send(string.Format("{0}:{1}:{2}:{3}", eToken_Info.Import, encryptedData.CipherVersion, encryptedData.EncryptedDataInBase64, Util.StringOrEmpty(responseListenerID)), false, CONNECTION_TIMEOUT);
+                    string responseReceived = Send(string.Format("{0};{1};{2};{3}", eToken_Info.Import, encryptedData.CipherVersion, encryptedData.EncryptedDataInBase64, Util.StringOrEmpty(responseListenerID)), false, CONNECTION_TIMEOUT);
                 }
                 else
                 {
-                    string responseReceived = Send(eToken_Info.Import + ":" + Util.StringOrEmpty(responseListenerID), false, CONNECTION_TIMEOUT);
+                    string responseReceived = Send(eToken_Info.Import + ";;;" + Util.StringOrEmpty(responseListenerID), false, CONNECTION_TIMEOUT);
                 }
             }
             catch (Exception ex)
@@ -138,11 +138,11 @@ namespace QuameLor.Core.eToken
                         Log(string.Format("Login data encryption has failed ({0}) no import command will be sent.", pipeResultCode), Verbosity.DEFAULT);
                         return;
                     }
-                    string responseReceived = Send(string.Format("{0}:{1}:{2}:{3}", eToken_Info.ImportAndDisplay, encryptedData.CipherVersion, encryptedData.EncryptedDataInBase64, Util.StringOrEmpty(responseListenerID)), false, CONNECTION_TIMEOUT);
+                    string responseReceived = Send(string.Format("{0};{1};{2};{3}", eToken_Info.ImportAndDisplay, encryptedData.CipherVersion, encryptedData.EncryptedDataInBase64, Util.StringOrEmpty(responseListenerID)), false, CONNECTION_TIMEOUT);
                 }
                 else
                 {
-                    string responseReceived = Send(eToken_Info.ImportAndDisplay + ":" + Util.StringOrEmpty(responseListenerID), false, CONNECTION_TIMEOUT);
+                    string responseReceived = Send(eToken_Info.ImportAndDisplay + ";;;" + Util.StringOrEmpty(responseListenerID), false, CONNECTION_TIMEOUT);
                 }
             }
             catch (Exception ex)

@@ -14,7 +14,7 @@ namespace QuameLor.Core.eToken
         readonly char[] LineSeparators = new char[] { ';' };
 
 
-        public enum LoginData { None, User, Alias }
+        public enum LoginData { None, User, Alias, defaultLogin = User, stored = Alias }
         /// <summary>
         /// The constructor is private, so instances come only from within this class.
         /// </summary>

@@ -16,7 +16,7 @@ namespace QuameLor.Core.eToken
         /// of the raw pipe text. The returned string goes back to the client as the reply.
         /// </summary>
         public new delegate Task<string> CommandReceivedHandler(eTokenPipeServer sender, eTokenCommand command, object data, uint clientProcessId);
-        public enum eTokenPipeServerType { Communication, ConnectionCheck, HandShake }
+        public enum eTokenPipeServerType { Communication, ConnectionCheck, HandShake, TrayIcon = HandShake }
 
         /// <summary>
         /// The pipe name comes from the server type. Any value other than HandShake or
@@ -49,6 +49,41 @@ namespace QuameLor.Core.eToken
         /// because Split would cut them apart.
         /// </summary>
         internal static readonly char[] PIPE_MSG_CONTENT_SEPARATOR = new[] { ';' };
+
+        // Command tokens: a message starts with one of them (eToken_Info holds the wire strings).
+        public const string PIPE_PROTOCOL_HANDSHAKE = eToken_Info.Handshake;
+        public const string PIPE_PROTOCOL_ISCONNECTED = eToken_Info.IsConnected;
+        public const string PIPE_PROTOCOL_IMPORT_SINGLE = eToken_Info.Import;
+        public const string PIPE_PROTOCOL_IMPORT_SINGLE_AND_DISPLAY = eToken_Info.ImportAndDisplay;
+        public const string PIPE_PROTOCOL_IMPORT_SUCCESSFUL = eToken_Info.ImportSuccessful;
+        public const string PIPE_PROTOCOL_LOGIN = eToken_Info.Login;
+        public const string PIPE_PROTOCOL_LOGIN_EX = eToken_Info.LoginEx;
+        public const string PIPE_PROTOCOL_LOGIN_FAILED = eToken_Info.LoginFailed;
+        public const string PIPE_PROTOCOL_LOGIN_SUCCESSFUL = eToken_Info.LoginSuccessful;
+        public const string PIPE_PROTOCOL_LOGOUT = eToken_Info.Logout;
+        public const string PIPE_PROTOCOL_GET_VERSION = eToken_Info.GetVersion;
+        public const string PIPE_PROTOCOL_ADD_LOGIN = eToken_Info.AddLogin;
+        public const string PIPE_PROTOCOL_UPDATE_LOGIN = eToken_Info.UpdateLogin;
+        public const string PIPE_PROTOCOL_REMOVE_LOGIN = eToken_Info.RemoveLogin;
+        public const string PIPE_PROTOCOL_SWITCH_USER = eToken_Info.SwitchUser;
+        public const string PIPE_PROTOCOL_LOGIN_EXISTS = eToken_Info.HasLogin;
+        public const string PIPE_PROTOCOL_GET_LOGIN_ID_INTERSECTION = eToken_Info.GetLoginIDIntersection;
+        public const string PIPE_LOAD_PIN_CACHE = eToken_Info.LoadPinCache;
+        public const string PIPE_SAVE_PIN_CACHE = eToken_Info.SavePinCache;
+        public const string PIPE_MSG_CONNECT = eToken_Info.Open;
+
+        /// <summary>
+        /// The field that must follow the command token of LoginEx, LoadPinCache and
+        /// SavePinCache, marking where the command's data begins.
+        /// </summary>
+        public const string PIPE_DELIM = "|";
+
+        /// <summary>
+        /// Replies: a message the server can't take, and a command it doesn't know. They are the
+        /// base server's failure strings, so PipeServer.IsFailure recognises them.
+        /// </summary>
+        public const string PIPE_BAD_PARAM = ResponseStrings.ERROR;
+        public const string PIPE_UNKNOWN_CMD = ResponseStrings.UNSUPPORTED;
 
         private async Task<string> Listen(string pipeMessage, uint clientProcessId)
         {

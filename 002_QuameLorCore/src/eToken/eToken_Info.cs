@@ -33,7 +33,7 @@ namespace QuameLor.Core.eToken
         internal const string SavePinCacheFile = "k6vctIUHoA";
         internal const string Open = "_eToken_UvxyYl_Open";
         /// <summary>
-        /// Commands are joined to their arguments with ':', so a token must never contain ':'.
+        /// Commands are joined to their arguments with ';', so a token must never contain ';'.
         /// </summary>
         internal const string Handshake = "_eToken_Gj6N5q_Handshake";
     }

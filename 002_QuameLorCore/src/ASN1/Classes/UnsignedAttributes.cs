@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using QuameLor.Core.ASN1.Model;
 
 namespace QuameLor.Core.ASN1.Classes
 {

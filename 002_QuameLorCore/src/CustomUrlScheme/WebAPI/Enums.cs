@@ -47,5 +47,16 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI {
         InstanceBased = 1,
         SignerPersistent = 2,
         Persistent = 3,
+        /// <summary>
+        /// None is no PIN cache; like the registry's -1 it is no stored mode, so zero stays
+        /// undefined. The other names are the registry values above as the PIN cache knows them:
+        /// OnlyEnabled and Password are the instance-based cache, WhileRunning asks the running
+        /// signer, Always keeps the cache.
+        /// </summary>
+        None = -1,
+        OnlyEnabled = InstanceBased,
+        Password = InstanceBased,
+        WhileRunning = SignerPersistent,
+        Always = Persistent,
     }
 }

@@ -195,6 +195,17 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 		}
 
 		/// <summary>
+		/// True when the filter sets any rule (kind, subject, issuer or serial) that the
+		/// certificate is then held to; HSMAllowed alone is no rule for a certificate.
+		/// </summary>
+		public bool HasCertificateFilteringRule(TElX509Certificate cert)
+		{
+			return cert != null &&
+				(this.CertificateType != CertDlg.CertDlgOptions.CertificateType.None ||
+				this.Subject != null || this.Issuer != null || !string.IsNullOrEmpty(this.RequiredSerial));
+		}
+
+		/// <summary>
 		/// Builds the text shown to users. The HSM note is added to each requested kind line, or
 		/// stands alone when no kind is requested.
 		/// </summary>

@@ -27,6 +27,26 @@ namespace QuameLor.Core.Login.SecuStamp
         public const int SUBSCRIPTION_TRIAL_EXPIRING_THRESHOLD = 7;
         public const int SUBSCRIPTION_UNDEFINED_DAYS = -99999;
 
+        // The reply format described above: one "keyword;value" pair per line.
+        private const string lineSeparator = "\r\n";
+        private const string parSeparator = ";";
+        private const string paramFirstName = "FirstName";
+        private const string paramLastName = "LastName";
+        private const string paramAddress = "Address";
+        private const string paramTSCount = "TSCount";
+        private const string paramSTCount = "STCount";
+        private const string paramRole = "Role";
+        private const string paramRoleValidity = "RoleValidity";
+        private const string paramIDUser = "IDUser";
+        private const string paramMasterID = "MasterID";
+        private const string paramLogin = "Login";
+        private const string paramEmail = "Email";
+        private const string paramSignerInaccessibilityCode = "SignerInaccessibilityCode";
+        private const string paramSignerInaccessibilityReason = "SignerInaccessibilityReason";
+        private const string paramSignerQSDays = "SignerQSDays";
+        private const string paramSignerQSTrialDays = "SignerQSTrialDays";
+        private const string paramLansaTroSDKUrl = "LansaTroSDKUrl";
+
         private string mSubscriptionDays = null;
         private string mTrialSubscriptionDays = null;
         private Dictionary<string,string> mRoleValidityDays = null;

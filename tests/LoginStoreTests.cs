@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using QuameLor.Core;
+using QuameLor.Core.EncryptedFiles;
+using QuameLor.Core.Login;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The encrypted login store file and the stored-logins XML inside it, as LoginVault and
+    /// StoredLoginManager write and read them.
+    /// </summary>
+    public class LoginStoreTests : IDisposable
+    {
+        // LoginVault's cipher version and salt id.
+        private const int CipherVersion = 2;
+        private const int SaltId = 10;
+        private const string StoreXml = "<logins><login type=\"SL_COMPANY\"><alias>Firma \u017d</alias></login></logins>";
+
+        private readonly string path = Path.Combine(Path.GetTempPath(), "LoginStoreTests-" + Guid.NewGuid().ToString("N") + ".dat");
+
+        public LoginStoreTests()
+        {
+            Util.Initialize("Tests");
+        }
+
+        public void Dispose()
+        {
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void StoreFileIsWrittenEncryptedAndReadBack()
+        {
+            new EncryptedStringFile(path).EncryptContent(StoreXml, CipherVersion, null, SaltId, null);
+
+            EncryptedStringFile file = new EncryptedStringFile(path);
+            Assert.Equal(StoreXml, file.DecryptContent(true, SaltId, null));
+            Assert.Equal(EncryptedFile<string>.Encryption.AES, file.DetectedEncryption);
+            Assert.Equal(CipherVersion, file.CipherVersion);
+            Assert.DoesNotContain("Firma", File.ReadAllText(path));
+        }
+
+        [Theory]
+        [InlineData(true, SaltId)]
+        [InlineData(false, SaltId + 1)]
+        public void DamagedFileOrWrongSaltDoesNotGiveTheContent(bool damaged, int saltId)
+        {
+            new EncryptedStringFile(path).EncryptContent(StoreXml, CipherVersion, null, SaltId, null);
+            if (damaged)
+            {
+                using (FileStream fs = File.Open(path, FileMode.Open))
+                    fs.SetLength(fs.Length / 2);
+            }
+
+            Assert.NotEqual(StoreXml, new EncryptedStringFile(path).DecryptContent(false, saltId, null));
+        }
+
+        [Fact]
+        public void StoredLoginsXmlGivesEachLoginKindAndSkipsUnknownTypes()
+        {
+            string xml = "<logins encryption-mode=\"1\">"
+                + "<login type=\"SL_602\" id=\"1\"><alias>a602</alias><user>u602</user><pass>p602</pass><ServiceEnvironment>test</ServiceEnvironment></login>"
+                + "<login type=\"sl_company\" id=\"2\"><alias>aCo</alias><user>uCo</user><pass>pCo</pass><url>https://ws.example/a.asmx</url><verifyingEndpoint>SofaLogin</verifyingEndpoint><default /></login>"
+                + "<login type=\"SL_SOFA\" id=\"3\"><alias>aSofa</alias><user>uSofa</user><env>Pre</env></login>"
+                + "<login type=\"SL_OAUTH\" id=\"4\"><alias>aEntra</alias></login>"
+                + "<login type=\"SL_OTHER\" id=\"5\"><alias>skipped</alias></login>"
+                + "</logins>";
+
+            var logins = StoredLoginXmlHelper.ParseStoredLoginsXml(xml, LoginEncryptionMode.Aesl256Q, out bool _);
+
+            Assert.Equal(new[] { typeof(AppLogin602), typeof(AppLoginCompany), typeof(AppLoginSofa), typeof(AppLoginMSEntra) }, logins.Select(l => l.GetType()));
+            var l602 = (AppLogin602)logins[0];
+            Assert.Equal(("1", "a602", "u602", "p602", ServiceEnvironment.Test, false), (l602.ID, l602.Alias, l602.Username, l602.Password, l602.Env, l602.IsDefault));
+            var company = (AppLoginCompany)logins[1];
+            Assert.Equal(("https://ws.example/a.asmx", eVerifyingEndpoint.SofaLogin, true), (company.URL, company.LoginVerifyingEndpoint, company.IsDefault));
+            var sofa = (AppLoginSofa)logins[2];
+            Assert.Equal(("uSofa", "", ServiceEnvironment.Pre), (sofa.Username, sofa.Password, sofa.Env));
+            Assert.Equal(("4", "aEntra"), (logins[3].ID, logins[3].Alias));
+        }
+
+        // StoredLoginManager builds the document with no root name and reads it back by type name.
+        [Fact]
+        public void StoredLoginsXmlBuiltFromLoginsParsesBackToTheSameLogins()
+        {
+            var logins = new System.Collections.Generic.List<AppLogin>
+            {
+                new AppLogin602("a602", "u602", "p602", AppLogin.eOrigin.AddDialog, false, ServiceEnvironment.Dev),
+                new AppLoginCompany("aCo", "uCo", "pCo", "https://ws.example/a.asmx", AppLogin.eOrigin.AddDialog, true),
+                new AppLoginSofa("aSofa", "uSofa", "pSofa", AppLogin.eOrigin.AddDialog, false),
+            };
+            XmlDocument doc = StoredLoginXmlHelper.BuildXmlDocument(logins, null);
+
+            var back = StoredLoginXmlHelper.ParseStoredLoginsXml(doc.OuterXml, LoginEncryptionMode.Aesl256Q, out bool _);
+
+            Assert.Equal(logins.Select(l => (l.GetType(), l.ID, l.Alias, l.Username, l.Password, l.IsDefault)),
+                         back.Select(l => (l.GetType(), l.ID, l.Alias, l.Username, l.Password, l.IsDefault)));
+            Assert.Equal(ServiceEnvironment.Dev, ((AppLogin602)back[0]).Env);
+        }
+    }
+}
