@@ -25,6 +25,7 @@ namespace Tests
 
         public SigningServerFixture()
         {
+            Util.Initialize("Tests");
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;

@@ -331,7 +331,7 @@ namespace QuameLor.Core
 		
 				// The system store is created once and reused for later chain builds.
 				if (c3d283db970751bcedd5f7e5818e9dd9c == null)
-					this.c3d283db970751bcedd5f7e5818e9dd9c = this.CreateWinCertStorage(true, true, true);
+					this.c3d283db970751bcedd5f7e5818e9dd9c = CreateWinCertStorage(true, true, true);
 				TElX509CertificateChain chain = c3d283db970751bcedd5f7e5818e9dd9c.BuildChain(certificate);
 				for (int i = 0; i < chain.Count; i++)
 				{
@@ -376,7 +376,7 @@ namespace QuameLor.Core
 			c25377570f31eb6c9c6c94668bad9da78 = 0;
 			cf836d332c3769b71c5260a0ea56edb8b = 0;
 
-			c3d283db970751bcedd5f7e5818e9dd9c = this.CreateWinCertStorage(true, true, true);
+			c3d283db970751bcedd5f7e5818e9dd9c = CreateWinCertStorage(true, true, true);
 
 			Logger.Log($"backgroundWorker1_DoWork: WinCertStore contains {c3d283db970751bcedd5f7e5818e9dd9c.Count} certificates" + (Options.ShowValidCertificatesOnly ? (", which are enumerated until an unsuitable certificate is discovered.") : ("")), Logger.Verbosity.DEFAULT);
 

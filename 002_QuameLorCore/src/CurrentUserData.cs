@@ -33,7 +33,13 @@ namespace QuameLor.Core
       LoginCompany = 2,
       LoginSofa = 3,
       LoginFree = 4,
-      LoginOAuth = 5
+      LoginOAuth = 5,
+      // The App's names for the same types (an Entra login is an OAuth login).
+      ETLTD = Login602ID,
+      ETCO = LoginCompany,
+      SofaLogin = LoginSofa,
+      OAuth = LoginOAuth,
+      MSEntra = LoginOAuth
     };
     /// <summary>
     /// A fresh instance counts as a 602ID login until a URL or a login object says otherwise.

@@ -16,7 +16,6 @@ using QuameLor.Core.Js;
 
 using System.Security.Cryptography;
 using QuameLor.Core;
-using static QuameLor.Core.LicensedModule;
 
 
 namespace QuameLor.Core

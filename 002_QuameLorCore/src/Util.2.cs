@@ -495,7 +495,7 @@ namespace QuameLor.Core
             catch (Exception exc)
             {
                 if (rethrow) throw;
-                Logger.Log(string.Format("Error setting value '{0}' to key '{1}':\r\n{2}", valueName, key?.Name ?? ErrorMessages.NullValue, exc), Logger.Verbosity.DEFAULT);
+                Logger.Log(string.Format("Error setting value '{0}' to key '{1}':\r\n{2}", valueName, key?.Name ?? NULLSTR, exc), Logger.Verbosity.DEFAULT);
             }
             return false;
         }

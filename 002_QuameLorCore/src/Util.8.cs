@@ -619,7 +619,7 @@ namespace QuameLor.Core
 
         public static void LogCertificateExclusionReason(TElX509Certificate cert, string reason)
         {
-            Logger.Log($"Certificate excluded: CN={cert?.SubjectName?.CommonName}, SN={(cert?.SerialNumber == null ? NULLSTR : BytesToHex(cert.SerialNumber, false))}: {reason}", Logger.Verbosity.DEFAULT);
+            Logger.Log($"Certificate excluded: CN={cert?.SubjectName.CommonName}, SN={(cert?.SerialNumber == null ? NULLSTR : BytesToHex(cert.SerialNumber, false))}: {reason}", Logger.Verbosity.DEFAULT);
         }
 
         #endregion

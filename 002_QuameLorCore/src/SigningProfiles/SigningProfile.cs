@@ -980,7 +980,7 @@ namespace QuameLor.Core.SigningProfiles
 
         public bool SignatureImageFileExists()
         {
-            return Util.FileExistsSafe(ImagePathResolver.ResolveSignatureImagePath(SignatureImageFile));
+            return Util.FileExistsSafe(ImagePathResolver.ResolveSignatureImagePath(SignatureImageFile, false));
         }
 
         /// <summary>
