@@ -1,7 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Xml;
 using QuameLor.Core;
+using QuameLor.Core.Properties;
 using QuameLor.Core.ISDS.AdvancedAuthentication.MEP;
 using QuameLor.Core.SignLog;
 using QuameLor.Core.SigningProfiles;
@@ -182,6 +188,42 @@ namespace Tests
         public void UpdateVersionComparison(string online, string current, Util.CompareVersionsResult expected)
         {
             Assert.Equal(expected, Util.CompareVersions(online, current));
+        }
+
+        // A downloaded installer without a valid signature is not taken silently: the user is warned
+        // that it is not signed before anything else. Runs the download-completed step of the update dialog
+        // in "download only" mode, answering each message box as it comes (Mono's boxes are forms).
+        [Fact]
+        public void UnsignedDownloadedInstallerIsWarnedAbout()
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+                return; // Windows message boxes are native, not in Application.OpenForms.
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, new byte[] { (byte)'M', (byte)'Z', 0x90, 0, 3, 0, 0, 0 });
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            var captions = new List<string>();
+            using (var dlg = new NewVersionDlg(new NewVersionInfo { Version = "99.0" }, false))
+            using (var timer = new Timer { Interval = 50 })
+            {
+                typeof(NewVersionDlg).GetField("m_sTempAppFile", flags).SetValue(dlg, file);
+                typeof(NewVersionDlg).GetField("m_bInstall", flags).SetValue(dlg, false);
+                var answered = new HashSet<Form>();
+                timer.Tick += (s, e) => {
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != dlg && f.Visible && answered.Add(f)).ToList())
+                    {
+                        captions.Add(box.Text);
+                        box.DialogResult = DialogResult.OK;
+                    }
+                };
+                timer.Start();
+
+                typeof(NewVersionDlg).GetMethod("wc_DownloadFileCompleted", flags).Invoke(dlg, new object[] { null, new AsyncCompletedEventArgs(null, false, null) });
+            }
+            File.Delete(file);
+
+            Assert.Equal(2, captions.Count);
+            Assert.EndsWith(Resources.Warning, captions[0]);
+            Assert.EndsWith(Resources.Message, captions[1]);
         }
     }
 }

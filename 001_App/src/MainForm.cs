@@ -324,7 +324,7 @@ namespace App
                     mNotifyIcon.ShowBalloonTip(2000, global::eToken.Properties.Resources.AppName, global::eToken.Properties.Resources.NotifyIconBalloon_Text, ToolTipIcon.Info);
                     if (!balloonSetByMachine)
                     {
-                        Registry.SetValue(Constants.Registry.Keys.User.ETOKEN, StringPool.ReadString(28143), 1);
+                        Util.Registry_SetValue_Safe(Constants.Registry.Keys.User.ETOKEN, StringPool.ReadString(28143), 1, RegistryValueKind.DWord);
                     }
                 }
             }
