@@ -110,14 +110,15 @@ namespace Tests
                 {
                     dlg.Show();
                     ListView list = dlg.Controls.OfType<ListView>().Single();
+                    Func<ListViewItem, bool> listed = item => item.SubItems.Count > 2 && item.SubItems[2].Text == cn;
                     var clock = Stopwatch.StartNew();
-                    while (!list.Enabled && clock.Elapsed < TimeSpan.FromSeconds(60))
+                    while (!list.Items.Cast<ListViewItem>().Any(listed) && clock.Elapsed < TimeSpan.FromSeconds(60))
                     {
                         Application.DoEvents();
                     }
 
+                    Assert.Contains(list.Items.Cast<ListViewItem>(), item => listed(item));
                     Assert.True(list.Enabled);
-                    Assert.Contains(list.Items.Cast<ListViewItem>(), item => item.SubItems[2].Text == cn);
                     dlg.Close();
                 }
             }

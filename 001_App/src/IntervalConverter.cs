@@ -88,9 +88,17 @@ namespace App
       {
         return ALOInterval.OneHour;
       }
+      else if (str.EqualsIgnoreCase(Const_ALOInterval_EightHours))
+      {
+        return ALOInterval.EightHours;
+      }
       else if (str.EqualsIgnoreCase(Const_ALOInterval_OneDay))
       {
         return ALOInterval.OneDay;
+      }
+      else if (str.EqualsIgnoreCase(Const_ALOInterval_OneWeek))
+      {
+        return ALOInterval.OneWeek;
       }
       throw new System.NotSupportedException();
     }

@@ -735,7 +735,7 @@ namespace App
             {
                 Registry.SetValue(
                     Core.Constants.Registry.Keys.User.ETOKEN,
-                    "LOGOUT_INTERVAL",
+                    "LogOutInterval",
                     IntervalConverter.FormatInterval(interval));
             }
             catch (Exception ex)
@@ -817,7 +817,7 @@ namespace App
                 {
                     Registry.SetValue(
                         Core.Constants.Registry.Keys.User.ETOKEN,
-                        Core.Constants.Registry.Settings.PIN_CACHE_AUTO_FOCUS,
+                        StringPool.ReadString(8977),
                         chkAutoFocusPrompt.Checked ? 1 : 0
                         , RegistryValueKind.DWord
                         );
@@ -827,7 +827,7 @@ namespace App
                     {
                         Registry.SetValue(
                               Core.Constants.Registry.Keys.User.ETOKEN,
-                              Core.Constants.Registry.Settings.PIN_CACHE_TIMEOUT_MINUTES,
+                              StringPool.ReadString(9006),
                               nudPinCacheLifetime.Value
                               , RegistryValueKind.DWord
                               );
@@ -997,7 +997,7 @@ namespace App
                     {
                         try
                         {
-                            rKeyE.SetValue("IMPORT_RULE", (int)selExpImpRule, Microsoft.Win32.RegistryValueKind.DWord);
+                            rKeyE.SetValue("DefaultImportFolder", (int)selExpImpRule, Microsoft.Win32.RegistryValueKind.DWord);
                             ClientState.ExpImportRule = selExpImpRule;
                         }
                         catch (Exception exin)
@@ -1009,7 +1009,7 @@ namespace App
                     {
                         try
                         {
-                            rKeyE.SetValue("REMOVAL_RULE", (int)selExpRemRule, Microsoft.Win32.RegistryValueKind.DWord);
+                            rKeyE.SetValue("AutoDeleteExpiredCert", (int)selExpRemRule, Microsoft.Win32.RegistryValueKind.DWord);
                             ClientState.ExpRemovalRule = selExpRemRule;
                         }
                         catch (Exception exrem)

@@ -276,7 +276,7 @@ namespace QuameLor.Core.Pipes
                 if (!mDispAfterResp)
                 {
                     Logger.Log($"{GetType().Name}[{GetTypeStr()}] got exception {ex}", Logger.Verbosity.DEFAULT);
-                    if (mQuietOnError)
+                    if (mQuietOnError && !(ex is PlatformNotSupportedException))
                     {
                         var messageBroker = new DetailedMessageDlg(Properties.Resources.Error_Quadavik_Start,
                             Properties.Resources.Error, ex.ToString(), DetailedMessageDlg.DMButtons.OK, MessageBoxIcon.Error);
