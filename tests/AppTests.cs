@@ -14,7 +14,7 @@ namespace Tests
     /// </summary>
     public class AppTests
     {
-        /// <summary>Every interval the settings dialog offers reads back as itself.</summary>
+        /// <summary>Every interval the settings dialog offers, and every other code FormatInterval writes, reads back as itself.</summary>
         [Theory]
         [InlineData(IntervalConverter.ALOInterval.SessionLock)]
         [InlineData(IntervalConverter.ALOInterval.PowerSuspended)]
@@ -23,6 +23,8 @@ namespace Tests
         [InlineData(IntervalConverter.ALOInterval.OneHour)]
         [InlineData(IntervalConverter.ALOInterval.OneDay)]
         [InlineData(IntervalConverter.ALOInterval.Never)]
+        [InlineData(IntervalConverter.ALOInterval.EightHours)]
+        [InlineData(IntervalConverter.ALOInterval.OneWeek)]
         public void IntervalConverter_RoundTripsEveryOfferedInterval(IntervalConverter.ALOInterval interval)
         {
             Assert.Equal(interval, IntervalConverter.GetInterval(IntervalConverter.FormatInterval(interval)));

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
+using App;
 using QuameLor.Core;
 using QuameLor.Core.EncryptedFiles;
 using QuameLor.Core.Login;
@@ -99,6 +101,110 @@ namespace Tests
             Assert.Equal(logins.Select(l => (l.GetType(), l.ID, l.Alias, l.Username, l.Password, l.IsDefault)),
                          back.Select(l => (l.GetType(), l.ID, l.Alias, l.Username, l.Password, l.IsDefault)));
             Assert.Equal(ServiceEnvironment.Dev, ((AppLogin602)back[0]).Env);
+        }
+    }
+
+    /// <summary>
+    /// The program's login store file as LoginVault keeps it. Its file name is a hidden string (empty
+    /// here), so the path LoginVault builds is the home folder itself and no file can be written there;
+    /// a test points LoginVault's kept path at a file of its own (kept while the file exists).
+    /// </summary>
+    internal sealed class TestVault : IDisposable
+    {
+        public readonly string FilePath = Path.Combine(Path.GetTempPath(), "TestVault-" + Guid.NewGuid().ToString("N") + ".dat");
+
+        public TestVault()
+        {
+            Util.Initialize("Tests");
+            File.WriteAllText(FilePath, string.Empty);
+            Set("localStoreFilePath", FilePath);
+            Forget();
+        }
+
+        private static void Set(string field, object value)
+        {
+            typeof(LoginVault).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
+        }
+
+        /// <summary>Drops the logins held in memory, so the next call reads the file again.</summary>
+        public void Forget()
+        {
+            Set("storedLogins", null);
+        }
+
+        public System.Collections.Generic.List<AppLogin> Reload()
+        {
+            Forget();
+            return LoginVault.GetLogins(StoredLoginManager.StoredLoginType.All, false, true);
+        }
+
+        public void Dispose()
+        {
+            Forget();
+            Set("localStoreFilePath", null);
+            File.Delete(FilePath);
+        }
+    }
+
+    [Collection("LoginVault")]
+    public class LoginVaultTests : IDisposable
+    {
+        private readonly TestVault vault = new TestVault();
+
+        public void Dispose()
+        {
+            vault.Dispose();
+        }
+
+        private static AppLoginCompany Company(string alias, string id = null)
+        {
+            return new AppLoginCompany(id, alias, "jan", "secret", "https://ws.example/a.asmx", AppLogin.eOrigin.AddDialog, false);
+        }
+
+        [Fact]
+        public void AddedLoginsAreFoundByAliasAndIdAfterTheFileIsReadAgain()
+        {
+            AppLoginCompany work = Company("Work");
+            Assert.True(LoginVault.AddLogin(work));
+            Assert.True(LoginVault.AddLogin(new AppLogin602("Home", "jan602", "pw", AppLogin.eOrigin.AddDialog, false)));
+            Assert.DoesNotContain("secret", File.ReadAllText(vault.FilePath));
+
+            Assert.Equal(new[] { ("Home", false), ("Work", true) }, vault.Reload().Select(l => (l.Alias, l.IsDefault)));
+            Assert.True(LoginVault.HasAlias("WORK"));
+            Assert.False(LoginVault.HasAlias("Office"));
+            Assert.Equal("Work", LoginVault.FindExistingLogin(Company("other", work.ID.ToUpperInvariant())).Alias);
+            Assert.True(LoginVault.TryFindMatchingLogin(Company("other", work.ID), out AppLogin found));
+            Assert.Equal("Work", found.Alias);
+        }
+
+        [Fact]
+        public void UpdateChangesTheStoredCredentialsAndKeepsTheAlias()
+        {
+            AppLoginCompany work = Company("Work");
+            LoginVault.AddLogin(work);
+            var changed = new AppLoginCompany(work.ID, "Renamed", "eva", "changed", "https://ws.example/b.asmx", AppLogin.eOrigin.AddDialog, false);
+
+            Assert.True(LoginVault.UpdateLogin(changed, out string oldAlias));
+
+            Assert.Equal("Work", oldAlias);
+            var stored = (AppLoginCompany)vault.Reload().Single();
+            Assert.Equal(("Work", "eva", "changed", "https://ws.example/b.asmx"), (stored.Alias, stored.Username, stored.Password, stored.URL));
+        }
+
+        /// <summary>RemoveLoginByAlias takes the login's ID (the pipe command passes it).</summary>
+        [Fact]
+        public void RemovedLoginsLeaveTheStoreFile()
+        {
+            AppLoginCompany work = Company("Work"), office = Company("Office");
+            LoginVault.AddLogin(work);
+            LoginVault.AddLogin(office);
+            LoginVault.AddLogin(Company("Home"));
+
+            Assert.True(LoginVault.RemoveLogin(office));
+            Assert.True(LoginVault.RemoveLoginByAlias(work.ID, out string removed));
+
+            Assert.Equal("Work", removed);
+            Assert.Equal(new[] { "Home" }, vault.Reload().Select(l => l.Alias));
         }
     }
 }

@@ -43,6 +43,7 @@ namespace Tests
         public void Dispose()
         {
             mForm.Dispose();
+            ClientState.Dialogs.mStartDlg = null;
             SetLoginStore(null);
             ClientState.Session = null;
         }

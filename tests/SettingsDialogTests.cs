@@ -1,34 +1,378 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using App;
+using Microsoft.Win32;
 using QuameLor.Core;
+using QuameLor.Core.EncryptedFiles;
+using QuameLor.Core.HSM;
+using QuameLor.Core.Login;
 using Xunit;
-using Xunit.Abstractions;
+using CoreResources = QuameLor.Core.Properties.Resources;
+using AppResources = eToken.Properties.Resources;
 
 namespace Tests
 {
-    [Collection("registry")]
-    public class SettingsDialogTests
+    /// <summary>Test access to the forms' designer fields, and answers to the message boxes they ask.</summary>
+    internal static class FormAccess
     {
-        private readonly ITestOutputHelper output;
-        public SettingsDialogTests(ITestOutputHelper output) { this.output = output; Util.Initialize("Tests"); Util.SetCallingApp(eCallingApp.eToken); }
+        public static T Get<T>(object form, string field)
+        {
+            return (T)form.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
 
-        private static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+        public static void Select(SettingsDialog dlg, string tabPage)
+        {
+            Get<TabControl>(dlg, "MyTabControl1").SelectedTab = Get<TabPage>(dlg, tabPage);
+        }
 
-        [Fact]
-        public void Explore()
+        /// <summary>
+        /// Hands the next form that <paramref name="match"/> picks, once shown (modally, while
+        /// <paramref name="act"/> runs), to <paramref name="respond"/>.
+        /// </summary>
+        public static void WhenShown(Func<Form, bool> match, Action<Form> respond, Action act)
+        {
+            using (var timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    Form shown = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f));
+                    if (shown == null)
+                        return;
+                    timer.Stop();
+                    respond(shown);
+                };
+                timer.Start();
+                act();
+            }
+        }
+
+        /// <summary>
+        /// Answers the next message box (Mono's MessageBoxForm, shown modally by MessageBox.Show)
+        /// and gives its text; null when none was shown while <paramref name="act"/> ran.
+        /// </summary>
+        public static string Answer(DialogResult answer, Action act)
+        {
+            string text = null;
+            WhenShown(f => f.GetType().Name == "MessageBoxForm", box =>
+            {
+                text = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+                box.DialogResult = answer;
+            }, act);
+            return text;
+        }
+
+        /// <summary>Runs the form's message loop until <paramref name="done"/> holds (at most 20 s).</summary>
+        public static void PumpUntil(Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (!done() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The settings dialog opened as ShowSetupDialog opens it: the tabs the user shows are saved on OK,
+    /// where the program's next start reads them.
+    /// </summary>
+    [Collection("registry")]
+    public class SettingsDialogTests : IDisposable
+    {
+        // The key the rules tab writes (HKCU, relative) and the value names MainForm's start-up reads
+        // from the eToken key (whose full name is a hidden string here).
+        private const string RulesKey = Constants.REG_KEY_SETTINGS + "ETOKEN";
+        private const string ImportRuleValue = "DefaultImportFolder";
+        private const string RemovalRuleValue = "AutoDeleteExpiredCert";
+
+        static SettingsDialogTests()
+        {
+            Util.Initialize("Tests");
+            Util.SetCallingApp(eCallingApp.eToken);
+        }
+
+        public SettingsDialogTests()
         {
             Common.ProxySettings = Util.LoadProxySettings(eCallingApp.Signer);
-            using (var dlg = new SettingsDialog())
+            ClientState.ExpImportRule = ExpiredImportRule.AbortTokenInitialization;
+            ClientState.ExpRemovalRule = ExpiredRemovalRule.OnlyIfTheExpiredCertificatesWithTheSameKey;
+            ClientState.IsSessionActive = false;
+        }
+
+        public void Dispose()
+        {
+            using (RegistryKey k = Registry.CurrentUser.OpenSubKey(RulesKey, true))
             {
-                dlg.Show();
-                var tabs = Field<TabControl>(dlg, "MyTabControl1");
-                foreach (TabPage p in tabs.TabPages) { output.WriteLine(p.Name + " " + p.Text); tabs.SelectedTab = p; }
-                Field<RadioButton>(dlg, "rbLogoutNever").Checked = true;
-                Field<Button>(dlg, "btnOK").PerformClick();
-                output.WriteLine("result " + dlg.DialogResult + " " + ClientState.LogOutInterval);
+                k?.DeleteValue(ImportRuleValue, false);
+                k?.DeleteValue(RemovalRuleValue, false);
             }
+        }
+
+        private static object RuleValue(string name)
+        {
+            using (RegistryKey k = Registry.CurrentUser.OpenSubKey(RulesKey))
+                return k?.GetValue(name);
+        }
+
+        private static SettingsDialog Open(SettingsDialog.eRequestedPage page, string tab)
+        {
+            var dlg = new SettingsDialog(page);
+            dlg.Show();
+            FormAccess.Select(dlg, tab);
+            return dlg;
+        }
+
+        [Fact]
+        public void OkSavesTheExpiredRulesUnderTheNamesStartUpReads()
+        {
+            using (SettingsDialog dlg = Open(SettingsDialog.eRequestedPage.All, "tp_ExpiredRuleSettings"))
+            {
+                FormAccess.Get<RadioButton>(dlg, "rbExpImpDoNotTryAgain").Checked = true;
+                FormAccess.Get<RadioButton>(dlg, "rbExpRemIfAndOnlyIfCertificatesWithSameId").Checked = true;
+
+                FormAccess.Get<Button>(dlg, "btnOK").PerformClick();
+
+                Assert.Equal(DialogResult.OK, dlg.DialogResult);
+            }
+
+            Assert.Equal((int)ExpiredImportRule.DoNotTryAgain, RuleValue(ImportRuleValue));
+            Assert.Equal((int)ExpiredRemovalRule.IfAndOnlyIfCertificatesWithSameId, RuleValue(RemovalRuleValue));
+            Assert.Equal(ExpiredRemovalRule.IfAndOnlyIfCertificatesWithSameId, ClientState.ExpRemovalRule);
+        }
+
+        /// <summary>The most permissive import rule is confirmed first; "No" stores nothing and keeps the dialog open.</summary>
+        [Theory]
+        [InlineData(DialogResult.Yes, (int)ExpiredImportRule.MayTokenInitPublicKeyCrypto)]
+        [InlineData(DialogResult.No, null)]
+        public void ThePermissiveImportRuleIsSavedOnlyWhenConfirmed(DialogResult answer, object stored)
+        {
+            using (SettingsDialog dlg = Open(SettingsDialog.eRequestedPage.Rules, "tp_ExpiredRuleSettings"))
+            {
+                RadioButton rule = FormAccess.Get<RadioButton>(dlg, "rbExpImpMayTokenInitPublicKeyCrypto");
+                rule.Checked = true;
+
+                string asked = FormAccess.Answer(answer, () => FormAccess.Get<Button>(dlg, "btnOK").PerformClick());
+
+                Assert.Equal(string.Format(AppResources.Prompt_Settings_Rule_Confirmation, rule.Text), asked);
+                Assert.Equal(answer == DialogResult.Yes, dlg.DialogResult == DialogResult.OK);
+            }
+            Assert.Equal(stored, RuleValue(ImportRuleValue));
+        }
+
+        /// <summary>
+        /// The running session takes the chosen interval; the registry value that keeps it for the
+        /// next start sits under the eToken key, a hidden string here, so its write fails and is logged.
+        /// </summary>
+        [Theory]
+        [InlineData("rbLogOutOnClose", IntervalConverter.ALOInterval.SignerClosed)]
+        [InlineData("rb1Day", IntervalConverter.ALOInterval.OneDay)]
+        [InlineData("rbLogoutNever", IntervalConverter.ALOInterval.Never)]
+        public void OkGivesTheChosenLogoutIntervalToTheSession(string radio, IntervalConverter.ALOInterval expected)
+        {
+            ClientState.LogOutInterval = IntervalConverter.ALOInterval.SessionLock;
+            using (SettingsDialog dlg = Open(SettingsDialog.eRequestedPage.Logout, "tpLogout"))
+            {
+                if (radio.StartsWith("rb1"))
+                    FormAccess.Get<RadioButton>(dlg, "rbLogOutOnInterval").Checked = true;
+                FormAccess.Get<RadioButton>(dlg, radio).Checked = true;
+
+                FormAccess.Get<Button>(dlg, "btnOK").PerformClick();
+            }
+
+            Assert.Equal(expected, ClientState.LogOutInterval);
+        }
+
+        /// <summary>The chosen language goes to the user settings file the start reads, and the dialog reports the change.</summary>
+        [Fact]
+        public void OkSavesTheChosenLanguageAndReportsTheCultureChange()
+        {
+            ClientState.FormatCulture = ClientState.UiCulture = new CultureInfo("en");
+            try
+            {
+                using (SettingsDialog dlg = Open(SettingsDialog.eRequestedPage.Language, "tp_MiscSettings"))
+                {
+                    FormAccess.Get<RadioButton>(dlg, "rbLanguageSpecific").Checked = true;
+                    ComboBox languages = FormAccess.Get<ComboBox>(dlg, "comboBoxLanguageSelection");
+                    languages.SelectedItem = languages.Items.Cast<LanguageOption>().Single(l => l.TwoLetterCode == "de");
+
+                    FormAccess.Get<Button>(dlg, "btnOK").PerformClick();
+
+                    Assert.True(dlg.CultureChanged);
+                    Assert.Equal("de", dlg.currentCulture.TwoLetterISOLanguageName);
+                }
+                eToken.Properties.Settings.Default.Reload();
+                Assert.Equal("de", eToken.Properties.Settings.Default.Language);
+            }
+            finally
+            {
+                eToken.Properties.Settings.Default.Language = string.Empty;
+                eToken.Properties.Settings.Default.Save();
+            }
+        }
+
+        [Fact]
+        public void ChangeLanguageReappliesTheFormsResources()
+        {
+            using (var dlg = new SettingsDialog(SettingsDialog.eRequestedPage.Logout))
+            {
+                Button ok = FormAccess.Get<Button>(dlg, "btnOK");
+                TabPage logout = FormAccess.Get<TabPage>(dlg, "tpLogout");
+                dlg.Text = ok.Text = logout.Text = "changed";
+
+                dlg.ChangeLanguage(CultureInfo.InvariantCulture, false);
+
+                Assert.Equal(("Settings", "OK", "Log out"), (dlg.Text, ok.Text, logout.Text));
+            }
+        }
+    }
+
+    /// <summary>
+    /// The login editor, the alias prompt and the import from the signer's store, as the settings'
+    /// Logins tab and the login dialog open them, on the program's login store.
+    /// </summary>
+    [Collection("LoginVault")]
+    public class StoredLoginDialogsTests : IClassFixture<SigningServerFixture>, IDisposable
+    {
+        private readonly SigningServerFixture server;
+        private readonly TestVault vault = new TestVault();
+
+        public StoredLoginDialogsTests(SigningServerFixture server)
+        {
+            this.server = server;
+            Util.SetCallingApp(eCallingApp.eToken);
+        }
+
+        public void Dispose()
+        {
+            vault.Dispose();
+        }
+
+        /// <summary>A new login's editor with a company login typed in (the type combo's second entry).</summary>
+        private static EditLoginForm CompanyLoginEditor(string alias, string url, string password = "secret")
+        {
+            var form = new EditLoginForm(null);
+            form.Show();
+            FormAccess.Get<ComboBox>(form, "mLogin").SelectedIndex = 1;
+            FormAccess.Get<TextBox>(form, "mUsername").Text = SigningServerFixture.User;
+            FormAccess.Get<TextBox>(form, "mPassword").Text = password;
+            FormAccess.Get<TextBox>(form, "mAlias").Text = alias;
+            FormAccess.Get<TextBox>(form, "mURL").Text = url;
+            return form;
+        }
+
+        [Fact]
+        public void TheEditorAddsTheLoginToTheStore()
+        {
+            using (EditLoginForm form = CompanyLoginEditor("Work", "ws.example/a.asmx"))
+            {
+                FormAccess.Get<Button>(form, "mOK").PerformClick();
+
+                Assert.Equal(DialogResult.OK, form.DialogResult);
+            }
+
+            var stored = (AppLoginCompany)vault.Reload().Single();
+            Assert.Equal(("Work", SigningServerFixture.User, "https://ws.example/a.asmx", AppLogin.eOrigin.AddDialog), (stored.Alias, stored.Username, stored.URL, stored.Origin));
+        }
+
+        [Fact]
+        public void TheEditorAndTheAliasPromptRefuseATakenAlias()
+        {
+            LoginVault.AddLogin(new AppLoginCompany("Work", "jan", "pw", "https://ws.example/a.asmx", AppLogin.eOrigin.AddDialog, false));
+            string refused = string.Format(CoreResources.Warning_StoredLogin_AliasExists, "WORK");
+
+            using (EditLoginForm form = CompanyLoginEditor("WORK", "https://ws.example/b.asmx"))
+            {
+                Assert.Equal(refused, FormAccess.Answer(DialogResult.OK, () => FormAccess.Get<Button>(form, "mOK").PerformClick()));
+                Assert.Equal(DialogResult.None, form.DialogResult);
+            }
+            using (var prompt = new AliasEntryDialog("WORK"))
+            {
+                prompt.Show();
+                Assert.Equal(refused, FormAccess.Answer(DialogResult.OK, () => FormAccess.Get<Button>(prompt, "btnOk").PerformClick()));
+                Assert.Equal((DialogResult.None, (string)null), (prompt.DialogResult, prompt.Alias));
+            }
+            Assert.Single(vault.Reload());
+        }
+
+        /// <summary>"Detect" asks the signing service at the typed address for its version.</summary>
+        [Theory]
+        [InlineData(SigningServerFixture.Password, true)]
+        [InlineData("wrong", false)]
+        public void DetectAsksTheSigningServiceForItsVersion(string password, bool known)
+        {
+            using (EditLoginForm form = CompanyLoginEditor("Work", server.Url, password))
+            {
+                string shown = null;
+                FormAccess.WhenShown(f => f.GetType().Name == "MessageBoxForm", box =>
+                {
+                    shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+                    box.DialogResult = DialogResult.OK;
+                }, () =>
+                {
+                    FormAccess.Get<Button>(form, "mDetect").PerformClick();
+                    FormAccess.PumpUntil(() => shown != null);
+                });
+
+                Assert.Equal(known ? string.Format(CoreResources.Settings_Login_WSCheck_200_Name, "SigningServer (stand-in)") : CoreResources.Settings_Login_WSCheck_401, shown);
+            }
+        }
+
+        /// <summary>
+        /// The signer's own logins (its store file, written here as the signer writes it) are copied
+        /// into the program's store; a taken alias is asked for again.
+        /// </summary>
+        [Fact]
+        public void ImportCopiesTheSignersLoginsIntoTheProgramsStore()
+        {
+            LoginVault.AddLogin(new AppLoginCompany("Shared", "jan", "pw", "https://ws.example/a.asmx", AppLogin.eOrigin.AddDialog, false));
+            var signerLogins = new List<AppLogin>
+            {
+                new AppLogin602("Shared", "jan602", "pw602", AppLogin.eOrigin.AddDialog, false),
+                new AppLoginCompany("Other", "eva", "pwCo", "https://ws.example/b.asmx", AppLogin.eOrigin.AddDialog, true),
+            };
+            Util.SetCallingApp(eCallingApp.Signer);
+            string signerStore = Path.Combine(Util.GetHomeFolder(), "applogins.dat");
+            Util.SetCallingApp(eCallingApp.eToken);
+            string xml = StoredLoginXmlHelper.BuildXmlDocument(signerLogins, null).OuterXml;
+            new EncryptedStringFile(signerStore).EncryptContent(xml, 2, () => Util.Protect(xml, Constants.REG_ENT_APPLOGINS, System.Security.Cryptography.DataProtectionScope.CurrentUser));
+            typeof(StoredLoginManager).GetField("_AppLogins", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            try
+            {
+                using (var dlg = new LoginImportDialog())
+                {
+                    dlg.Show();
+                    ListView mine = FormAccess.Get<ListView>(dlg, "LstMine");
+                    Assert.Equal(2, mine.Items.Count);
+                    foreach (ListViewItem item in mine.Items)
+                        item.Selected = true;
+
+                    FormAccess.WhenShown(f => f is AliasEntryDialog, prompt =>
+                    {
+                        FormAccess.Get<TextBox>(prompt, "txtName").Text = "Shared 2";
+                        FormAccess.Get<Button>(prompt, "btnOk").PerformClick();
+                    }, () => FormAccess.Get<Button>(dlg, "btnImportAdd").PerformClick());
+                    FormAccess.Get<Button>(dlg, "ImportButton").PerformClick();
+
+                    Assert.Equal(2, dlg.TotalAdded);
+                }
+            }
+            finally
+            {
+                File.SetAttributes(signerStore, FileAttributes.Normal);
+                File.Delete(signerStore);
+                typeof(StoredLoginManager).GetField("_AppLogins", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            }
+
+            var stored = vault.Reload();
+            Assert.Equal(new[] { "Other", "Shared", "Shared 2" }, stored.Select(l => l.Alias));
+            var copy = (AppLogin602)stored.Single(l => l.Alias == "Shared 2");
+            Assert.Equal((signerLogins[0].ID, "jan602", "pw602", AppLogin.eOrigin.STICKY), (copy.ID, copy.Username, copy.Password, copy.Origin));
         }
     }
 }

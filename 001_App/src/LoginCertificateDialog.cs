@@ -1420,7 +1420,7 @@ namespace App
             }
             else if (mLoginToUse is AppLoginCompany alc)
             {
-                // Company URLs that are not FormFlow must end with /WS/asmx, or the login does not
+                // Company URLs that are not FormFlow must end with .asmx, or the login does not
                 // start. The https prefix added inside the validation does not reach the caller.
                 if (!btnLogInValidate(alc.URL, sender, e))
                     return;
@@ -1446,7 +1446,7 @@ namespace App
             }
             else
             {
-                if (!URL.EndsWith(@"/WS/asmx", StringComparison.OrdinalIgnoreCase))
+                if (!URL.EndsWith(@".asmx", StringComparison.OrdinalIgnoreCase))
                 {
                     QuameLor.Core.Logging.Logger.Log(StringPool.ReadString(18998) + Util.StringValueOrNullStr(URL) + StringPool.ReadString(19013), Logger.Verbosity.Debug);
 

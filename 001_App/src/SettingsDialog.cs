@@ -450,7 +450,7 @@ namespace App
                 this.lblProxySystemBypass.Visible = this.tbxProxySystemBypass.Visible = false;
 
                 Uri systemProxy = QuameLor.Core.Util.GetSystemProxyUri(
-                    "://www.prirero.at");
+                    "http://www.prirero.at");
                 if (systemProxy != null)
                     this.lblProxyDetected.Text = systemProxy.AbsoluteUri;
 

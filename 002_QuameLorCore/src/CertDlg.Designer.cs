@@ -117,7 +117,7 @@ namespace QuameLor.Core
             toolButtonsFlowLayoutPanel = new FlowLayoutPanel { Location = new Point(416, 250), Size = new Size(196, 30), FlowDirection = FlowDirection.RightToLeft };
             toolButtonsFlowLayoutPanel.Controls.AddRange(new Control[] { importButton, refreshButton });
 
-            statusLabel = new Label { Dock = DockStyle.Fill, Visible = false };
+            statusLabel = new Label { Dock = DockStyle.Fill };
             statusPanel = new Panel { Size = new Size(595, 18) };
             statusPanel.Controls.Add(statusLabel);
             infoLabel = new Label { Location = new Point(20, 0), AutoSize = true };

@@ -181,7 +181,7 @@ namespace QuameLor.Core
       /// </summary>
       public static void SaveLogEnabled()
       {
-         Registry.SetValue(mBaseKeyHKCU, Constants.Registry.Values.VERBOSE_LOGFILE, LogEnabled ? 1 : 0);
+         Util.Registry_SetValue_Safe(mBaseKeyHKCU, Constants.Registry.Values.VERBOSE_LOGFILE, LogEnabled ? 1 : 0, RegistryValueKind.DWord);
       }
 
       /// <summary>

@@ -1,0 +1,148 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using App;
+using Xunit;
+using Timer = System.Windows.Forms.Timer;
+
+namespace Tests
+{
+    /// <summary>
+    /// The program's start as Program.Main runs it: who started it and the flags from the command line,
+    /// the single-copy count, then MainForm with its tray icon and menu, each menu item opening its window.
+    /// </summary>
+    [Collection("registry")]
+    public class StartTests
+    {
+        private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+        /// <summary>
+        /// Runs Program.Main on its own STA thread, as the program starts. Once MainForm is loaded, the
+        /// check runs on the form, then the tray menu's Exit item ends the program. Any other window
+        /// showing by then (an error dialog) is closed and fails the test.
+        /// </summary>
+        private static void RunProgram(string[] args, Action<MainForm, NotifyIcon> check)
+        {
+            ClientState.StartedBy = ClientState.StartingAssembly.None;
+            ClientState.IsLoggedIn = false;
+            Exception failure = null;
+            bool loaded = false;
+            var thread = new Thread(() =>
+            {
+                var timer = new Timer { Interval = 200 };
+                timer.Tick += (s, e) =>
+                {
+                    timer.Stop();
+                    Form other = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && !(f is MainForm));
+                    MainForm form = Application.OpenForms.OfType<MainForm>().FirstOrDefault();
+                    try
+                    {
+                        Assert.True(other == null, "a window showed at start: " + other?.Text + " " + string.Join(" ", other?.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Select(c => c.Text) ?? new string[0]));
+                        Assert.NotNull(form);
+                        var icon = (NotifyIcon)typeof(MainForm).GetField("mNotifyIcon", Private).GetValue(form);
+                        check(form, icon);
+                        loaded = true;
+                        icon.ContextMenuStrip.Items[icon.ContextMenuStrip.Items.Count - 1].PerformClick();
+                    }
+                    catch (Exception ex)
+                    {
+                        failure = ex;
+                        other?.Close();
+                        form?.Close();
+                    }
+                };
+                timer.Start();
+                typeof(MainForm).Assembly.GetType("App.Program").GetMethod("Main", Private).Invoke(null, new object[] { args });
+                timer.Dispose();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "the program did not end");
+            if (failure != null)
+            {
+                throw new Exception("check failed", failure);
+            }
+            Assert.True(loaded, "MainForm was not loaded");
+        }
+
+        /// <summary>
+        /// Clicks a tray menu item and returns the window it opens, closing it again (a modal one from
+        /// within its own message loop).
+        /// </summary>
+        private static Form OpenFromMenu(ToolStripItem item)
+        {
+            Form opened = null;
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    opened = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && !(f is MainForm));
+                    if (opened != null)
+                    {
+                        timer.Stop();
+                        opened.Close();
+                    }
+                };
+                timer.Start();
+                item.PerformClick();
+                var clock = Stopwatch.StartNew();
+                while (opened == null && clock.Elapsed < TimeSpan.FromSeconds(30))
+                {
+                    Application.DoEvents();
+                }
+            }
+            return opened;
+        }
+
+        /// <summary>
+        /// The first argument names who started the program and the flags are read after it; an
+        /// unknown first argument is read as a flag too. The arguments are taken from the program's
+        /// own string pool (start source: Signer; flag: logged in).
+        /// </summary>
+        [Theory]
+        [InlineData(true, "Signer")]
+        [InlineData(false, "Unknown")]
+        public void StartArguments_SetWhoStartedItAndTheFlags(bool knownSource, string startedBy)
+        {
+            string source = knownSource ? StringPool.ReadString(20195) : StringPool.ReadString(7303) + "?";
+            ClientState.StartingAssembly seen = ClientState.StartingAssembly.None;
+            bool loggedIn = false;
+            RunProgram(new[] { source, StringPool.ReadString(20270) }, (form, icon) =>
+            {
+                seen = ClientState.StartedBy;
+                loggedIn = ClientState.IsLoggedIn;
+            });
+
+            Assert.Equal(startedBy, seen.ToString());
+            Assert.True(loggedIn);
+        }
+
+        /// <summary>
+        /// A lone copy (the single-copy count finds only itself) loads MainForm: the tray icon is set and
+        /// visible, the session notification is registered, and the menu holds its seven items with
+        /// log out disabled until a login. Certificates, settings and about each open their window.
+        /// </summary>
+        [Fact]
+        public void MainFormLoads_WithTrayIconAndMenu_AndEachItemOpensItsWindow()
+        {
+            RunProgram(new[] { StringPool.ReadString(20195) }, (form, icon) =>
+            {
+                Assert.NotNull(icon.Icon);
+                Assert.True(icon.Visible);
+                Assert.True((bool)typeof(MainForm).GetField("sessionAPIInited", Private).GetValue(form));
+                ToolStripItem[] items = icon.ContextMenuStrip.Items.OfType<ToolStripMenuItem>().ToArray();
+                Assert.Equal(7, items.Length);
+                Assert.Equal(4, icon.ContextMenuStrip.Items.OfType<ToolStripSeparator>().Count());
+                Assert.False(items[4].Enabled);
+
+                Assert.IsType<LoginCertificateDialog>(OpenFromMenu(items[0]));
+                Assert.IsType<LoginCertificateDialog>(OpenFromMenu(items[1]));
+                Assert.IsType<SettingsDialog>(OpenFromMenu(items[2]));
+                Assert.IsType<AboutForm>(OpenFromMenu(items[5]));
+            });
+        }
+    }
+}
