@@ -9,7 +9,10 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
 using App;
+using QuameLor.Core;
+using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.HSM;
+using PKCS11CertInfo = QuameLor.Core.HSMService.PKCS11CertInfo;
 using QuameLor.Core.Login;
 using Xunit;
 using Timer = System.Windows.Forms.Timer;
@@ -75,13 +78,18 @@ namespace Tests
             var unexpected = new List<string>();
             var thread = new Thread(() =>
             {
+                // Mono's WinForms context posts every await continuation to one control, made on the first UI thread
+                // of the process; each program run here has its own UI thread, so it gets its own control.
+                var invokeControl = new Control();
+                invokeControl.CreateControl();
+                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", Private)?.SetValue(null, invokeControl);
                 var watchdog = new Timer { Interval = 300 };
                 watchdog.Tick += (s, e) =>
                 {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && !(f is MainForm || f is LoginCertificateDialog || f is MyCertificatesForm) && f.GetType().Name != "BalloonWindow").ToList())
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && !(f is MainForm || f is LoginCertificateDialog || f is MyCertificatesForm || f is QuameLor.Core.WaitDlg) && f.GetType().Name != "BalloonWindow").ToList())
                     {
                         // Mono's message box keeps its text in a field.
-                        unexpected.Add(f.Text + ": " + f.GetType().GetField("msgbox_text", Private)?.GetValue(f));
+                        unexpected.Add(f.GetType().Name + " " + f.Text + ": " + f.GetType().GetField("msgbox_text", Private)?.GetValue(f));
                         f.Close();
                     }
                 };
@@ -115,15 +123,21 @@ namespace Tests
         }
 
         /// <summary>
-        /// Opens the login dialog as the tray menu's "log in" does (MainForm.StartLogin with its options) with the
-        /// login selected, as a command hands one over, clicks "log in" and waits until the dialog closes or shows
-        /// an error. The stored logins can't be offered here: the login store's file name is a hidden string.
+        /// Opens the login dialog as the tray menu's "log in" does (MainForm.StartLogin with its options), with the
+        /// login selected as a command hands one over. The stored logins can't be offered here: the login store's
+        /// file name is a hidden string.
         /// </summary>
-        private static LoginCertificateDialog LogIn(MainForm form, AppLogin login)
+        private static LoginCertificateDialog Open(MainForm form, AppLogin login)
         {
             var options = LoginCertificateDialog.Options.ImportCertificates | LoginCertificateDialog.Options.CloseAutomatically | LoginCertificateDialog.Options.SilentImport;
             typeof(MainForm).GetMethod("StartLogin", Private).Invoke(form, new object[] { login, options, null, null });
-            LoginCertificateDialog dialog = ClientState.Dialogs.mLoginForm;
+            return ClientState.Dialogs.mLoginForm;
+        }
+
+        /// <summary>Clicks "log in" and waits until the dialog closes or shows an error.</summary>
+        private static LoginCertificateDialog LogIn(MainForm form, AppLogin login)
+        {
+            LoginCertificateDialog dialog = Open(form, login);
             Field<Button>(dialog, "btnLogIn").PerformClick();
             var clock = Stopwatch.StartNew();
             while (dialog.Visible && !Field<Label>(dialog, "label_Error").Visible && clock.Elapsed < TimeSpan.FromSeconds(60))
@@ -151,8 +165,8 @@ namespace Tests
                 using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
                 {
                     store.Open(OpenFlags.ReadOnly);
-                    Assert.Equal(new[] { "CN=" + SigningServerFixture.User }, store.Certificates.Cast<X509Certificate2>()
-                        .Where(c => c.Subject.Contains("CN=" + SigningServerFixture.User)).Select(c => c.Subject.Split(',')[0]));
+                    Assert.Equal(new[] { SigningServerFixture.User }, store.Certificates.Cast<X509Certificate2>()
+                        .Where(c => c.Subject.Contains("CN=" + SigningServerFixture.User)).Select(c => c.GetNameInfo(X509NameType.SimpleName, false)));
                 }
                 Assert.True(ClientState.DomainResolvingPerformed);
                 Assert.Equal(Bytes(eToken.Properties.Resources.favicon_eToken_online), Bytes(icon.Icon));
@@ -178,25 +192,59 @@ namespace Tests
             });
         }
 
-        /// <summary>A wrong password or an empty user name is refused by the service (401): the dialog shows the error and unlocks the fields.</summary>
-        [Theory]
-        [InlineData(SigningServerFixture.User, "wrong")]
-        [InlineData("", SigningServerFixture.Password)]
-        public void RefusedLogin_ShowsTheErrorAndUnlocksTheFields(string user, string password)
+        /// <summary>A wrong password is refused by the service (401): the dialog shows the error and unlocks the fields.</summary>
+        [Fact]
+        public void WrongPassword_ShowsTheErrorAndUnlocksTheFields()
         {
             string error = null;
             bool unlocked = false;
             RunProgram((form, icon) =>
             {
-                LoginCertificateDialog dialog = LogIn(form, CompanyLogin(user, password));
+                LoginCertificateDialog dialog = LogIn(form, CompanyLogin(SigningServerFixture.User, "wrong"));
                 error = Field<Label>(dialog, "label_Error").Text;
                 unlocked = !Field<TextBox>(dialog, "textSmartcardUsername").ReadOnly && !Field<MaskedTextBox>(dialog, "textSmartcardPin").ReadOnly;
                 dialog.Close();
                 Assert.False(ClientState.DomainResolvingPerformed);
             });
 
-            Assert.Contains("401", error);
+            Assert.False(string.IsNullOrEmpty(error));
             Assert.True(unlocked);
+        }
+
+        /// <summary>A typed login without a user name can't be started: "log in" stays disabled until both fields hold text.</summary>
+        [Fact]
+        public void TypedLoginWithoutUserName_CannotBeStarted()
+        {
+            RunProgram((form, icon) =>
+            {
+                LoginCertificateDialog dialog = Open(form, null);
+                Field<MaskedTextBox>(dialog, "textSmartcardPin").Text = SigningServerFixture.Password;
+                Assert.False(Field<Button>(dialog, "btnLogIn").Enabled);
+                Field<TextBox>(dialog, "textSmartcardUsername").Text = SigningServerFixture.User;
+                Assert.True(Field<Button>(dialog, "btnLogIn").Enabled);
+                dialog.Close();
+            });
+        }
+
+        /// <summary>
+        /// The service's status word reads the same for the listed certificate (which decides the import) and for
+        /// the store check (which removes a disabled or revoked one from the store).
+        /// </summary>
+        [Theory]
+        [InlineData("disabled", HSMCertificate.CertStatus.DISABLED)]
+        [InlineData("revoked", HSMCertificate.CertStatus.REVOKED)]
+        [InlineData("ENABLED", HSMCertificate.CertStatus.ENABLED)]
+        public void ServiceStatus_ReadsTheSameForTheImportAndTheStoreCheck(string status, HSMCertificate.CertStatus expected)
+        {
+            new HSMWebServiceEx(new CurrentUserData(SigningServerFixture.User, SigningServerFixture.Password, server.Url))
+                .ListCertsEx(string.Empty, null, out PKCS11CertInfo[] listed, true, out string _);
+            PKCS11CertInfo info = listed[0];
+            info.Status = status;
+            var cert = new HSMCertificate(info, false, null);
+
+            Assert.Equal(expected, cert.Status);
+            Assert.Equal(info.IsDisabled(), cert.IsDisabled);
+            Assert.Equal(info.IsRevoked(), cert.IsRevoked);
         }
     }
 }

@@ -107,7 +107,8 @@ namespace Tests
     /// <summary>
     /// The program's login store file as LoginVault keeps it. Its file name is a hidden string (empty
     /// here), so the path LoginVault builds is the home folder itself and no file can be written there;
-    /// a test points LoginVault's kept path at a file of its own (kept while the file exists).
+    /// a test points LoginVault's kept path at a file of its own (kept while the file exists) and starts
+    /// with an empty store in memory (reading a store with no logins would re-save it, i.e. delete it).
     /// </summary>
     internal sealed class TestVault : IDisposable
     {
@@ -118,7 +119,7 @@ namespace Tests
             Util.Initialize("Tests");
             File.WriteAllText(FilePath, string.Empty);
             Set("localStoreFilePath", FilePath);
-            Forget();
+            Set("storedLogins", new System.Collections.Generic.List<AppLogin>());
         }
 
         private static void Set(string field, object value)
@@ -142,6 +143,8 @@ namespace Tests
         {
             Forget();
             Set("localStoreFilePath", null);
+            if (File.Exists(FilePath))
+                File.SetAttributes(FilePath, FileAttributes.Normal);
             File.Delete(FilePath);
         }
     }

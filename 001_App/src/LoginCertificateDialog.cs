@@ -316,7 +316,7 @@ namespace App
                     request.UseDefaultCredentials = true;
                 }
                 request.ContentType = "application/json";
-                request.Headers.Add("User-Agent", QuameLor.Core.Common.AppUserAgent);
+                request.UserAgent = QuameLor.Core.Common.AppUserAgent;
                 request.Headers.Add("traceparent", (tp ?? Traceparent.GenerateNew(false)).ToString());
 
                 // GetResponse throws WebException on 4xx/5xx, so callers see non-OK statuses as

@@ -1,4 +1,4 @@
-/* Stands in for the Windows API under Mono: the few user32, wtsapi32 and winhttp calls that the program makes
+/* Stands in for the Windows API under Mono: the few user32, wtsapi32, winhttp and crypt32 calls that the program makes
  * on its start and jobs' paths and that Mono lacks. Each answers as Windows does when there is nothing to do.
  * Built by stubs/Stubs.csproj into libwinapi.so and mapped in by the dllmap of eToken.exe.config and
  * QuameLor.Core.dll.config; the DllImport declarations stay as the code has them. */
@@ -40,4 +40,11 @@ BOOL WinHttpGetIEProxyConfigForCurrentUser(WINHTTP_CURRENT_USER_IE_PROXY_CONFIG 
 {
 	memset(pProxyConfig, 0, sizeof(*pProxyConfig));
 	return TRUE;
+}
+
+/* crypt32: Mono's certificate stores keep no context properties (such as the key provider info), so a store
+ * certificate has none to read. */
+BOOL CertGetCertificateContextProperty(const void *pCertContext, unsigned int dwPropId, void *pvData, unsigned int *pcbData)
+{
+	return 0;
 }

@@ -54,7 +54,7 @@ namespace QuameLor.Core.FormFlow
             try
             {
                 WebRequest request = base.GetWebRequest(uri);
-                request.Headers.Add("User-Agent", Common.AppUserAgent);
+                ((HttpWebRequest)request).UserAgent = Common.AppUserAgent;
                 request.Timeout = 180000;
                 // A Basic header is sent up front instead of waiting for a challenge. For example,
                 // "ann" with "pw" encodes "ann:pw" as UTF-8 and then as Base64. A null password

@@ -33,7 +33,7 @@ namespace QuameLor.Core.HSM
             // TryParse accepts a name or a number; if parsing fails, mStatus is left as
             // default(CertStatus), which is ENABLED (0). A numeric string outside 0..3 parses to
             // an undefined value, which LocalizedStatus maps to the unknown text.
-            CertStatus.TryParse(certInfo.Status, out mStatus);
+            CertStatus.TryParse(certInfo.Status, true, out mStatus);
 
             ProviderName = provName;
             // AuthMode is only set here for the PKCS11CertInfo2 variant with a "602KEY" mode
