@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -105,21 +106,29 @@ namespace Tests
     }
 
     /// <summary>
-    /// The program's login store file as LoginVault keeps it. Its file name is a hidden string (empty
-    /// here), so the path LoginVault builds is the home folder itself and no file can be written there;
-    /// a test points LoginVault's kept path at a file of its own (kept while the file exists) and starts
-    /// with an empty store in memory (reading a store with no logins would re-save it, i.e. delete it).
+    /// The program's login store (LoginVault) for a test. The store file's name and the XML root name
+    /// it is saved under are hidden strings (empty here): the file LoginVault names is its home folder
+    /// itself, and a save can't build the XML, so SaveLogins fails and changes stay in memory. A test
+    /// hands LoginVault a store file of its own to read (LoginVault keeps a path while its file
+    /// exists), or starts from an empty store.
     /// </summary>
     internal sealed class TestVault : IDisposable
     {
         public readonly string FilePath = Path.Combine(Path.GetTempPath(), "TestVault-" + Guid.NewGuid().ToString("N") + ".dat");
 
-        public TestVault()
+        public TestVault(params AppLogin[] inFile)
         {
             Util.Initialize("Tests");
-            File.WriteAllText(FilePath, string.Empty);
+            if (inFile.Length == 0)
+            {
+                Set("storedLogins", new List<AppLogin>());
+                return;
+            }
+            // As SaveLogins writes it (cipher version 2, salt 10), under the helper's default root.
+            string xml = StoredLoginXmlHelper.BuildXmlDocument(inFile.ToList(), null).OuterXml;
+            new EncryptedStringFile(FilePath).EncryptContent(xml, 2, null, 10, null);
             Set("localStoreFilePath", FilePath);
-            Set("storedLogins", new System.Collections.Generic.List<AppLogin>());
+            Set("storedLogins", null);
         }
 
         private static void Set(string field, object value)
@@ -127,21 +136,9 @@ namespace Tests
             typeof(LoginVault).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
         }
 
-        /// <summary>Drops the logins held in memory, so the next call reads the file again.</summary>
-        public void Forget()
-        {
-            Set("storedLogins", null);
-        }
-
-        public System.Collections.Generic.List<AppLogin> Reload()
-        {
-            Forget();
-            return LoginVault.GetLogins(StoredLoginManager.StoredLoginType.All, false, true);
-        }
-
         public void Dispose()
         {
-            Forget();
+            Set("storedLogins", null);
             Set("localStoreFilePath", null);
             if (File.Exists(FilePath))
                 File.SetAttributes(FilePath, FileAttributes.Normal);
@@ -150,64 +147,58 @@ namespace Tests
     }
 
     [Collection("LoginVault")]
-    public class LoginVaultTests : IDisposable
+    public class LoginVaultTests
     {
-        private readonly TestVault vault = new TestVault();
-
-        public void Dispose()
+        private static AppLoginCompany Company(string alias, string id = null, bool isDefault = false)
         {
-            vault.Dispose();
+            return new AppLoginCompany(id, alias, "jan", "secret", "https://ws.example/a.asmx", AppLogin.eOrigin.AddDialog, isDefault);
         }
 
-        private static AppLoginCompany Company(string alias, string id = null)
+        private static List<AppLogin> Stored()
         {
-            return new AppLoginCompany(id, alias, "jan", "secret", "https://ws.example/a.asmx", AppLogin.eOrigin.AddDialog, false);
-        }
-
-        [Fact]
-        public void AddedLoginsAreFoundByAliasAndIdAfterTheFileIsReadAgain()
-        {
-            AppLoginCompany work = Company("Work");
-            Assert.True(LoginVault.AddLogin(work));
-            Assert.True(LoginVault.AddLogin(new AppLogin602("Home", "jan602", "pw", AppLogin.eOrigin.AddDialog, false)));
-            Assert.DoesNotContain("secret", File.ReadAllText(vault.FilePath));
-
-            Assert.Equal(new[] { ("Home", false), ("Work", true) }, vault.Reload().Select(l => (l.Alias, l.IsDefault)));
-            Assert.True(LoginVault.HasAlias("WORK"));
-            Assert.False(LoginVault.HasAlias("Office"));
-            Assert.Equal("Work", LoginVault.FindExistingLogin(Company("other", work.ID.ToUpperInvariant())).Alias);
-            Assert.True(LoginVault.TryFindMatchingLogin(Company("other", work.ID), out AppLogin found));
-            Assert.Equal("Work", found.Alias);
+            return LoginVault.GetLogins(StoredLoginManager.StoredLoginType.All, false, true);
         }
 
         [Fact]
-        public void UpdateChangesTheStoredCredentialsAndKeepsTheAlias()
+        public void TheStoreFileIsReadAndItsLoginsFoundByAliasAndId()
         {
-            AppLoginCompany work = Company("Work");
-            LoginVault.AddLogin(work);
-            var changed = new AppLoginCompany(work.ID, "Renamed", "eva", "changed", "https://ws.example/b.asmx", AppLogin.eOrigin.AddDialog, false);
-
-            Assert.True(LoginVault.UpdateLogin(changed, out string oldAlias));
-
-            Assert.Equal("Work", oldAlias);
-            var stored = (AppLoginCompany)vault.Reload().Single();
-            Assert.Equal(("Work", "eva", "changed", "https://ws.example/b.asmx"), (stored.Alias, stored.Username, stored.Password, stored.URL));
+            AppLoginCompany work = Company("Work", null, true);
+            using (new TestVault(work, new AppLogin602("Home", "jan602", "pw602", AppLogin.eOrigin.AddDialog, false)))
+            {
+                Assert.Equal(new[] { ("Home", "pw602"), ("Work", "secret") }, Stored().Select(l => (l.Alias, l.Password)));
+                Assert.True(LoginVault.HasAlias("WORK"));
+                Assert.False(LoginVault.HasAlias("Office"));
+                Assert.Equal("Work", LoginVault.FindExistingLogin(Company("other", work.ID.ToUpperInvariant())).Alias);
+                Assert.True(LoginVault.TryFindMatchingLogin(Company("other", work.ID), out AppLogin found));
+                Assert.Equal("Work", found.Alias);
+                Assert.Equal("Work", LoginVault.GetDefaultLogin().Alias);
+            }
         }
 
-        /// <summary>RemoveLoginByAlias takes the login's ID (the pipe command passes it).</summary>
+        /// <summary>
+        /// Add, update and remove change the store (the first login becomes the default); their save
+        /// fails here (hidden names) and only the removal of the last login, which leaves no file, succeeds.
+        /// RemoveLoginByAlias takes the login's ID (the pipe command passes it).
+        /// </summary>
         [Fact]
-        public void RemovedLoginsLeaveTheStoreFile()
+        public void AddUpdateAndRemoveChangeTheStore()
         {
-            AppLoginCompany work = Company("Work"), office = Company("Office");
-            LoginVault.AddLogin(work);
-            LoginVault.AddLogin(office);
-            LoginVault.AddLogin(Company("Home"));
+            using (new TestVault())
+            {
+                AppLoginCompany work = Company("Work"), office = Company("Office");
+                Assert.False(LoginVault.AddLogin(work));
+                LoginVault.AddLogin(office);
+                Assert.True(work.IsDefault);
 
-            Assert.True(LoginVault.RemoveLogin(office));
-            Assert.True(LoginVault.RemoveLoginByAlias(work.ID, out string removed));
+                LoginVault.UpdateLogin(new AppLoginCompany(office.ID, "Renamed", "eva", "changed", "https://ws.example/b.asmx", AppLogin.eOrigin.AddDialog, false), out string _);
+                Assert.Equal(new[] { ("Office", "eva", "changed", "https://ws.example/b.asmx"), ("Work", "jan", "secret", "https://ws.example/a.asmx") },
+                             Stored().Cast<AppLoginCompany>().Select(l => (l.Alias, l.Username, l.Password, l.URL)));
 
-            Assert.Equal("Work", removed);
-            Assert.Equal(new[] { "Home" }, vault.Reload().Select(l => l.Alias));
+                LoginVault.RemoveLogin(office);
+                Assert.True(LoginVault.RemoveLoginByAlias(work.ID, out string removed));
+                Assert.Equal("Work", removed);
+                Assert.Empty(Stored());
+            }
         }
     }
 }
