@@ -19,6 +19,9 @@ namespace Tests
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
+        // Mono lists the windows of every thread (other tests run theirs alongside): only this thread's count.
+        private static Form[] OwnForms() => Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToArray();
+
         /// <summary>
         /// Runs Program.Main on its own STA thread, as the program starts. Once MainForm is loaded, the
         /// check runs on the form, then the tray menu's Exit item ends the program. Any other window
@@ -36,8 +39,8 @@ namespace Tests
                 timer.Tick += (s, e) =>
                 {
                     timer.Stop();
-                    Form other = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && !(f is MainForm));
-                    MainForm form = Application.OpenForms.OfType<MainForm>().FirstOrDefault();
+                    Form other = OwnForms().FirstOrDefault(f => f.Visible && !(f is MainForm));
+                    MainForm form = OwnForms().OfType<MainForm>().FirstOrDefault();
                     try
                     {
                         Assert.True(other == null, "a window showed at start: " + other?.Text + " " + string.Join(" ", other?.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Select(c => c.Text) ?? new string[0]));
@@ -79,7 +82,7 @@ namespace Tests
             {
                 timer.Tick += (s, e) =>
                 {
-                    opened = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && !(f is MainForm));
+                    opened = OwnForms().FirstOrDefault(f => f.Visible && !(f is MainForm));
                     if (opened != null)
                     {
                         timer.Stop();
