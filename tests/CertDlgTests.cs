@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
@@ -106,6 +107,10 @@ namespace Tests
             }
             try
             {
+                // Mono's WinForms context posts await continuations to one control of the first UI thread; this thread gets its own.
+                var invokeControl = new Control();
+                invokeControl.CreateControl();
+                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, invokeControl);
                 using (var dlg = new CertDlg(DialogConfiguration.ChooseCert))
                 {
                     dlg.Show();

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using App;
 using Microsoft.Win32;
@@ -31,16 +32,17 @@ namespace Tests
         }
 
         /// <summary>
-        /// Hands the next form that <paramref name="match"/> picks, once shown (modally, while
-        /// <paramref name="act"/> runs), to <paramref name="respond"/>.
+        /// Hands the next form of this thread that <paramref name="match"/> picks, once shown (modally,
+        /// while <paramref name="act"/> runs), to <paramref name="respond"/>. (Mono lists the forms of
+        /// every thread, and other tests run theirs alongside.)
         /// </summary>
         public static void WhenShown(Func<Form, bool> match, Action<Form> respond, Action act)
         {
-            using (var timer = new Timer { Interval = 50 })
+            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
             {
                 timer.Tick += (s, e) =>
                 {
-                    Form shown = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && match(f));
+                    Form shown = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !f.InvokeRequired && f.Visible && match(f));
                     if (shown == null)
                         return;
                     timer.Stop();
@@ -67,14 +69,15 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs <paramref name="start"/>, then the forms' message loop as the program's Application.Run
-        /// does (with its synchronisation context, where awaiting handlers resume), until
-        /// <paramref name="done"/> holds (at most 20 s).
+        /// Runs <paramref name="start"/> with awaiting handlers resuming on <paramref name="form"/>'s
+        /// thread (as under the program's Application.Run), then that thread's message loop until
+        /// <paramref name="done"/> holds (at most 20 s). Mono's own WinForms context resumes them on
+        /// the process's first UI thread, which here may be another test's.
         /// </summary>
-        public static void RunUntil(Action start, Func<bool> done)
+        public static void RunUntil(Control form, Action start, Func<bool> done)
         {
-            System.Threading.SynchronizationContext test = System.Threading.SynchronizationContext.Current;
-            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            SynchronizationContext test = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new FormContext(form));
             try
             {
                 start();
@@ -82,13 +85,29 @@ namespace Tests
                 while (!done() && DateTime.Now < end)
                 {
                     Application.DoEvents();
-                    System.Threading.Thread.Sleep(20);
+                    Thread.Sleep(20);
                 }
             }
             finally
             {
-                System.Threading.SynchronizationContext.SetSynchronizationContext(test);
+                SynchronizationContext.SetSynchronizationContext(test);
             }
+        }
+
+        private sealed class FormContext : SynchronizationContext
+        {
+            private readonly Control form;
+
+            public FormContext(Control form)
+            {
+                this.form = form;
+            }
+
+            public override void Post(SendOrPostCallback d, object state) => form.BeginInvoke(d, state);
+
+            public override void Send(SendOrPostCallback d, object state) => form.Invoke(d, state);
+
+            public override SynchronizationContext CreateCopy() => this;
         }
     }
 
@@ -320,6 +339,27 @@ namespace Tests
             Assert.Single(Stored());
         }
 
+        /// <summary>The Logins tab lists the stored logins; Delete asks first and takes the login out of the store.</summary>
+        [Theory]
+        [InlineData(DialogResult.No, new[] { "Work" })]
+        [InlineData(DialogResult.Yes, new string[0])]
+        public void TheLoginsTabDeletesALoginOnceConfirmed(DialogResult answer, string[] left)
+        {
+            LoginVault.AddLogin(new AppLoginCompany("Work", "jan", "pw", "https://ws.example/a.asmx", AppLogin.eOrigin.AddDialog, false));
+            using (var dlg = new SettingsDialog(SettingsDialog.eRequestedPage.Login))
+            {
+                dlg.Show();
+                ListView list = FormAccess.Get<ListView>(dlg, "setupLogin_List");
+                list.Items.Cast<ListViewItem>().Single().Selected = true;
+
+                string asked = FormAccess.Answer(answer, () => FormAccess.Get<Button>(dlg, "btnLoginDelete").PerformClick());
+
+                Assert.Equal(string.Format(AppResources.Prompt_Settings_Login_Remove, "Work"), asked);
+                Assert.Equal(left.Length, list.Items.Count);
+            }
+            Assert.Equal(left, Stored().Select(l => l.Alias));
+        }
+
         /// <summary>"Detect" asks the signing service at the typed address for its version.</summary>
         [Theory]
         [InlineData(SigningServerFixture.Password, true)]
@@ -335,7 +375,7 @@ namespace Tests
                     box.DialogResult = DialogResult.OK;
                 }, () =>
                 {
-                    FormAccess.RunUntil(() => FormAccess.Get<Button>(form, "mDetect").PerformClick(), () => shown != null);
+                    FormAccess.RunUntil(form, () => FormAccess.Get<Button>(form, "mDetect").PerformClick(), () => shown != null);
                 });
 
                 Assert.Equal(known ? string.Format(CoreResources.Settings_Login_WSCheck_200_Name, "SigningServer (stand-in)") : CoreResources.Settings_Login_WSCheck_401, shown);
@@ -369,14 +409,15 @@ namespace Tests
                     dlg.Show();
                     ListView mine = FormAccess.Get<ListView>(dlg, "LstMine");
                     Assert.Equal(2, mine.Items.Count);
-                    foreach (ListViewItem item in mine.Items)
-                        item.Selected = true;
-
+                    Button add = FormAccess.Get<Button>(dlg, "btnImportAdd");
+                    mine.Items[0].Selected = true;
+                    add.PerformClick();
+                    mine.Items[1].Selected = true;
                     FormAccess.WhenShown(f => f is AliasEntryDialog, prompt =>
                     {
                         FormAccess.Get<TextBox>(prompt, "txtName").Text = "Shared 2";
                         FormAccess.Get<Button>(prompt, "btnOk").PerformClick();
-                    }, () => FormAccess.Get<Button>(dlg, "btnImportAdd").PerformClick());
+                    }, add.PerformClick);
                     FormAccess.Get<Button>(dlg, "ImportButton").PerformClick();
 
                 }

@@ -9,7 +9,7 @@ namespace QuameLor.Signer
 {
     public static class SignRecordsManager
     {
-        private const string FOLDER_NAME = "The602CZEsignShort";
+        private const string FOLDER_NAME = "SignLog";
         private const string RECORD_FILE_NAME = "SignRecords.dat";
 
         public static string GetRecordFile()
