@@ -124,6 +124,10 @@ namespace Tests
         private const string ImportRuleValue = "DefaultImportFolder";
         private const string RemovalRuleValue = "AutoDeleteExpiredCert";
 
+        // The rules as the program had them; given back on Dispose, as a later start of the program reads them when the registry holds none.
+        private readonly ExpiredImportRule importRule = ClientState.ExpImportRule;
+        private readonly ExpiredRemovalRule removalRule = ClientState.ExpRemovalRule;
+
         static SettingsDialogTests()
         {
             Util.Initialize("Tests");
@@ -140,6 +144,8 @@ namespace Tests
 
         public void Dispose()
         {
+            ClientState.ExpImportRule = importRule;
+            ClientState.ExpRemovalRule = removalRule;
             using (RegistryKey k = Registry.CurrentUser.OpenSubKey(RulesKey, true))
             {
                 k?.DeleteValue(ImportRuleValue, false);

@@ -52,7 +52,9 @@ namespace SBWinCertStorage
 
         internal void LoadStore(string name)
         {
-            var store = new X509Store(name, StoreLocation.CurrentUser);
+            // Windows reads system store names in any case ("MY", "My"); Mono's store folders have one case each.
+            var store = new X509Store(Array.Find(new[] { "My", "CA", "Root", "Trust", "AddressBook", "Disallowed", "TrustedPeople", "TrustedPublisher", "AuthRoot" },
+                n => n.Equals(name, StringComparison.OrdinalIgnoreCase)) ?? name, StoreLocation.CurrentUser);
             store.Open(ReadOnly ? OpenFlags.ReadOnly : OpenFlags.ReadWrite);
             m_stores.Add(store);
             foreach (var cert in store.Certificates)
