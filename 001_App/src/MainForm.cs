@@ -113,7 +113,7 @@ namespace App
                 return;
             }
 
-            int storeProviderRegVal = Util.Registry_GetIntValue_Safe(eCallingApp.eToken, Constants.Registry.Values.Provider, out _);
+            int storeProviderRegVal = Util.Registry_GetIntValue_Safe(eCallingApp.Signer, Constants.Registry.ValueNames.UserSet.STORE_PROVIDER_TYPE, out _);
             if (storeProviderRegVal != -1)
             {
                 if (storeProviderRegVal == 0)
@@ -1952,7 +1952,7 @@ namespace App
                     {
                         store.Open();
                         int added = 0;
-                        int storeProviderType = Util.Registry_GetIntValue_Safe(eCallingApp.eToken, Constants.Registry.Values.Provider, out bool _);
+                        int storeProviderType = Util.Registry_GetIntValue_Safe(eCallingApp.Signer, Constants.Registry.ValueNames.UserSet.STORE_PROVIDER_TYPE, out bool _);
 
                         foreach (var cert in remoteCertsToImport)
                         {

@@ -415,15 +415,6 @@ namespace QuameLor.Core
                 }
             }
 
-            /// <summary>
-            /// The PIN cache values the settings dialog writes: the same values PinCacheConfig reads.
-            /// </summary>
-            public static class Settings
-            {
-                public const string PIN_CACHE_AUTO_FOCUS = Values.eToken.PINCACHE_ACTIVE;
-                public const string PIN_CACHE_TIMEOUT_MINUTES = Values.eToken.PINCACHE_LIFETIME;
-            }
-
             public static class ValueNames
             {
                 /// <summary>

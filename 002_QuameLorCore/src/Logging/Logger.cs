@@ -426,9 +426,9 @@ namespace QuameLor.Core.Logging
                     {
                         using (StreamWriter w = File.AppendText(LogFile))
                         {
-                            // The pre-log buffer is written either before or after the first real
-                            // line, depending on the option chosen in InitPreLogBuffer. Either way
-                            // it is written only once, because flushPreLogBuffer sets it to null.
+                            // The pre-log buffer is written before or after the first real line, or
+                            // both before and after it with Both, as chosen in InitPreLogBuffer; the
+                            // last of these flushes sets it to null, so it is not written again later.
                             if (mPreLogBufferOutputType != PreLogBufferOutputType.AfterFirstFileRecord)
                             {
                                 // Flush the pre-log buffer if it is still active
