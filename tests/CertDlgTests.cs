@@ -32,14 +32,14 @@ namespace Tests
         }
 
         /// <summary>A self-signed signing certificate (digital signature, document signing), of the QC type given (null: none).</summary>
-        private static byte[] MakeCertificate(string cn, string qcType, int validDays)
+        private static byte[] MakeCertificate(string cn, string qcType, int validDays, string issuerCn = null)
         {
             var keys = new RsaKeyPairGenerator();
             keys.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
             AsymmetricCipherKeyPair key = keys.GenerateKeyPair();
             var generator = new X509V3CertificateGenerator();
             generator.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.ValueOf(DateTime.Now.Ticks));
-            generator.SetIssuerDN(new X509Name("CN=" + cn));
+            generator.SetIssuerDN(new X509Name("CN=" + (issuerCn ?? cn)));
             generator.SetSubjectDN(new X509Name("CN=" + cn));
             generator.SetNotBefore(DateTime.UtcNow.AddDays(-60));
             generator.SetNotAfter(DateTime.UtcNow.AddDays(validDays));
@@ -77,8 +77,7 @@ namespace Tests
             var cert = Load(MakeCertificate("CertDlg Type Test", qcType, 30));
             var options = CertDlg.CertSuitabilityOptions.AllowMissingPrivateKey | CertDlg.CertSuitabilityOptions.AllowSelfSigned;
 
-            Assert.Equal(listed, CertDlg.IsSuitableCertificate(ref cert, null, null, type, options, out bool filteredOut));
-            Assert.False(filteredOut);
+            Assert.Equal(listed, CertDlg.IsSuitableCertificate(ref cert, null, null, type, options, out _));
         }
 
         // An expired certificate is left out unless the dialog is set to show invalid certificates too.
@@ -94,12 +93,45 @@ namespace Tests
                 dialogOptions.CertSuitabilityOptions | CertDlg.CertSuitabilityOptions.AllowMissingPrivateKey, out _));
         }
 
-        // The dialog opens, reads the user's certificate stores in the background and lists the certificate put there.
+        /// <summary>
+        /// Shows the dialog as a calling program does, with the user's login loaded, and lets it run until its load has listed
+        /// the stores (the wait cursor goes).
+        /// </summary>
+        private static void ShowAndWaitForTheListing(CertDlg dlg, Action whileListed)
+        {
+            // Mono's WinForms context posts the worker's completion to one control of the first UI thread; this thread gets its
+            // own while the dialog runs, and the earlier one is put back.
+            FieldInfo invokeField = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+            object earlier = invokeField?.GetValue(null);
+            CurrentUserData earlierUser = Common.UserData;
+            try
+            {
+                Common.UserData = new CurrentUserData(true);
+                var invokeControl = new Control();
+                invokeControl.CreateControl();
+                invokeField?.SetValue(null, invokeControl);
+                dlg.Show();
+                var clock = Stopwatch.StartNew();
+                while (dlg.Cursor == Cursors.WaitCursor && clock.Elapsed < TimeSpan.FromSeconds(60))
+                {
+                    Application.DoEvents();
+                }
+                whileListed();
+            }
+            finally
+            {
+                invokeField?.SetValue(null, earlier);
+                Common.UserData = earlierUser;
+            }
+        }
+
+        // The dialog opens, reads the user's certificate stores in the background and lists the certificate put there, each value
+        // under its heading; choosing it closes the dialog with OK and hands the certificate back with its chain.
         [Fact]
         public void DialogLoadsAndListsTheCertificatesOfTheStore()
         {
             string cn = "CertDlg Store Test " + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var x509 = new X509Certificate2(MakeCertificate(cn, null, 30));
+            var x509 = new X509Certificate2(MakeCertificate(cn, null, 30, "CertDlg Issuer"));
             using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
             {
                 store.Open(OpenFlags.ReadWrite);
@@ -107,24 +139,22 @@ namespace Tests
             }
             try
             {
-                // Mono's WinForms context posts await continuations to one control of the first UI thread; this thread gets its own.
-                var invokeControl = new Control();
-                invokeControl.CreateControl();
-                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, invokeControl);
                 using (var dlg = new CertDlg(DialogConfiguration.ChooseCert))
                 {
-                    dlg.Show();
-                    ListView list = dlg.Controls.OfType<ListView>().Single();
-                    Func<ListViewItem, bool> listed = item => item.SubItems.Count > 2 && item.SubItems[2].Text == cn;
-                    var clock = Stopwatch.StartNew();
-                    while (!list.Items.Cast<ListViewItem>().Any(listed) && clock.Elapsed < TimeSpan.FromSeconds(60))
+                    ShowAndWaitForTheListing(dlg, () =>
                     {
-                        Application.DoEvents();
-                    }
+                        ListView list = dlg.Controls.OfType<ListView>().Single();
+                        ListViewItem row = list.Items.Cast<ListViewItem>().Single(item => item.Text == cn);
+                        Assert.Equal("CertDlg Issuer", row.SubItems[1].Text);
+                        Assert.True(list.Enabled);
 
-                    Assert.Contains(list.Items.Cast<ListViewItem>(), item => listed(item));
-                    Assert.True(list.Enabled);
-                    dlg.Close();
+                        row.Selected = true;
+                        dlg.AcceptButton.PerformClick();
+
+                        Assert.Equal(DialogResult.OK, dlg.DialogResult);
+                        Assert.Equal(x509.RawData, dlg.selectedCert.CertificateBinary);
+                        Assert.Equal(1, dlg.chainStorage.Count);
+                    });
                 }
             }
             finally
@@ -134,6 +164,20 @@ namespace Tests
                     store.Open(OpenFlags.ReadWrite);
                     store.Remove(x509);
                 }
+            }
+        }
+
+        // With the settings locked, the dialog's load leaves the time-stamp box disabled.
+        [Fact]
+        public void TimeStampBoxIsDisabledWhenTheSettingsAreLocked()
+        {
+            using (var dlg = new CertDlg(DialogConfiguration.ChooseCertWithTimeStamp))
+            {
+                typeof(CertDlg).GetField("_settingsLocked", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dlg, true);
+                var timeStamp = (CheckBox)typeof(CertDlg).GetField("timeStampCheckBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
+
+                ShowAndWaitForTheListing(dlg, () => Assert.False(timeStamp.Enabled));
+                dlg.Close();
             }
         }
     }

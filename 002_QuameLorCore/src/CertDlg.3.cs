@@ -270,8 +270,7 @@ namespace QuameLor.Core
             cf836d332c3769b71c5260a0ea56edb8b = c0362494c2e6a98624c2ab864553e1f71 = 0;
 
             WorkingText(Resources.CertDlg_Resolving_Windows);
-            // The storage is replaced on each run. List items store indices into this storage as
-            // their Tag, so they are valid only together with it.
+            // The storage is replaced on each run; list items carry their certificate as their Tag.
             c3d283db970751bcedd5f7e5818e9dd9c = CreateWinCertStorage(true, true, true);
             Logger.Log($"Opening Windows certificate storage, count = {c3d283db970751bcedd5f7e5818e9dd9c.Count}, suitability check = {Options.CertSuitabilityOptions}", Logger.Verbosity.DEFAULT);
 
@@ -496,16 +495,8 @@ namespace QuameLor.Core
                                 // rejected or not. Only the two counters below tell accepted from
                                 // rejected. Certificates carrying the excluded extension never get
                                 // here.
-                                var li = new ListViewItem { Tag = j };
-                                li.SubItems.Add(cert.Fields[0].Issuer);
-                                li.SubItems.Add(cert.Fields[0].Subject);
-                                li.SubItems.Add(cert.ValidFrom.ToString());
-                                li.SubItems.Add(cert.ValidTo.ToString());
-                                li.SubItems.Add(cert.GetKeyIdentifier());
-                                li.SubItems.Add("0");
-                                li.SubItems.Add(String.Empty);
-                                li.SubItems.Add(cert.SignAlgorithm);
-                                li.SubItems.Add($"{cert.KeyBits} bits");
+                                var li = cert.ToListViewItem(String.Empty);
+                                li.Tag = cert;
                                 li.ForeColor = Constants.Colors.CERT_OK;
                                 li.ImageIndex = QuameLor.Core.Properties.Resources.CertificateSuitableDefaultLogo ? (int)AvailableCertificate.NO_ICON : (int)AvailableCertificate.SUITABLE;
 
@@ -759,7 +750,7 @@ namespace QuameLor.Core
             Logger.Log("Certificates list refreshed.", Logger.Verbosity.DEFAULT);
         }
 
-        private void CertDlg_Load(object sender, EventArgs e)
+        private void reloadCertificates(object sender, EventArgs e)
         {
             Logger.Log("loading cert_dlg", Logger.Verbosity.DEFAULT);
 

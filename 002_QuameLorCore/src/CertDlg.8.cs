@@ -111,7 +111,7 @@ namespace QuameLor.Core
         private void c8cb78fd1bbe400f05452e808b09dcaa5(int retries, int interval) => WindowsElevationPrompt(retries, interval);
 
         /// <summary>Lists the certificates again, as the first load does.</summary>
-        private void cmdRefresh_Click(object sender, EventArgs e) => CertDlg_Load(sender, e);
+        private void cmdRefresh_Click(object sender, EventArgs e) => reloadCertificates(sender, e);
 
         private void comboBoxEnhancedToken_Changed(object sender, EventArgs e) => cmdRefresh_Click(sender, e);
 

@@ -72,7 +72,7 @@ namespace QuameLor.Core
             iconPictureBox = new PictureBox { Location = new Point(12, 8), Size = new Size(32, 32) };
 
             columnHeader1 = new ColumnHeader { Text = "Issued to", Width = 150 };
-            columnHeader2 = new ColumnHeader { Text = "Name", Width = 120 };
+            columnHeader2 = new ColumnHeader { Text = "Issued by", Width = 120 };
             columnHeader3 = new ColumnHeader { Text = "Valid from", Width = 80 };
             columnHeader4 = new ColumnHeader { Text = "Valid to", Width = 80 };
             columnHeader5 = new ColumnHeader { Text = "Friendly name", Width = 90 };

@@ -311,7 +311,7 @@ namespace QuameLor.Core
 
         private void updateTitle()
         {
-            // Puts the custom reason at index 1, after the designer items, so index 0 stays the
+            // Puts the custom reason at index 1, after the first designer item, so index 0 stays the
             // default reason that applyOptions selects. It runs from every constructor through
             // initializeCertDialog, so the entry is added once per dialog.
             reasonsCombo.Items.Insert(1, Resources.CertDlg_Reason_Custom);
@@ -561,6 +561,29 @@ namespace QuameLor.Core
             {
                 toolButtonsFlowLayoutPanel.Top = certificatesListView.Top + certificatesListView.Height + 5;
             }
+        }
+
+        private void CertDlg_Load(object sender, EventArgs e)
+        {
+            if (Options != null)
+            {
+                Logger.Log(string.Format(ProtectedStrings.Get(6594), Options.Configuration), Logger.Verbosity.DEFAULT);
+            }
+
+            // Options are applied before measuring, so the reason label width and visibility are
+            // final when the combo is placed.
+            applyOptions();
+
+            int right = cancelButton.Right;
+            reasonsCombo.Left = reasonLabel.Left + reasonLabel.Width + 20;
+            // The combo runs from 20 pixels right of its label to 2 pixels past the cancel
+            // button's right edge.
+            reasonsCombo.Width = right - reasonsCombo.Left + 2;
+            localityTextBox.Left = reasonsCombo.Left - 3;
+
+            // Certificates load only after options and layout are set, so filters and the list
+            // size are in place.
+            reloadCertificates(sender, e);
         }
 
         private void certificatesListView_SelectedIndexChanged(object sender, EventArgs e)
