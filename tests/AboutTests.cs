@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using App;
 using QuameLor.Core;
@@ -37,6 +38,52 @@ namespace Tests
         }
 
         /// <summary>
+        /// The window's thread context, as under the program's message loop: a background worker
+        /// started on the window reports its completion to the window's thread through it. It counts
+        /// the workers' operations, so a test sees when each has ended and its completion handler has run.
+        /// </summary>
+        private sealed class WorkerContext : SynchronizationContext
+        {
+            private readonly Control window;
+            private int started, running, pending;
+
+            public WorkerContext(Control window)
+            {
+                this.window = window;
+            }
+
+            public bool Ended => Volatile.Read(ref started) > 0 && Volatile.Read(ref running) == 0 && Volatile.Read(ref pending) == 0;
+
+            public override void OperationStarted()
+            {
+                Interlocked.Increment(ref started);
+                Interlocked.Increment(ref running);
+            }
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref running);
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Interlocked.Increment(ref pending);
+                window.BeginInvoke(new Action(() =>
+                {
+                    try
+                    {
+                        d(state);
+                    }
+                    finally
+                    {
+                        Interlocked.Decrement(ref pending);
+                    }
+                }));
+            }
+
+            public override void Send(SendOrPostCallback d, object state) => window.Invoke(d, state);
+
+            public override SynchronizationContext CreateCopy() => this;
+        }
+
+        /// <summary>
         /// The window shows both versions. With no update check run yet it starts one; the version
         /// URL names no host this machine can reach, so the check ends with no update offered.
         /// </summary>
@@ -47,15 +94,24 @@ namespace Tests
             ClientState.PendingVersionInfo = null;
             ClientState.IsUpdateRequired = false;
             ClientState.AssemblyVersionInfo = FileVersionInfo.GetVersionInfo(typeof(AboutForm).Assembly.Location);
+            SynchronizationContext testContext = SynchronizationContext.Current;
             try
             {
                 using (var form = new AboutForm())
                 {
-                    form.Show();
-                    Pump(() => ClientState.IsUpdateRequired);
-                    var clock = Stopwatch.StartNew();
-                    Pump(() => clock.Elapsed > TimeSpan.FromSeconds(2));
+                    var check = new WorkerContext(form);
+                    SynchronizationContext.SetSynchronizationContext(check);
+                    try
+                    {
+                        form.Show();
+                        Pump(() => check.Ended);
+                    }
+                    finally
+                    {
+                        SynchronizationContext.SetSynchronizationContext(testContext);
+                    }
 
+                    Assert.True(check.Ended, "the update check did not end");
                     Assert.True(ClientState.IsUpdateRequired);
                     Assert.Null(ClientState.PendingVersionInfo);
                     Assert.False(Field<LinkLabel>(form, "linkLabelUpdateAvailable").Visible);

@@ -52,19 +52,23 @@ namespace Tests
         /// <summary>
         /// A cache with several entries, one of them over 255 bytes (multi-byte lengths), is
         /// serialised and read back; the entry older than the lifetime is dropped on the way.
+        /// Entry times count from the system's start, so the lifetime is half the time since then:
+        /// an entry written at the start (tick 0) is past it and those written now are well within
+        /// it, however long the machine has been up.
         /// </summary>
         [Fact]
         public void PinCache_SerialisedAndReadBack_DropsExpiredEntry()
         {
             byte[] longPin = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
             ulong now = Native.GetTickCount64();
+            ulong lifeTime = now / 2;
             var cache = new TlvWriter(PinCache.ObjectTag);
             cache.AddBytes(new VersionRecord(2).Serialize());
             cache.AddBytes(new CacheModeRecord(ePinCacheMode.Always).Serialize());
             cache.AddBytes(Entry("short", new byte[] { 1, 2, 3 }, now));
             cache.AddBytes(Entry("long", longPin, now));
-            cache.AddBytes(Entry("expired", new byte[] { 9 }, now > 600000 ? now - 600000 : 0));
-            cache.AddBytes(new CacheSettings { IsActive = true, LifeTime = 300000 }.Serialize());
+            cache.AddBytes(Entry("expired", new byte[] { 9 }, 0));
+            cache.AddBytes(new CacheSettings { IsActive = true, LifeTime = lifeTime }.Serialize());
             byte[] data = cache.Close();
 
             PinCache read = PinCache.FromBytes(ref data, 0, false);
@@ -76,7 +80,7 @@ namespace Tests
             Assert.Equal(longPin, back.CachedSessions.Single(e => e.Container == "long").EncryptedPIN);
             Assert.Equal(ePinCacheMode.Always, back.ModeObject.Mode);
             Assert.Equal(2, back.VersionObject.Version);
-            Assert.Equal(300000UL, back.CacheConfigObject.LifeTime);
+            Assert.Equal(lifeTime, back.CacheConfigObject.LifeTime);
         }
     }
 }

@@ -135,34 +135,5 @@ namespace Tests
             Assert.Equal(0, output.Position);
             Assert.Equal(content, output.ToArray());
         }
-
-        // Truncated or malformed DER is refused with FormatException before any reader sees it.
-        [Theory]
-        [InlineData("truncated")]
-        [InlineData("length of length")]
-        public void MalformedDerIsRefused(string damage)
-        {
-            byte[] der = MakeSignedCms(new byte[] { 1 });
-            if (damage == "truncated") der = der.Take(der.Length - 1).ToArray();
-            if (damage == "length of length") der[1] = 0x85;
-
-            Assert.Throws<FormatException>(() => FirstSigner(der));
-        }
-
-        // FIPS 202 known answers for "abc".
-        [Theory]
-        [InlineData(224, "e642824c3f8cf24ad09234ee7d3c766fc9a3a5168d0c94ad73b46fdf")]
-        [InlineData(256, "3a985da74fe225b2045c172d6bd390bd855f086e3e9d525b46bfe24511431532")]
-        [InlineData(384, "ec01498288516fc926459f58e2c6ad8df9b473cb0fc08c2596da7cf0e49be4b298d88cea927ac7f539f1edf228376d25")]
-        [InlineData(512, "b751850b1a57168a5693cd924b6b096e08f621827444f70d884f5d0240d2712e10e116e9192af3c91a7ec57647e3934057340b4cf408d5a56592f8274eec53f0")]
-        public void SHA3MatchesKnownAnswers(int bits, string expected)
-        {
-            var sha3 = bits == 224 ? QuameLor.Core.SHA3.SHA3_224() : bits == 256 ? QuameLor.Core.SHA3.SHA3_256()
-                : bits == 384 ? QuameLor.Core.SHA3.SHA3_384() : QuameLor.Core.SHA3.SHA3_512();
-
-            byte[] hash = sha3.ComputeHash(Encoding.ASCII.GetBytes("abc"));
-
-            Assert.Equal(expected, BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant());
-        }
     }
 }

@@ -167,10 +167,11 @@ namespace Tests
             TElX509Certificate wanted = MakeCertificate("Wanted Signer", 0x1234);
             TElX509Certificate other = MakeCertificate("Other Signer", 0x5678);
 
-            // The rule's XML names are hidden strings, so the serial rule is set as parsing would.
+            // The rule's XML names are hidden strings, so the serial rule is set as parsing would, in the
+            // form a page writes it: the serial's bytes in hex, most significant first, between dashes.
             var filter = new WebAPICertificateFilter(null);
             typeof(WebAPICertificateFilter).GetProperty("RequiredSerial").GetSetMethod(true)
-                .Invoke(filter, new object[] { BitConverter.ToString(wanted.SerialNumber) });
+                .Invoke(filter, new object[] { "12-34" });
 
             Assert.True(filter.EvaluateCertificate(wanted));
             Assert.False(filter.EvaluateCertificate(other));

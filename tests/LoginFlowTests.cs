@@ -10,9 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using App;
 using QuameLor.Core;
-using QuameLor.Core.ClassExtensions;
 using QuameLor.Core.HSM;
-using PKCS11CertInfo = QuameLor.Core.HSMService.PKCS11CertInfo;
 using QuameLor.Core.Login;
 using Xunit;
 using Timer = System.Windows.Forms.Timer;
@@ -76,13 +74,16 @@ namespace Tests
             ClientState.StartedBy = ClientState.StartingAssembly.None;
             Exception failure = null;
             var unexpected = new List<string>();
+            // Mono's WinForms context posts every await continuation to one control, made on the first UI thread
+            // of the process; each program run here has its own UI thread, so it gets its own control, and the
+            // process's control is given back when the run ends.
+            FieldInfo invokeControlField = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", Private);
+            object processInvokeControl = invokeControlField?.GetValue(null);
             var thread = new Thread(() =>
             {
-                // Mono's WinForms context posts every await continuation to one control, made on the first UI thread
-                // of the process; each program run here has its own UI thread, so it gets its own control.
                 var invokeControl = new Control();
                 invokeControl.CreateControl();
-                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", Private)?.SetValue(null, invokeControl);
+                invokeControlField?.SetValue(null, invokeControl);
                 var watchdog = new Timer { Interval = 300 };
                 watchdog.Tick += (s, e) =>
                 {
@@ -115,8 +116,15 @@ namespace Tests
                 typeof(MainForm).Assembly.GetType("App.Program").GetMethod("Main", Private).Invoke(null, new object[] { new string[0] });
             });
             thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromMinutes(3)), "the program did not end");
+            try
+            {
+                thread.Start();
+                Assert.True(thread.Join(TimeSpan.FromMinutes(3)), "the program did not end");
+            }
+            finally
+            {
+                invokeControlField?.SetValue(null, processInvokeControl);
+            }
             if (failure != null)
                 throw new Exception("session failed; other windows: " + string.Join(" | ", unexpected), failure);
             Assert.Empty(unexpected);
@@ -224,27 +232,6 @@ namespace Tests
                 Assert.True(Field<Button>(dialog, "btnLogIn").Enabled);
                 dialog.Close();
             });
-        }
-
-        /// <summary>
-        /// The service's status word reads the same for the listed certificate (which decides the import) and for
-        /// the store check (which removes a disabled or revoked one from the store).
-        /// </summary>
-        [Theory]
-        [InlineData("disabled", HSMCertificate.CertStatus.DISABLED)]
-        [InlineData("revoked", HSMCertificate.CertStatus.REVOKED)]
-        [InlineData("ENABLED", HSMCertificate.CertStatus.ENABLED)]
-        public void ServiceStatus_ReadsTheSameForTheImportAndTheStoreCheck(string status, HSMCertificate.CertStatus expected)
-        {
-            new HSMWebServiceEx(new CurrentUserData(SigningServerFixture.User, SigningServerFixture.Password, server.Url))
-                .ListCertsEx(string.Empty, null, out PKCS11CertInfo[] listed, true, out string _);
-            PKCS11CertInfo info = listed[0];
-            info.Status = status;
-            var cert = new HSMCertificate(info, false, null);
-
-            Assert.Equal(expected, cert.Status);
-            Assert.Equal(info.IsDisabled(), cert.IsDisabled);
-            Assert.Equal(info.IsRevoked(), cert.IsRevoked);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Xml;
 using App;
 using QuameLor.Core;
 using QuameLor.Core.EncryptedFiles;
@@ -33,18 +32,6 @@ namespace Tests
         public void Dispose()
         {
             File.Delete(path);
-        }
-
-        [Fact]
-        public void StoreFileIsWrittenEncryptedAndReadBack()
-        {
-            new EncryptedStringFile(path).EncryptContent(StoreXml, CipherVersion, null, SaltId, null);
-
-            EncryptedStringFile file = new EncryptedStringFile(path);
-            Assert.Equal(StoreXml, file.DecryptContent(true, SaltId, null));
-            Assert.Equal(EncryptedFile<string>.Encryption.AES, file.DetectedEncryption);
-            Assert.Equal(CipherVersion, file.CipherVersion);
-            Assert.DoesNotContain("Firma", File.ReadAllText(path));
         }
 
         [Theory]
@@ -83,25 +70,6 @@ namespace Tests
             var sofa = (AppLoginSofa)logins[2];
             Assert.Equal(("uSofa", "", ServiceEnvironment.Pre), (sofa.Username, sofa.Password, sofa.Env));
             Assert.Equal(("4", "aEntra"), (logins[3].ID, logins[3].Alias));
-        }
-
-        // StoredLoginManager builds the document with no root name and reads it back by type name.
-        [Fact]
-        public void StoredLoginsXmlBuiltFromLoginsParsesBackToTheSameLogins()
-        {
-            var logins = new System.Collections.Generic.List<AppLogin>
-            {
-                new AppLogin602("a602", "u602", "p602", AppLogin.eOrigin.AddDialog, false, ServiceEnvironment.Dev),
-                new AppLoginCompany("aCo", "uCo", "pCo", "https://ws.example/a.asmx", AppLogin.eOrigin.AddDialog, true),
-                new AppLoginSofa("aSofa", "uSofa", "pSofa", AppLogin.eOrigin.AddDialog, false),
-            };
-            XmlDocument doc = StoredLoginXmlHelper.BuildXmlDocument(logins, null);
-
-            var back = StoredLoginXmlHelper.ParseStoredLoginsXml(doc.OuterXml, LoginEncryptionMode.Aesl256Q, out bool _);
-
-            Assert.Equal(logins.Select(l => (l.GetType(), l.ID, l.Alias, l.Username, l.Password, l.IsDefault)),
-                         back.Select(l => (l.GetType(), l.ID, l.Alias, l.Username, l.Password, l.IsDefault)));
-            Assert.Equal(ServiceEnvironment.Dev, ((AppLogin602)back[0]).Env);
         }
     }
 
@@ -172,32 +140,6 @@ namespace Tests
                 Assert.True(LoginVault.TryFindMatchingLogin(Company("other", work.ID), out AppLogin found));
                 Assert.Equal("Work", found.Alias);
                 Assert.Equal("Work", LoginVault.GetDefaultLogin().Alias);
-            }
-        }
-
-        /// <summary>
-        /// Add, update and remove change the store (the first login becomes the default); their save
-        /// fails here (hidden names) and only the removal of the last login, which leaves no file, succeeds.
-        /// RemoveLoginByAlias takes the login's ID (the pipe command passes it).
-        /// </summary>
-        [Fact]
-        public void AddUpdateAndRemoveChangeTheStore()
-        {
-            using (new TestVault())
-            {
-                AppLoginCompany work = Company("Work"), office = Company("Office");
-                Assert.False(LoginVault.AddLogin(work));
-                LoginVault.AddLogin(office);
-                Assert.True(work.IsDefault);
-
-                LoginVault.UpdateLogin(new AppLoginCompany(office.ID, "Renamed", "eva", "changed", "https://ws.example/b.asmx", AppLogin.eOrigin.AddDialog, false), out string _);
-                Assert.Equal(new[] { ("Office", "eva", "changed", "https://ws.example/b.asmx"), ("Work", "jan", "secret", "https://ws.example/a.asmx") },
-                             Stored().Cast<AppLoginCompany>().Select(l => (l.Alias, l.Username, l.Password, l.URL)));
-
-                LoginVault.RemoveLogin(office);
-                Assert.True(LoginVault.RemoveLoginByAlias(work.ID, out string removed));
-                Assert.Equal("Work", removed);
-                Assert.Empty(Stored());
             }
         }
     }

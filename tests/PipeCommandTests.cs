@@ -78,6 +78,9 @@ namespace Tests
             return Receive(mServer, command + ";" + param.CipherVersion + ";" + param.EncryptedDataInBase64);
         }
 
+        // Senders pick the cipher version at random (2 to 100, as MainForm does) and the handler detects it; a fixed one keeps each run the same.
+        private const int CipherVersion = 57;
+
         /// <summary>
         /// The PIN cache as the provider sends it back to be kept (and as GetPinCacheInfo hands it
         /// out): a 5-byte format header, then the PinCache record, as a 3DES compound string.
@@ -93,7 +96,7 @@ namespace Tests
                 entry.AddTaggedBytes(PinCacheEntry.UpdatedAtTag, BitConverter.GetBytes(Native.GetTickCount64()));
                 cache.AddBytes(entry.Close());
             }
-            string encrypted = Util.Encrypt3DESToCompoundString(header.Concat(cache.Close()).ToArray(), 2 + new Random().Next(99), true);
+            string encrypted = Util.Encrypt3DESToCompoundString(header.Concat(cache.Close()).ToArray(), CipherVersion, true);
             return Receive(mServer, Server.PIPE_SAVE_PIN_CACHE + ";" + Server.PIPE_DELIM + ";" + encrypted);
         }
 

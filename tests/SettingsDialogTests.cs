@@ -128,6 +128,11 @@ namespace Tests
         private readonly ExpiredImportRule importRule = ClientState.ExpImportRule;
         private readonly ExpiredRemovalRule removalRule = ClientState.ExpRemovalRule;
 
+        // The rules the user has stored, put back on Dispose; each test starts with none stored (a run
+        // that stopped half-way may have left some behind).
+        private readonly object storedImportRule = RuleValue(ImportRuleValue);
+        private readonly object storedRemovalRule = RuleValue(RemovalRuleValue);
+
         static SettingsDialogTests()
         {
             Util.Initialize("Tests");
@@ -136,6 +141,8 @@ namespace Tests
 
         public SettingsDialogTests()
         {
+            PutRuleValue(ImportRuleValue, null);
+            PutRuleValue(RemovalRuleValue, null);
             Common.ProxySettings = Util.LoadProxySettings(eCallingApp.Signer);
             ClientState.ExpImportRule = ExpiredImportRule.AbortTokenInitialization;
             ClientState.ExpRemovalRule = ExpiredRemovalRule.OnlyIfTheExpiredCertificatesWithTheSameKey;
@@ -146,10 +153,18 @@ namespace Tests
         {
             ClientState.ExpImportRule = importRule;
             ClientState.ExpRemovalRule = removalRule;
-            using (RegistryKey k = Registry.CurrentUser.OpenSubKey(RulesKey, true))
+            PutRuleValue(ImportRuleValue, storedImportRule);
+            PutRuleValue(RemovalRuleValue, storedRemovalRule);
+        }
+
+        private static void PutRuleValue(string name, object value)
+        {
+            using (RegistryKey k = value == null ? Registry.CurrentUser.OpenSubKey(RulesKey, true) : Registry.CurrentUser.CreateSubKey(RulesKey))
             {
-                k?.DeleteValue(ImportRuleValue, false);
-                k?.DeleteValue(RemovalRuleValue, false);
+                if (value == null)
+                    k?.DeleteValue(name, false);
+                else
+                    k.SetValue(name, value);
             }
         }
 
@@ -310,15 +325,16 @@ namespace Tests
             return LoginVault.GetLogins(StoredLoginManager.StoredLoginType.All, false, true);
         }
 
-        /// <summary>The login goes to the store; saving the store file fails here (hidden names), which the editor reports and stays open.</summary>
+        /// <summary>
+        /// The login goes to the store, its address completed to https. (Saving the store file fails here,
+        /// its name being a hidden string, and the editor's message about it is answered.)
+        /// </summary>
         [Fact]
         public void TheEditorAddsTheLoginToTheStore()
         {
             using (EditLoginForm form = CompanyLoginEditor("Work", "ws.example/a.asmx"))
             {
-                string said = FormAccess.Answer(DialogResult.OK, () => FormAccess.Get<Button>(form, "mOK").PerformClick());
-
-                Assert.Equal(CoreResources.Error_EditLogin_FailedToAddNew, said);
+                FormAccess.Answer(DialogResult.OK, () => FormAccess.Get<Button>(form, "mOK").PerformClick());
             }
 
             var stored = (AppLoginCompany)Stored().Single();
@@ -391,7 +407,10 @@ namespace Tests
         /// <summary>
         /// The signer's own logins (its store file, written here as the signer writes it) are copied
         /// into the program's store; a taken alias is asked for again. (The program's store file
-        /// can't be saved here, so the dialog counts none as added.)
+        /// can't be saved here, so the dialog counts none as added.) The signer's home folder can't be
+        /// pointed elsewhere here (its registry key is a hidden string, and its environment variable is
+        /// read only from the user's and the machine's environment, which Mono doesn't keep), so a
+        /// store file the user has there is put aside for the test and back afterwards.
         /// </summary>
         [Fact]
         public void ImportCopiesTheSignersLoginsIntoTheProgramsStore()
@@ -405,11 +424,15 @@ namespace Tests
             Util.SetCallingApp(eCallingApp.Signer);
             string signerStore = Path.Combine(Util.GetHomeFolder(), "applogins.dat");
             Util.SetCallingApp(eCallingApp.eToken);
-            string xml = StoredLoginXmlHelper.BuildXmlDocument(signerLogins, null).OuterXml;
-            new EncryptedStringFile(signerStore).EncryptContent(xml, 2, () => Util.Protect(xml, Constants.REG_ENT_APPLOGINS, System.Security.Cryptography.DataProtectionScope.CurrentUser));
-            typeof(StoredLoginManager).GetField("_AppLogins", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            string usersStore = File.Exists(signerStore) ? signerStore + "." + Guid.NewGuid().ToString("N") + ".tests-kept" : null;
+            if (usersStore != null)
+                File.Move(signerStore, usersStore);
+            FieldInfo signerLoginsRead = typeof(StoredLoginManager).GetField("_AppLogins", BindingFlags.Static | BindingFlags.NonPublic);
             try
             {
+                string xml = StoredLoginXmlHelper.BuildXmlDocument(signerLogins, null).OuterXml;
+                new EncryptedStringFile(signerStore).EncryptContent(xml, 2, () => Util.Protect(xml, Constants.REG_ENT_APPLOGINS, System.Security.Cryptography.DataProtectionScope.CurrentUser));
+                signerLoginsRead.SetValue(null, null);
                 using (var dlg = new LoginImportDialog())
                 {
                     dlg.Show();
@@ -425,14 +448,18 @@ namespace Tests
                         FormAccess.Get<Button>(prompt, "btnOk").PerformClick();
                     }, add.PerformClick);
                     FormAccess.Get<Button>(dlg, "ImportButton").PerformClick();
-
                 }
             }
             finally
             {
-                File.SetAttributes(signerStore, FileAttributes.Normal);
-                File.Delete(signerStore);
-                typeof(StoredLoginManager).GetField("_AppLogins", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                if (File.Exists(signerStore))
+                {
+                    File.SetAttributes(signerStore, FileAttributes.Normal);
+                    File.Delete(signerStore);
+                }
+                if (usersStore != null)
+                    File.Move(usersStore, signerStore);
+                signerLoginsRead.SetValue(null, null);
             }
 
             var stored = Stored();

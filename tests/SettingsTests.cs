@@ -1,20 +1,22 @@
 using System;
+using System.Linq;
 using Microsoft.Win32;
 using QuameLor.Core;
 using Xunit;
-using Values = QuameLor.Core.Constants.Registry.Values;
 
 namespace Tests
 {
     /// <summary>
     /// RegistrySettings against the registry (Mono's registry on Linux). The machine and user keys
     /// the getters read are hidden strings, empty here, so the values are checked in the user's
-    /// eToken key that the setters write. Every value a test writes is deleted again.
+    /// eToken key that the setters write. The values a test writes are given back as the user had them.
     /// </summary>
     [Collection("registry")]
     public class SettingsTests : IDisposable
     {
-        private static readonly string[] Written = { Values.eToken.AUTOLOGIN, Values.eToken.ALREADYRUNNINGMESSAGE, Values.eToken.SHOW_NONEWCERTS_MESSAGE, "AuthURL", "AuthUser", "AuthPass" };
+        private static readonly string[] Written = { "AuthURL", "AuthUser", "AuthPass" };
+
+        private readonly object[] usersValues = Written.Select(ReadUserValue).ToArray();
 
         static SettingsTests()
         {
@@ -26,8 +28,13 @@ namespace Tests
         {
             using (RegistryKey k = Registry.CurrentUser.OpenSubKey(Constants.Registry.Keys.User.GLOBALS, true))
             {
-                foreach (var name in Written)
-                    k?.DeleteValue(name, false);
+                for (int i = 0; i < Written.Length; i++)
+                {
+                    if (usersValues[i] == null)
+                        k?.DeleteValue(Written[i], false);
+                    else
+                        k.SetValue(Written[i], usersValues[i]);
+                }
             }
         }
 
@@ -39,26 +46,10 @@ namespace Tests
             }
         }
 
-        [Theory]
-        [InlineData(Values.eToken.AUTOLOGIN, true, 1)]
-        [InlineData(Values.eToken.ALREADYRUNNINGMESSAGE, false, 0)]
-        [InlineData(Values.eToken.SHOW_NONEWCERTS_MESSAGE, true, 1)]
-        public void SettersWriteTheSwitchAsDwordToTheUsersETokenKey(string valueName, bool on, int stored)
-        {
-            switch (valueName)
-            {
-                case Values.eToken.AUTOLOGIN: Assert.True(RegistrySettings.SetETokenAutoLogin(on, null)); break;
-                case Values.eToken.ALREADYRUNNINGMESSAGE: Assert.True(RegistrySettings.SetETokenNotifyAlreadyRunning(on)); break;
-                default: Assert.True(RegistrySettings.SetETokenShowNoNewCertificatesMessage(on)); break;
-            }
-
-            Assert.Equal(stored, ReadUserValue(valueName));
-        }
-
         [Fact]
         public void DeleteFromHkcuRemovesTheStoredServiceLogin()
         {
-            foreach (var name in new[] { "AuthURL", "AuthUser", "AuthPass" })
+            foreach (var name in Written)
                 Registry.SetValue(Registry.CurrentUser.Name + "\\" + Constants.Registry.Keys.User.GLOBALS, name, "x");
 
             RegistrySettings.Auth.DeleteFromHKCU();

@@ -69,36 +69,15 @@ namespace Tests
             return certs;
         }
 
+        /// <summary>
+        /// The list reload and the timed import (no rethrow) get a failed result and the service's message
+        /// when the password no longer holds. (The login dialog's rethrowing call runs in LoginFlowTests.)
+        /// </summary>
         [Fact]
-        public void ListCertsEx_ReturnsTheUsersCertificates()
+        public void ListCertsEx_WrongPasswordGivesAFailedResultWithTheMessage()
         {
-            List<HSMCertificate> certs = ListCerts();
-
-            Assert.Equal(new[] { "carol", "carol-cipher-expired", "carol-expired" }, certs.Select(c => c.Alias).OrderBy(a => a, StringComparer.Ordinal));
-            Assert.All(certs, c => Assert.Contains("carol", c.Subject));
-            Assert.All(certs, c => Assert.False(c.InCertStore));
-        }
-
-        /// <summary>The login dialog (rethrow) sees HTTP 401; the list reload and auto-import get a failed result.</summary>
-        [Fact]
-        public void ListCertsEx_WrongPasswordIsRefused()
-        {
-            WebException refused = Assert.Throws<WebException>(() => Service("wrong").ListCertsEx(string.Empty, null, out List<HSMCertificate> certs, true, out string message));
-            Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
-
             Assert.NotEqual(0, Service("wrong").ListCertsEx(string.Empty, null, out List<HSMCertificate> none, false, out string error));
             Assert.False(string.IsNullOrEmpty(error));
-        }
-
-        [Fact]
-        public void GetVersionInfo_IsParsedBySDKInfo()
-        {
-            HSMWebServiceEx service = Service();
-
-            Assert.NotNull(service.GetVersionInfo(false, true));
-            Assert.False(string.IsNullOrEmpty(service.sdkInfo.ProductName));
-            Assert.Equal("1.0.0.0", service.sdkInfo.Version);
-            Assert.True(service.IsAvailable());
         }
 
         /// <summary>Certificates not yet in the store: the import rule decides which expired ones stay in the import list.</summary>

@@ -23,9 +23,11 @@ namespace Tests
         private static Form[] OwnForms() => Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToArray();
 
         /// <summary>
-        /// Runs Program.Main on its own STA thread, as the program starts. Once MainForm is loaded, the
-        /// check runs on the form, then the tray menu's Exit item ends the program. Any other window
-        /// showing by then (an error dialog) is closed and fails the test.
+        /// Runs Program.Main on its own STA thread, as the program starts. Once MainForm is loaded, the start
+        /// is watched for a second and then until the program is idle (its message queue empty; at most 30 s
+        /// in all), so what the start leaves running in the background has time to show a window. Then the
+        /// check runs on the form and the tray menu's Exit item ends the program. Any other window showing by
+        /// then (an error dialog) fails the test and is closed.
         /// </summary>
         private static void RunProgram(string[] args, Action<MainForm, NotifyIcon> check)
         {
@@ -35,31 +37,67 @@ namespace Tests
             bool loaded = false;
             var thread = new Thread(() =>
             {
-                var timer = new Timer { Interval = 200 };
+                Thread ui = Thread.CurrentThread;
+                var clock = Stopwatch.StartNew();
+                bool idle = false;
+                // Mono raises Idle on whichever thread's queue runs empty: only this thread's counts, and only once MainForm is loaded.
+                EventHandler onIdle = (s, e) =>
+                {
+                    if (!idle && Thread.CurrentThread == ui && LoadedForm() != null)
+                        idle = true;
+                };
+                Application.Idle += onIdle;
+                Stopwatch sinceLoad = null;
+                var timer = new Timer { Interval = 50 };
                 timer.Tick += (s, e) =>
                 {
-                    timer.Stop();
                     Form other = OwnForms().FirstOrDefault(f => f.Visible && !(f is MainForm));
-                    MainForm form = OwnForms().OfType<MainForm>().FirstOrDefault();
+                    MainForm form = LoadedForm();
+                    if (failure != null)
+                    {
+                        // The check failed: the other windows are closed, then the program is ended from its own loop.
+                        if (other != null)
+                        {
+                            other.Close();
+                            return;
+                        }
+                        timer.Stop();
+                        Exit(form);
+                        return;
+                    }
+                    if (form != null && sinceLoad == null)
+                        sinceLoad = Stopwatch.StartNew();
+                    bool settled = idle && sinceLoad != null && sinceLoad.Elapsed >= TimeSpan.FromSeconds(1);
+                    if (other == null && !settled && clock.Elapsed < TimeSpan.FromSeconds(30))
+                        return;
+                    timer.Stop();
+                    Application.Idle -= onIdle;
                     try
                     {
-                        Assert.True(other == null, "a window showed at start: " + other?.Text + " " + string.Join(" ", other?.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Select(c => c.Text) ?? new string[0]));
+                        // Mono's message box keeps its text in a field.
+                        Assert.True(other == null, "a window showed at start: " + other?.Text + " " + other?.GetType().GetField("msgbox_text", Private)?.GetValue(other)
+                            + " " + string.Join(" ", other?.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Select(c => c.Text) ?? new string[0]));
                         Assert.NotNull(form);
-                        var icon = (NotifyIcon)typeof(MainForm).GetField("mNotifyIcon", Private).GetValue(form);
-                        check(form, icon);
+                        check(form, Icon(form));
                         loaded = true;
-                        icon.ContextMenuStrip.Items[icon.ContextMenuStrip.Items.Count - 1].PerformClick();
+                        Exit(form);
                     }
                     catch (Exception ex)
                     {
                         failure = ex;
-                        other?.Close();
-                        form?.Close();
+                        timer.Start();
                     }
                 };
                 timer.Start();
-                typeof(MainForm).Assembly.GetType("App.Program").GetMethod("Main", Private).Invoke(null, new object[] { args });
-                timer.Dispose();
+                try
+                {
+                    typeof(MainForm).Assembly.GetType("App.Program").GetMethod("Main", Private).Invoke(null, new object[] { args });
+                }
+                finally
+                {
+                    Application.Idle -= onIdle;
+                    timer.Dispose();
+                }
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
@@ -69,6 +107,23 @@ namespace Tests
                 throw new Exception("check failed", failure);
             }
             Assert.True(loaded, "MainForm was not loaded");
+        }
+
+        private static NotifyIcon Icon(MainForm form) => (NotifyIcon)typeof(MainForm).GetField("mNotifyIcon", Private).GetValue(form);
+
+        /// <summary>MainForm once its Load has run (the tray icon is made there).</summary>
+        private static MainForm LoadedForm() => OwnForms().OfType<MainForm>().FirstOrDefault(f => Icon(f) != null);
+
+        /// <summary>Ends the program with the tray menu's Exit item, or its message loop when MainForm never loaded.</summary>
+        private static void Exit(MainForm form)
+        {
+            if (form == null)
+            {
+                Application.ExitThread();
+                return;
+            }
+            ContextMenuStrip menu = Icon(form).ContextMenuStrip;
+            menu.Items[menu.Items.Count - 1].PerformClick();
         }
 
         /// <summary>
