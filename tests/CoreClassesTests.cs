@@ -1,4 +1,7 @@
 using System;
+using System.Configuration;
+using System.IO;
+using System.Reflection;
 using QuameLor.Core;
 using Xunit;
 
@@ -37,6 +40,30 @@ namespace Tests
             finally
             {
                 Common.ProxySettings = saved;
+            }
+        }
+
+        // The home folder is resolved under the local application data folder. With the eToken's name empty (a hidden string), the
+        // older home folders it looks for are that parent folder itself: it holds the home folder, so nothing of it is moved away.
+        [Fact]
+        public void HomeFolderLeavesTheParentThatHoldsItInPlace()
+        {
+            string parent = Path.Combine(Path.GetTempPath(), "home-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(parent);
+            File.WriteAllText(Path.Combine(parent, "users-own.txt"), "kept");
+            // No earlier home folder of the user's is taken for this run.
+            var settings = (SettingsBase)typeof(Util).Assembly.GetType("QuameLor.Core.Properties.Settings").GetProperty("Default", BindingFlags.Public | BindingFlags.Static).GetValue(null);
+            object usersHome = settings["HomeFolderEToken"];
+            settings["HomeFolderEToken"] = string.Empty;
+            try
+            {
+                Assert.Equal(Path.Combine(parent, "Dalvavia"), Util.ResolveWorkingFolder(parent, null));
+                Assert.Equal("kept", File.ReadAllText(Path.Combine(parent, "users-own.txt")));
+            }
+            finally
+            {
+                settings["HomeFolderEToken"] = usersHome;
+                Directory.Delete(parent, true);
             }
         }
     }

@@ -206,6 +206,14 @@ namespace QuameLor.Core
 					}
 				}
 
+				// A candidate that holds the future home folder (the parent folder itself, when the
+				// app's name is empty) would be moved into itself and deleted, so it stays where it is.
+				if (folderFrom != null && (Path.GetFullPath(futureHomeFolderPath) + Path.DirectorySeparatorChar).StartsWith(folderFrom.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+				{
+					Logger.Log($"{folderFrom.FullName} holds {futureHomeFolderPath} => not moved", Logger.Verbosity.DEFAULT);
+					folderFrom = null;
+				}
+
 				if (folderFrom != null)
 				{
 					Logger.Log("Zipping...", Logger.Verbosity.DEFAULT);
