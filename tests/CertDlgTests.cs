@@ -99,28 +99,24 @@ namespace Tests
         /// </summary>
         private static void ShowAndWaitForTheListing(CertDlg dlg, Action whileListed)
         {
-            // Mono's WinForms context posts the worker's completion to one control of the first UI thread; this thread gets its
-            // own while the dialog runs, and the earlier one is put back.
-            FieldInfo invokeField = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
-            object earlier = invokeField?.GetValue(null);
             CurrentUserData earlierUser = Common.UserData;
             try
             {
                 Common.UserData = new CurrentUserData(true);
-                var invokeControl = new Control();
-                invokeControl.CreateControl();
-                invokeField?.SetValue(null, invokeControl);
-                dlg.Show();
-                var clock = Stopwatch.StartNew();
-                while (dlg.Cursor == Cursors.WaitCursor && clock.Elapsed < TimeSpan.FromSeconds(60))
+                // The worker's completion is posted through Mono's WinForms context.
+                FormAccess.OnThisThread(() =>
                 {
-                    Application.DoEvents();
-                }
-                whileListed();
+                    dlg.Show();
+                    var clock = Stopwatch.StartNew();
+                    while (dlg.Cursor == Cursors.WaitCursor && clock.Elapsed < TimeSpan.FromSeconds(60))
+                    {
+                        Application.DoEvents();
+                    }
+                    whileListed();
+                });
             }
             finally
             {
-                invokeField?.SetValue(null, earlier);
                 Common.UserData = earlierUser;
             }
         }

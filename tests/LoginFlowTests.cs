@@ -74,16 +74,10 @@ namespace Tests
             ClientState.StartedBy = ClientState.StartingAssembly.None;
             Exception failure = null;
             var unexpected = new List<string>();
-            // Mono's WinForms context posts every await continuation to one control, made on the first UI thread
-            // of the process; each program run here has its own UI thread, so it gets its own control, and the
-            // process's control is given back when the run ends.
-            FieldInfo invokeControlField = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", Private);
-            object processInvokeControl = invokeControlField?.GetValue(null);
-            var thread = new Thread(() =>
+            // Mono's WinForms context posts every await continuation to one control; each program run here has its own
+            // UI thread, so the control is made on it.
+            var thread = new Thread(() => FormAccess.OnThisThread(() =>
             {
-                var invokeControl = new Control();
-                invokeControl.CreateControl();
-                invokeControlField?.SetValue(null, invokeControl);
                 var watchdog = new Timer { Interval = 300 };
                 watchdog.Tick += (s, e) =>
                 {
@@ -114,17 +108,10 @@ namespace Tests
                 };
                 start.Start();
                 typeof(MainForm).Assembly.GetType("App.Program").GetMethod("Main", Private).Invoke(null, new object[] { new string[0] });
-            });
+            }));
             thread.SetApartmentState(ApartmentState.STA);
-            try
-            {
-                thread.Start();
-                Assert.True(thread.Join(TimeSpan.FromMinutes(3)), "the program did not end");
-            }
-            finally
-            {
-                invokeControlField?.SetValue(null, processInvokeControl);
-            }
+            thread.Start();
+            Assert.True(thread.Join(TimeSpan.FromMinutes(3)), "the program did not end");
             if (failure != null)
                 throw new Exception("session failed; other windows: " + string.Join(" | ", unexpected), failure);
             Assert.Empty(unexpected);

@@ -69,10 +69,32 @@ namespace Tests
         }
 
         /// <summary>
+        /// Runs <paramref name="act"/> with Mono's WinForms context posting to this thread. That context
+        /// posts to one control, made on the process's first UI thread, which here may be another test's,
+        /// long ended; this thread gets its own control meanwhile, and the earlier one is put back.
+        /// </summary>
+        public static void OnThisThread(Action act)
+        {
+            FieldInfo invokeField = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+            object earlier = invokeField?.GetValue(null);
+            try
+            {
+                var invokeControl = new Control();
+                invokeControl.CreateControl();
+                invokeField?.SetValue(null, invokeControl);
+                act();
+            }
+            finally
+            {
+                invokeField?.SetValue(null, earlier);
+            }
+        }
+
+        /// <summary>
         /// Runs <paramref name="start"/> with awaiting handlers resuming on <paramref name="form"/>'s
         /// thread (as under the program's Application.Run), then that thread's message loop until
-        /// <paramref name="done"/> holds (at most 20 s). Mono's own WinForms context resumes them on
-        /// the process's first UI thread, which here may be another test's.
+        /// <paramref name="done"/> holds (at most 20 s). A control made meanwhile puts Mono's own
+        /// WinForms context in place, so that posts to this thread too.
         /// </summary>
         public static void RunUntil(Control form, Action start, Func<bool> done)
         {
@@ -80,13 +102,16 @@ namespace Tests
             SynchronizationContext.SetSynchronizationContext(new FormContext(form));
             try
             {
-                start();
-                DateTime end = DateTime.Now.AddSeconds(20);
-                while (!done() && DateTime.Now < end)
+                OnThisThread(() =>
                 {
-                    Application.DoEvents();
-                    Thread.Sleep(20);
-                }
+                    start();
+                    DateTime end = DateTime.Now.AddSeconds(20);
+                    while (!done() && DateTime.Now < end)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+                });
             }
             finally
             {

@@ -204,7 +204,7 @@ namespace Tests
                 typeof(NewVersionDlg).GetField("m_bInstall", flags).SetValue(dlg, false);
                 var answered = new HashSet<Form>();
                 timer.Tick += (s, e) => {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != dlg && f.Visible && answered.Add(f)).ToList())
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != dlg && !f.InvokeRequired && f.Visible && answered.Add(f)).ToList())
                     {
                         captions.Add(box.Text);
                         box.DialogResult = DialogResult.OK;

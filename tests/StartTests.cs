@@ -23,7 +23,7 @@ namespace Tests
         private static Form[] OwnForms() => Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToArray();
 
         /// <summary>
-        /// Runs Program.Main on its own STA thread, as the program starts. Once MainForm is loaded, the start
+        /// Runs Program.Main on its own STA thread (Mono's WinForms context posting to it), as the program starts. Once MainForm is loaded, the start
         /// is watched for a second and then until the program is idle (its message queue empty; at most 30 s
         /// in all), so what the start leaves running in the background has time to show a window. Then the
         /// check runs on the form and the tray menu's Exit item ends the program. Any other window showing by
@@ -35,7 +35,7 @@ namespace Tests
             ClientState.IsLoggedIn = false;
             Exception failure = null;
             bool loaded = false;
-            var thread = new Thread(() =>
+            var thread = new Thread(() => FormAccess.OnThisThread(() =>
             {
                 Thread ui = Thread.CurrentThread;
                 var clock = Stopwatch.StartNew();
@@ -98,7 +98,7 @@ namespace Tests
                     Application.Idle -= onIdle;
                     timer.Dispose();
                 }
-            });
+            }));
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "the program did not end");
