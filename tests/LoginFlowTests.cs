@@ -29,24 +29,33 @@ namespace Tests
 
         private readonly SigningServerFixture server;
 
+        // The certificates the user has in the store stay; only those a test imports are taken out again.
+        private readonly string[] usersOwn;
+
         public LoginFlowTests(SigningServerFixture server)
         {
             this.server = server;
-            RemoveUsersCertificates();
+            usersOwn = Imported().Select(c => c.Thumbprint).ToArray();
         }
 
         public void Dispose()
         {
-            RemoveUsersCertificates();
-        }
-
-        private static void RemoveUsersCertificates()
-        {
             using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
             {
                 store.Open(OpenFlags.ReadWrite);
-                foreach (X509Certificate2 cert in store.Certificates.Cast<X509Certificate2>().Where(c => c.Subject.Contains("CN=" + SigningServerFixture.User)).ToList())
+                foreach (X509Certificate2 cert in Imported())
                     store.Remove(cert);
+            }
+        }
+
+        /// <summary>The service user's certificates in CurrentUser\My that the user didn't have before the test.</summary>
+        private X509Certificate2[] Imported()
+        {
+            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadOnly);
+                return store.Certificates.Cast<X509Certificate2>()
+                    .Where(c => c.Subject.Contains("CN=" + SigningServerFixture.User) && (usersOwn == null || !usersOwn.Contains(c.Thumbprint))).ToArray();
             }
         }
 
@@ -157,12 +166,7 @@ namespace Tests
             {
                 Assert.False(LogIn(form, CompanyLogin(SigningServerFixture.User, SigningServerFixture.Password)).Visible);
 
-                using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
-                {
-                    store.Open(OpenFlags.ReadOnly);
-                    Assert.Equal(new[] { SigningServerFixture.User }, store.Certificates.Cast<X509Certificate2>()
-                        .Where(c => c.Subject.Contains("CN=" + SigningServerFixture.User)).Select(c => c.GetNameInfo(X509NameType.SimpleName, false)));
-                }
+                Assert.Equal(new[] { SigningServerFixture.User }, Imported().Select(c => c.GetNameInfo(X509NameType.SimpleName, false)));
                 Assert.True(ClientState.DomainResolvingPerformed);
                 Assert.Equal(Bytes(eToken.Properties.Resources.favicon_eToken_online), Bytes(icon.Icon));
                 Assert.True(Field<Timer>(form, "updateTimer").Enabled);
