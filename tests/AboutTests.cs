@@ -42,14 +42,12 @@ namespace Tests
         /// started on the window reports its completion to the window's thread through it. It counts
         /// the workers' operations, so a test sees when each has ended and its completion handler has run.
         /// </summary>
-        private sealed class WorkerContext : SynchronizationContext
+        private sealed class WorkerContext : FormAccess.FormContext
         {
-            private readonly Control window;
             private int started, running, pending;
 
-            public WorkerContext(Control window)
+            public WorkerContext(Control window) : base(window)
             {
-                this.window = window;
             }
 
             public bool Ended => Volatile.Read(ref started) > 0 && Volatile.Read(ref running) == 0 && Volatile.Read(ref pending) == 0;
@@ -65,22 +63,18 @@ namespace Tests
             public override void Post(SendOrPostCallback d, object state)
             {
                 Interlocked.Increment(ref pending);
-                window.BeginInvoke(new Action(() =>
+                base.Post(done =>
                 {
                     try
                     {
-                        d(state);
+                        d(done);
                     }
                     finally
                     {
                         Interlocked.Decrement(ref pending);
                     }
-                }));
+                }, state);
             }
-
-            public override void Send(SendOrPostCallback d, object state) => window.Invoke(d, state);
-
-            public override SynchronizationContext CreateCopy() => this;
         }
 
         /// <summary>

@@ -92,8 +92,7 @@ namespace Tests
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && !(f is MainForm || f is LoginCertificateDialog || f is MyCertificatesForm || f is QuameLor.Core.WaitDlg) && f.GetType().Name != "BalloonWindow").ToList())
                     {
-                        // Mono's message box keeps its text in a field.
-                        unexpected.Add(f.GetType().Name + " " + f.Text + ": " + f.GetType().GetField("msgbox_text", Private)?.GetValue(f));
+                        unexpected.Add(f.GetType().Name + " " + f.Text + ": " + FormAccess.MessageText(f));
                         f.Close();
                     }
                 };

@@ -53,6 +53,12 @@ namespace Tests
             }
         }
 
+        /// <summary>The text of Mono's message box (its MessageBoxForm keeps it in a field); null for any other form.</summary>
+        public static string MessageText(Form box)
+        {
+            return (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(box);
+        }
+
         /// <summary>
         /// Answers the next message box (Mono's MessageBoxForm, shown modally by MessageBox.Show)
         /// and gives its text; null when none was shown while <paramref name="act"/> ran.
@@ -62,7 +68,7 @@ namespace Tests
             string text = null;
             WhenShown(f => f.GetType().Name == "MessageBoxForm", box =>
             {
-                text = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+                text = MessageText(box);
                 box.DialogResult = answer;
             }, act);
             return text;
@@ -119,7 +125,8 @@ namespace Tests
             }
         }
 
-        private sealed class FormContext : SynchronizationContext
+        /// <summary>The context of a form's thread under its message loop: posts and sends go to the form.</summary>
+        public class FormContext : SynchronizationContext
         {
             private readonly Control form;
 
@@ -418,7 +425,7 @@ namespace Tests
                 string shown = null;
                 FormAccess.WhenShown(f => f.GetType().Name == "MessageBoxForm", box =>
                 {
-                    shown = (string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+                    shown = FormAccess.MessageText(box);
                     box.DialogResult = DialogResult.OK;
                 }, () =>
                 {

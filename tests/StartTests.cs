@@ -23,11 +23,12 @@ namespace Tests
         private static Form[] OwnForms() => Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToArray();
 
         /// <summary>
-        /// Runs Program.Main on its own STA thread (Mono's WinForms context posting to it), as the program starts. Once MainForm is loaded, the start
-        /// is watched for a second and then until the program is idle (its message queue empty; at most 30 s
-        /// in all), so what the start leaves running in the background has time to show a window. Then the
-        /// check runs on the form and the tray menu's Exit item ends the program. Any other window showing by
-        /// then (an error dialog) fails the test and is closed.
+        /// Runs Program.Main on its own STA thread (Mono's WinForms context posting to it), as the program
+        /// starts. Once MainForm is loaded, the start is watched for a second and then until the program is
+        /// idle (its message queue empty; at most 30 s in all), so what the start leaves running in the
+        /// background has time to show a window. Then the check runs on the form and the tray menu's Exit
+        /// item ends the program. Any other window showing by then (an error dialog) fails the test and is
+        /// closed.
         /// </summary>
         private static void RunProgram(string[] args, Action<MainForm, NotifyIcon> check)
         {
@@ -74,8 +75,7 @@ namespace Tests
                     Application.Idle -= onIdle;
                     try
                     {
-                        // Mono's message box keeps its text in a field.
-                        Assert.True(other == null, "a window showed at start: " + other?.Text + " " + other?.GetType().GetField("msgbox_text", Private)?.GetValue(other)
+                        Assert.True(other == null, "a window showed at start: " + other?.Text + " " + (other == null ? null : FormAccess.MessageText(other))
                             + " " + string.Join(" ", other?.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).Select(c => c.Text) ?? new string[0]));
                         Assert.NotNull(form);
                         check(form, Icon(form));
