@@ -14,7 +14,7 @@ namespace App
 {
     public class EditLoginForm : LocalizedForm, ILoginManager
     {
-        [Flags] public enum eChangedValues { Alias = 1, Username = 2, Password = 3, Type = 4, URL = 5 }
+        [Flags] public enum eChangedValues { Alias = 1, Username = 2, Password = 4, Type = 8, URL = 16 }
 
         #region Member Variables
 
