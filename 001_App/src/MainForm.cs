@@ -659,8 +659,11 @@ namespace App
                     case eTokenCommand.Logout:
                         if (ClientState.LogOutInterval == IntervalConverter.ALOInterval.SignerClosed)
                         {
-                            CloseDialogs();
-                            EndSession(false, true);
+                            Invoke(new Action(() =>
+                            {
+                                CloseDialogs();
+                                EndSession(false, true);
+                            }));
                         }
                         break;
                     case eTokenCommand.GetVersion:
@@ -1115,6 +1118,7 @@ namespace App
         private DialogResult LogIn(AppLogin login, LoginCertificateDialog.Options options, int timeout = 0)
         {
             Logger.Log($"Start. login: '{Util.StringValueOrNullStr(login?.ToString())}', options: '{options}', timeout: '{timeout}'", Logger.Verbosity.Info);
+            mLoginForm?.Close();
             mLoginForm = CreateLoginForm(login, options);
             mLoginForm.countdownSeconds = timeout;
             mLoginForm.TopMost = options.HasFlag(LoginCertificateDialog.Options.TopMost);
@@ -1146,26 +1150,23 @@ namespace App
         #region onLoginSuccess
         private void LogOperationSuccessful(bool loginSuccessful, object originData)
         {
-            if (!loginSuccessful)
-                return;
-
-            if (mLogoutItem != null)
-            {
-                mLogoutItem.Enabled = loginSuccessful;
-            }
-
             if (loginSuccessful)
             {
+                if (mLogoutItem != null)
+                {
+                    mLogoutItem.Enabled = loginSuccessful;
+                }
+
                 ChangeTrayIcon(TrayIconMode.Online);
-            }
 
-            if ((int)ClientState.LogOutInterval >= 600000)
-            {
-                StartStopLogOutTimer(true);
-            }
+                if ((int)ClientState.LogOutInterval >= 600000)
+                {
+                    StartStopLogOutTimer(true);
+                }
 
-            StopAutoImportTimer();
-            StartAutoImportTimer();
+                StopAutoImportTimer();
+                StartAutoImportTimer();
+            }
 
             if (!string.IsNullOrEmpty(eTokenConnCheckGUID))
             {
@@ -1193,7 +1194,10 @@ namespace App
                 }
             }
 
-            onSuccessLogIn?.Invoke();
+            if (loginSuccessful)
+            {
+                onSuccessLogIn?.Invoke();
+            }
         }
 
         private void CertImportDataSuccessful(List<HSMCertificate> certList, LoginCertificateDialog.Options options)
