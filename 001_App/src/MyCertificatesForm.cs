@@ -116,17 +116,13 @@ namespace App
             if (mCertificates.Count > 1)
             {
                 // Ordering: expired certificates sink below the rest; among the others, enabled
-                // ones come before disabled ones, then the earliest NotAfter comes first. Any
-                // expired operand decides the result before the others are checked, so two expired
-                // certificates compare by whichever is passed first, and List.Sort may order them
-                // differently from run to run.
+                // ones come before disabled ones, then the earliest NotAfter comes first. Two
+                // expired certificates are ordered among themselves by the same later rules.
                 mCertificates.Sort((first, second) =>
                 {
                     // Compare “Expired” status.
-                    if (first.Expired)
-                        return 1;
-                    if (second.Expired)
-                        return -1;
+                    if (first.Expired != second.Expired)
+                        return first.Expired ? 1 : -1;
 
                     // Compare “IsEnabled” status.
                     if (first.IsEnabled != second.IsEnabled)
@@ -695,7 +691,7 @@ namespace App
             {
                 // This is true when the service is null as well as when it is unavailable, so
                 // ListCertsEx below is reached only with a non-null service.
-                if (!ClientState.HsmService?.Available == true)
+                if (ClientState.HsmService?.Available != true)
                 {
                     return Resources.Error_HSM_NotAvailable;
                 }
@@ -735,10 +731,10 @@ namespace App
 
         private void menuItemActions_DropDownOpening(object sender, EventArgs e)
         {
-            // This runs every time the Actions menu opens and overrides the enabled state set in
-            // the constructor, so with at least one listed certificate the provider can be changed
-            // even when the machine-wide setting exists.
-            menuItemChangeProvider.Enabled = listViewCertificates.Items.Count > 0;
+            // This runs every time the Actions menu opens; the provider can be changed only with
+            // at least one listed certificate and when no machine-wide setting exists.
+            menuItemChangeProvider.Enabled = listViewCertificates.Items.Count > 0
+                && (int)Util.Registry_GetValue_Safe(Registry.Keys.Machine.ETOKEN, Registry.Values.Provider, -1) < 0;
         }
 
         private void contextMenuCertificate_Opening(object sender, CancelEventArgs e)
