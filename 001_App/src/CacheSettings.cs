@@ -60,7 +60,7 @@ namespace App
 
                     case 50:
                     {
-                        int length = Math.Min(valueLength, end - i);
+                        int length = Math.Max(0, Math.Min(valueLength, end - i - headerLength));
                         LifeTime = Util.BytesToULong(ref buffer, i + headerLength, length);
                         break;
                     }

@@ -104,7 +104,7 @@ namespace App
                             {
                                 // Length byte of the lifetime, capped at the bytes left before the
                                 // end so the read stays inside the record.
-                                int lifeTimeLength = Math.Min((int)data[jaz + 1], akt - jaz);
+                                int lifeTimeLength = Math.Max(0, Math.Min((int)data[jaz + 1], akt - jaz - 2));
                                 LifeTime = (Util.BytesToULong(ref data, jaz + 2, lifeTimeLength));
                                 jaz += 1 + lifeTimeLength;
                                 break;

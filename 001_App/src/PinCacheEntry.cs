@@ -120,7 +120,7 @@ namespace App
                     {
                         // The single length byte is capped by the bytes left before end, so a
                         // value of 200 with 50 bytes left reads 50.
-                        int val = Math.Min((int)buffer[i + 1], end - i);
+                        int val = Math.Min((int)buffer[i + 1], end - i - 2);
                         if (val > 0)
                         {
                             Container = System.Text.Encoding.UTF8.GetString(buffer, i + 2, val);
@@ -143,7 +143,7 @@ namespace App
 
                     case 35:
                     {
-                        int val = Math.Min((int)buffer[i + 1], end - i);
+                        int val = Math.Min((int)buffer[i + 1], end - i - 2);
                         if (val > 0)
                         {
                             EncryptedPIN = new byte[val];
@@ -156,7 +156,7 @@ namespace App
 
                     case 36:
                     {
-                        int val = Math.Min((int)buffer[i + 1], end - i);
+                        int val = Math.Min((int)buffer[i + 1], end - i - 2);
                         if (val > 0)
                         {
                             secondaryPin = new byte[val];
@@ -169,7 +169,7 @@ namespace App
 
                     case 37:
                     {
-                        int length = Math.Min((int)buffer[i + 1], end - i);
+                        int length = Math.Max(0, Math.Min((int)buffer[i + 1], end - i - 2));
                         UpdatedAtTicks = Util.BytesToULong(ref buffer, i + 2, length);
                         i += 1 + length;
                         break;
@@ -177,7 +177,7 @@ namespace App
 
                     case 38:
                     {
-                        int length = Math.Min((int)buffer[i + 1], end - i);
+                        int length = Math.Max(0, Math.Min((int)buffer[i + 1], end - i - 2));
                         LifeTime = Util.BytesToLongBE(ref buffer, i + 2, length);
                         i += 1 + length;
                         break;
@@ -215,7 +215,7 @@ namespace App
                 {
                     case 33:
                     {
-                        int val = Math.Min(valueLength, end - i);
+                        int val = Math.Min(valueLength, end - i - headerLength);
                         if (val > 0)
                         {
                             Container = System.Text.Encoding.UTF8.GetString(buffer, i + headerLength, val);
@@ -234,7 +234,7 @@ namespace App
 
                     case 35:
                     {
-                        int val = Math.Min(valueLength, end - i);
+                        int val = Math.Min(valueLength, end - i - headerLength);
                         if (val > 0)
                         {
                             EncryptedPIN = new byte[val];
@@ -246,7 +246,7 @@ namespace App
 
                     case 36:
                     {
-                        int val = Math.Min(valueLength, end - i);
+                        int val = Math.Min(valueLength, end - i - headerLength);
                         if (val > 0)
                         {
                             secondaryPin = new byte[val];
@@ -258,7 +258,7 @@ namespace App
 
                     case 37:
                     {
-                        int length = Math.Min(valueLength, end - i);
+                        int length = Math.Max(0, Math.Min(valueLength, end - i - headerLength));
                         UpdatedAtTicks = Util.BytesToULong(ref buffer, i + headerLength, length);
                         break;
                     }
