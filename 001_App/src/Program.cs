@@ -345,8 +345,8 @@ namespace App
 				{
 					return false;
 				}
-				string twoLetterISOLanguageName = Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName;
-				// The comparison is against the two-letter name of CurrentCulture, so a value such
+				string twoLetterISOLanguageName = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName;
+				// The comparison is against the two-letter name of CurrentUICulture, so a value such
 				// as "de" matches "de-AT" and nothing is changed.
 				if (forceUILangValue.Equals(twoLetterISOLanguageName, StringComparison.OrdinalIgnoreCase))
 				{
