@@ -474,7 +474,7 @@ namespace App
                 return true; // short circuit
             }
 
-            if (!Core.Common.ProxySettings.Editable)
+            if (Core.Common.ProxySettings == null || !Core.Common.ProxySettings.Editable)
             {
                 Core.Logging.Logger.Log("... in this.SaveProxySettings() ... not editable, leaving", Core.Logging.Logger.Verbosity.Info);
                 return true; // short circuit
