@@ -26,9 +26,9 @@ namespace QuameLor.Core.ASN1.Classes
 
             SignedAttributes = new SignedAttributes(obj?.objects?.FirstOrDefault(x => x is ASN1A0Attribute) as ASN1A0Attribute);
 
-            // The digest algorithm is taken from the second sequence child, the first being the
+            // The digest algorithm is taken from the first sequence child after the version and the
             // signer identifier.
-            DigestAlgorithmOIDStr = (obj?.objects?.Where(x => x is ASN1Sequence)?.Skip(1)?.FirstOrDefault()?.objects?.FirstOrDefault(x => x is ASN1ObjectIdentifier) as ASN1ObjectIdentifier)?.OIDStr;
+            DigestAlgorithmOIDStr = (obj?.objects?.Skip(2)?.Where(x => x is ASN1Sequence)?.FirstOrDefault()?.objects?.FirstOrDefault(x => x is ASN1ObjectIdentifier) as ASN1ObjectIdentifier)?.OIDStr;
 
             // The last sequence child is taken as the signature algorithm; if there is none the
             // property stays null.
