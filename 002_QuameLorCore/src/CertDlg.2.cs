@@ -164,11 +164,11 @@ namespace QuameLor.Core
 					exc.ToString(),
 					DetailedMessageDlg.DMButtons.OK,
 					MessageBoxIcon.Error).ShowDialog(this);
+				return;
 			}
 
-            // Reached after every path that does not return early, including the catch block
-            // above, so the flag is set and the dialog closes with OK even after an exception has
-            // been shown.
+            // Reached after every path that does not return early, so the flag is set and the
+            // dialog closes with OK.
             c787715d8b6da53a9cc1fae9a73d2ef1e = true;
 
 			this.DialogResult = DialogResult.OK;
