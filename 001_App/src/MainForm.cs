@@ -1352,12 +1352,12 @@ namespace App
         private void OnCertificatesLoaded(object sender, RunWorkerCompletedEventArgs e)
         {
             EndWaiting();
-            if (e.Result is List<HSMCertificate> certList)
+            if (e.Error == null && e.Result is List<HSMCertificate> certList)
             {
                 StartCertsListDialog(certList);
                 return;
             }
-            if (e.Result is string retMsg)
+            if (e.Error == null && e.Result is string retMsg)
             {
                 Util.ShowMessage(this, string.Format(global::eToken.Properties.Resources.Error_ListCerts_Detail, retMsg), QuameLor.Core.Properties.Resources.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }

@@ -492,9 +492,8 @@ namespace QuameLor.Core
                                 }
 
                                 // A list item is built for every certificate that gets this far,
-                                // rejected or not. Only the two counters below tell accepted from
-                                // rejected. Certificates carrying the excluded extension never get
-                                // here.
+                                // but only accepted ones are added to the list. Certificates
+                                // carrying the excluded extension never get here.
                                 var li = cert.ToListViewItem(String.Empty);
                                 li.Tag = cert;
                                 li.ForeColor = Constants.Colors.CERT_OK;
@@ -525,7 +524,8 @@ namespace QuameLor.Core
                                     li.ImageIndex = QuameLor.Core.Properties.Resources.RemoteCredentialsCertificateLogo ? (int)AvailableCertificate.NO_ICON : (int)AvailableCertificate.REMOTE_CREDS;
                                 }
 
-                                certlist.Add(li);
+                                if (filterResult != CertificateFilter.FILTER_OUT.OLD)
+                                    certlist.Add(li);
 
                                 // Only an explicit ALLOW counts as shown. Everything else goes to
                                 // the other counter, including NO_FILTER, which passed the checks
@@ -637,7 +637,7 @@ namespace QuameLor.Core
 
             // A worker that threw has no usable result, so the list is left empty and only the
             // controls below are updated.
-            if (e.Result != null && e.Result is ConcurrentBag<ListViewItem>)
+            if (e.Error == null && e.Result != null && e.Result is ConcurrentBag<ListViewItem>)
             {
                 var items = e.Result as ConcurrentBag<ListViewItem>;
                 if (items != null)
