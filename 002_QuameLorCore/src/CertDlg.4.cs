@@ -640,7 +640,7 @@ namespace QuameLor.Core
           }
           else
           {
-            c6a4ba9f0954cc50909a9a2e64f01f052.Image = imageFromStream;
+            c6a4ba9f0954cc50909a9a2e64f01f052.Image = new Bitmap(imageFromStream);
           }
         }
       }
