@@ -163,7 +163,7 @@ namespace QuameLor.Core
                         }
                         else
                         {
-                            pictureBox.Image = image;
+                            pictureBox.Image = new System.Drawing.Bitmap(image);
                         }
                     }
                 }
