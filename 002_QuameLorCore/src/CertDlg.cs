@@ -273,9 +273,13 @@ namespace QuameLor.Core
 	    /// <summary>
 	    /// False until options were handed over and the box is shown. After
 	    /// certificatesListView_SelectedIndexChanged passes them to the checkbox and clears the
-	    /// field, this reads false again.
+	    /// field, this reads the checkbox if the handed-over options showed it.
 	    /// </summary>
-	    public bool UseVisualization => _visSigEnableCheckBoxOptions != null && _visSigEnableCheckBoxOptions.Visible ? _visSigEnableCheckBoxOptions.Checked : false;
+	    public bool UseVisualization => _visSigEnableCheckBoxOptions != null
+		    ? (_visSigEnableCheckBoxOptions.Visible ? _visSigEnableCheckBoxOptions.Checked : false)
+		    : _visSigEnableCheckBoxAppliedVisible && _visSigEnableCheckBox.Checked;
+
+	    private bool _visSigEnableCheckBoxAppliedVisible;
 
 	    public bool AddTextToVisualization => _visSigTextCheckBox.Checked;
 
@@ -605,6 +609,7 @@ namespace QuameLor.Core
                 if (_visSigEnableCheckBoxOptions != null)
                 {
                     _visSigEnableCheckBox.SetConf(_visSigEnableCheckBoxOptions);
+                    _visSigEnableCheckBoxAppliedVisible = _visSigEnableCheckBoxOptions.Visible;
                     _visSigEnableCheckBoxOptions = null;
                 }
 
