@@ -39,9 +39,10 @@ namespace QuameLor.Core.ClassExtensions
                 foreach (var dir in subdirs)
                 {
                     var subDestDir = Path.Combine(outputDir, dir.Name);
-                    // A failed subfolder move returns false without stopping the rest, unless
-                    // RethrowException makes it throw.
-                    dir.MoveTo(subDestDir, options, onTargetFileExists);
+                    // A failed subfolder move ends this move with false before the source is
+                    // deleted, unless RethrowException makes it throw.
+                    if (!dir.MoveTo(subDestDir, options, onTargetFileExists))
+                        return false;
                 }
 
                 var files = di.GetFiles();
@@ -111,7 +112,8 @@ namespace QuameLor.Core.ClassExtensions
                 foreach (var dir in subdirs)
                 {
                     var subDestDir = Path.Combine(outputDir, dir.Name);
-                    dir.CopyContentTo(subDestDir, overwriteExisting);
+                    if (!dir.CopyContentTo(subDestDir, overwriteExisting))
+                        return false;
                 }
 
                 var files = di.GetFiles();
