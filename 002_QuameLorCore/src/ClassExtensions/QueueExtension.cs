@@ -15,7 +15,7 @@ namespace QuameLor.Core.ClassExtensions
                 return;
             }
 
-            for (var i = offset; i < length; i++)
+            for (var i = offset; i < offset + length; i++)
             {
                 queue.Enqueue(array[i]);
             }
@@ -32,7 +32,7 @@ namespace QuameLor.Core.ClassExtensions
                 return 0;
             }
 
-            var numberOfBytesRead = Math.Min(length - offset, queue.Count);
+            var numberOfBytesRead = Math.Min(length, queue.Count);
 
             for (var i = 0; i < numberOfBytesRead; i++)
             {
