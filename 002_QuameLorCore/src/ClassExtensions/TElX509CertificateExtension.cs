@@ -175,10 +175,11 @@ namespace QuameLor.Core.ClassExtensions {
                             if (pcbData == 0) {
                                 throw new Error("Velikost bufferu u KeyContainerPermissionFlags.KP_CERTIFICATE nabyla 0x00. Certifikát serialNo: " + certId, null);
                             } else {
-                                byteAttribVal = new byte[pcbData / 4];
+                                byteAttribVal = new byte[pcbData];
                                 if (!Native.CryptGetProvParam(hProv, 3u, byteAttribVal, ref pcbData, 0)) {
                                     throw new Error(string.Format("KP_CERTIFICATE: Serial No: {0}, winApiLastResult: 0x{1:x08}", certId, Marshal.GetLastWin32Error()), null);
                                 }
+                                Array.Resize(ref byteAttribVal, (int)(pcbData / 4));
                                 isSet = true;
                                 Logger.Log("KeyContainerPermissionFlags.KP_CERTIFICATE: " + Util.BytesToHex(byteAttribVal, true, false), Logger.Verbosity.DEFAULT);
                             }
