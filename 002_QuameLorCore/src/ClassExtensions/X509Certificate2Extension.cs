@@ -166,12 +166,12 @@ namespace QuameLor.Core.ClassExtensions
                     var obj = ASN1Parser.GetObject(ref rawData);
                     // The object after the QcType identifier is expected to be the type OID, which
                     // picks the enum value below.
-                    if (obj?.FindInnerObjectByOID("1.3.6.1.5.5.7.1.3.17.1.1", false)?.GetNextInnerObject() is
+                    if (obj?.FindInnerObjectByOID("0.4.0.1862.1.6", false)?.GetNextInnerObject() is
                         ASN1ObjectIdentifier oid)
                     {
-                        if ("0.4.0.1862.1.6.5".Equals(oid.OIDStr)) return QualifiedCertificateType.ESIGN;
-                        if ("0.4.0.1862.1.6.6".Equals(oid.OIDStr)) return QualifiedCertificateType.ESEAL;
-                        if ("0.4.0.1862.1.6.7".Equals(oid.OIDStr)) return QualifiedCertificateType.WEB;
+                        if ("0.4.0.1862.1.6.1".Equals(oid.OIDStr)) return QualifiedCertificateType.ESIGN;
+                        if ("0.4.0.1862.1.6.2".Equals(oid.OIDStr)) return QualifiedCertificateType.ESEAL;
+                        if ("0.4.0.1862.1.6.3".Equals(oid.OIDStr)) return QualifiedCertificateType.WEB;
                     }
                 }
                 else
