@@ -57,14 +57,13 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 			string attribute2 = el.GetAttribute("Placement");
 			if (!string.IsNullOrEmpty(attribute2))
 			{
-				// The check looks for an "x", but the split uses ';'. "10x20" splits into one part
-				// and is ignored, so only a value like "10;20x" yields two parts. Negative
-				// coordinates keep the default placement.
-				if (attribute2.Contains("x"))
+				// A value containing "x" or ';' is read as coordinates split on either, such as
+				// "10x20" or "10;20". Negative coordinates keep the default placement.
+				if (attribute2.Contains("x") || attribute2.Contains(";"))
 				{
 					// With two parts, the second part must itself parse as a double for
 					// coordinates to take effect.
-					string[] array = attribute2.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+					string[] array = attribute2.Split(new char[2] { 'x', ';' }, StringSplitOptions.RemoveEmptyEntries);
 					if (array.Length == 2)
 					{
 						bool flag = true;
@@ -123,7 +122,7 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 						bool flag2 = true;
 						if (attribute3.Contains("x"))
 						{
-							string[] array2 = attribute3.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+							string[] array2 = attribute3.Split(new char[2] { 'x', ';' }, StringSplitOptions.RemoveEmptyEntries);
 							if (array2.Length == 2)
 							{
 								if (!double.TryParse(array2[0], out double result3))
