@@ -33,7 +33,7 @@ namespace QuameLor.Core.Encodings
             int dqCount = 0;
             int encCount = 0;
             int numWritten = 0;
-            do
+            while (mQueue.Count >= mInBuf.Length)
             {
                 dqCount = mQueue.Dequeue(mInBuf, 0, mInBuf.Length);
                 // A group of fewer than 3 bytes is left in the queue for the next Write or for
@@ -44,7 +44,7 @@ namespace QuameLor.Core.Encodings
                     mOutStream.Write(outBuf, 0, encCount);
                     numWritten += encCount;
                 }
-            } while (mQueue.Count >= mInBuf.Length);
+            }
         
             return numWritten;
         }
