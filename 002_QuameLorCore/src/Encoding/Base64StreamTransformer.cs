@@ -29,9 +29,12 @@ namespace QuameLor.Core.Encodings
             int numWritten = 0;
             do
             {
-                // A short read before end of stream, such as from a network stream, is treated as
-                // the final block, and later reads keep going on a finalised transform.
-                numRead = mInStream.Read(inBuf, 0, inBuf.Length);
+                // Reads repeat until the chunk is full or the stream ends, so a short read, such
+                // as from a network stream, is not treated as the final block.
+                numRead = 0;
+                int n;
+                while (numRead < inBuf.Length && (n = mInStream.Read(inBuf, numRead, inBuf.Length - numRead)) > 0)
+                    numRead += n;
                 if (numRead == inBuf.Length)
                 {
                     encCount = mTransform.TransformBlock(inBuf, 0, numRead, outBuf, 0);
@@ -70,7 +73,11 @@ namespace QuameLor.Core.Encodings
             int numWritten = 0;
             do
             {
-                numRead = mInStream.Read(inBuf, 0, inBuf.Length);
+                // As in EncodeTo, reads repeat until the chunk is full or the stream ends.
+                numRead = 0;
+                int n;
+                while (numRead < inBuf.Length && (n = mInStream.Read(inBuf, numRead, inBuf.Length - numRead)) > 0)
+                    numRead += n;
                 if (numRead == inBuf.Length)
                 {
                     // Whitespace in the input is ignored by the transform, so one 4-byte chunk may
