@@ -155,6 +155,7 @@ namespace QuameLor.Core.EncryptedFiles
                             // Rewrites the source file in place as AES; mTriDesAboutToUpgrade
                             // makes this use CipherVersion + 1.
                             EncryptContent_Internal(decr, CipherVersion, null, keyOffset, null);
+                            if (!mTriDesAboutToUpgrade) mContent = null;
                         }
                     }
                     else if (DetectedEncryption == Encryption.AES)
@@ -190,7 +191,7 @@ namespace QuameLor.Core.EncryptedFiles
 
         /// <summary>
         /// Always writes AES. When the target already exists, it writes to target + ".$$$" first
-        /// and moves the result over the source only after success, so the old file survives a
+        /// and moves the result over the target only after success, so the old file survives a
         /// failed encrypt.
         /// </summary>
         protected void EncryptContent_Internal(byte[] data, int cipherVersion, Func<string> onEncryptFailed, int keyOffset = 0, EncryptionOptions options = null)
@@ -199,10 +200,11 @@ namespace QuameLor.Core.EncryptedFiles
             Logger.Indent();
             try
             {
-                // SaveAs redirects the output, but the final move still goes to mSrcFilePath
+                // SaveAs redirects the output, and the final move goes to that target
                 // whenever the target already existed.
                 string targetPath = (options == null) ? null : options.SaveAs;
                 if (string.IsNullOrEmpty(targetPath)) targetPath = mSrcFilePath;
+                string finalPath = targetPath;
                 bool haveOldFile = File.Exists(targetPath);
                 if (haveOldFile)
                 {
@@ -271,7 +273,7 @@ namespace QuameLor.Core.EncryptedFiles
                             Logger.Log("EncryptedFile: EncryptContent() - WARNING: unable to set the filesystem attributes of " + Util.StringValueOrNullStr(targetPath) + ", ex: " + e.Message, Logger.Verbosity.DEFAULT);
                         }
                     }
-                    if (haveOldFile && !Util.Move(targetPath, mSrcFilePath, MoveOptions.NONE))
+                    if (haveOldFile && !Util.Move(targetPath, finalPath, MoveOptions.NONE))
                     {
                         Logger.Log("EncryptedFile: OOPS error moving encrypted file to its ultimate destination!", Logger.Verbosity.DEFAULT);
                     }
