@@ -40,6 +40,7 @@ namespace QuameLor.Core.FormFlow
         public FFOrganizationDlg(List<FFOrganization> list)
         {
             InitializeComponent();
+            btnOK.Enabled = false;
             _ffOrgs = list;
             // Without the combo box no items or selection exist, so OK stays unusable.
             if (cmbOrgs == null)
