@@ -72,6 +72,10 @@ namespace QuameLor.Core.HSM
 
         private bool hasPerformDomainResolvingFlag = false;
 
+        private HashSet<string> redirectVisited = null;
+
+        private const int MaxRedirectHops = 50;
+
         private CurrentUserData CurrentUser = null;
 
         private bool _Available = false;
@@ -1057,9 +1061,25 @@ namespace QuameLor.Core.HSM
                         }
 
                         // The redirect target becomes the new Url and the probe is retried
-                        // recursively. Each hop replaces Url for all later calls.
-                        Url = reurl;
-                        return GetVersionInfo(log, rethrow);
+                        // recursively, unless that target was already visited in this chain or
+                        // the chain is too long.
+                        // Each hop replaces Url for all later calls.
+                        bool firstHop = redirectVisited == null;
+                        if (firstHop)
+                            redirectVisited = new HashSet<string> { Url };
+                        try
+                        {
+                            if (redirectVisited.Add(reurl) && redirectVisited.Count <= MaxRedirectHops)
+                            {
+                                Url = reurl;
+                                return GetVersionInfo(log, rethrow);
+                            }
+                        }
+                        finally
+                        {
+                            if (firstHop)
+                                redirectVisited = null;
+                        }
                     }
                 }
 
