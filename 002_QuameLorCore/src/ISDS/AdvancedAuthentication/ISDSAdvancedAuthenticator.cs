@@ -318,7 +318,7 @@ namespace QuameLor.Core.ISDS.AdvancedAuthentication
                             }
 
                             // Waits for the mobile key app. 2 means the user approved. 0 comes
-                            // back on cancellation, or on a timeout before any status was read.
+                            // back on cancellation, by the token or reported by the service.
                             // Any other value means failure, and errorMessage has already been set
                             // for it. The strategy object holds state, so a new one is made for
                             // each call.
@@ -420,7 +420,7 @@ namespace QuameLor.Core.ISDS.AdvancedAuthentication
         /// </summary>
         private static int GetStatusAndWait(string url, CookieCollection cookieCollection, Action<int, string> statusCallback, out string errorMessage, StatusUpdateCheckStrategy statusUpdateCheckStrategy, CancellationToken ct)
         {
-            int prevStatus = 0;
+            int prevStatus = MEPState.WaitingForPushSending;
             int counter = 0;
 
             // Logging is indented twice here, and the finally block undoes both levels.
@@ -436,8 +436,7 @@ namespace QuameLor.Core.ISDS.AdvancedAuthentication
                 {
                     // Cancellation is checked both before and after the sleep, so a cancel during
                     // the wait never triggers another request. Cancelling returns 0 with a null
-                    // errorMessage, so the caller cannot tell it apart from a timeout by the
-                    // message.
+                    // errorMessage.
                     if (ct.IsCancellationRequested)
                     {
                         Logger.Log("Warning: cancel requested.", Logger.Verbosity.DEFAULT);
@@ -506,10 +505,10 @@ namespace QuameLor.Core.ISDS.AdvancedAuthentication
 
                         // prevStatus carries over between iterations. An unreadable reply is
                         // judged by the last status that parsed, and if nothing has parsed yet it
-                        // counts as 0.
+                        // counts as waiting (1).
                         if (MEPState.IsFinal(prevStatus))
                         {
-                            // Only statuses -1 and 3 get their own message here. Other final
+                            // Only statuses -1, 3 and 19 get their own message here. Other final
                             // statuses, such as approval, return with errorMessage null.
                             if (prevStatus == -1)
                             {
@@ -518,6 +517,10 @@ namespace QuameLor.Core.ISDS.AdvancedAuthentication
                             else if (prevStatus == 3)
                             {
                                 errorMessage = ISDSResources.Error_Auth_MEP_StatusCheck_DeniedOrExpired;
+                            }
+                            else if (prevStatus == MEPState.PushSendingFailure)
+                            {
+                                errorMessage = ISDSResources.Error_Auth_MEP_Failed;
                             }
 
                             return prevStatus; //final response state retrieved
@@ -530,7 +533,7 @@ namespace QuameLor.Core.ISDS.AdvancedAuthentication
                 }
                 while (statusUpdateCheckStrategy.CanWaitMore());
 
-                // The strategy ran out of waits, so the result is the last status seen, 0 if none
+                // The strategy ran out of waits, so the result is the last status seen, 1 if none
                 // was ever read.
                 errorMessage = ISDSResources.Error_Auth_MEP_StatusCheck_Timeout;
                 return prevStatus; //timeout

@@ -1,9 +1,9 @@
 namespace QuameLor.Core.ISDS.AdvancedAuthentication.MEP
 {
     /// <summary>
-    /// Numeric status codes of a mobile-key authorization request. IsFinal treats only not-found,
-    /// accepted and denied-or-timed-out as final; every other code, including Cancelled and
-    /// PushSendingFailure, means polling goes on.
+    /// Numeric status codes of a mobile-key authorization request. IsFinal treats not-found,
+    /// cancelled, accepted, denied-or-timed-out and push-sending-failure as final; every other
+    /// code means polling goes on.
     /// </summary>
     public static class MEPState
     {
@@ -49,9 +49,9 @@ namespace QuameLor.Core.ISDS.AdvancedAuthentication.MEP
          */
         public static bool IsFinal(int state)
         {
-            // Cancelled (0) and PushSendingFailure (19) are not in this list, so a caller that
-            // stops only on IsFinal keeps polling on them.
-            return ((RequestIdNotFound == state) || (RequestAccepted == state) || (RequestDeniedOrTimedOut == state));
+            // Cancelled (0) and PushSendingFailure (19) are in this list, so a caller that
+            // stops only on IsFinal stops polling on them.
+            return ((RequestIdNotFound == state) || (Cancelled == state) || (RequestAccepted == state) || (RequestDeniedOrTimedOut == state) || (PushSendingFailure == state));
         }
 
     }
