@@ -14,9 +14,9 @@ namespace QuameLor.Core.Login
         {
             Alias = 1,
             Username = 2,
-            Password = 3,
-            Type = 4,
-            URL = 5
+            Password = 4,
+            Type = 8,
+            URL = 16
         }
 
 
@@ -265,8 +265,8 @@ namespace QuameLor.Core.Login
             if (mInitialLogin != null)
             {
                 // Type counts as changed when the company checkbox no longer matches the original
-                // type, or when a sofa login was unticked.
-                if ((mInitialLogin is AppLogin602 && cbCompany.Checked)
+                // type, when a 602 login was ticked as sofa, or when a sofa login was unticked.
+                if ((mInitialLogin is AppLogin602 && (cbCompany.Checked || cbSofaLogin.Checked))
                     ||
                     (mInitialLogin is AppLoginCompany && !cbCompany.Checked)
                     ||
