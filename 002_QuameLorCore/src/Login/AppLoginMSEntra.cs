@@ -142,6 +142,10 @@ namespace QuameLor.Core.Login
             if (!LoggedIn)
             {
                 // Do not call AuthenticateAsync because that will not signin automatically for some reason. Acquire the token directly instead.
+                if (auth == null)
+                {
+                    PrepareAuthHandler(null);
+                }
                 auth.AcquireToken();
             }
 
@@ -253,7 +257,7 @@ namespace QuameLor.Core.Login
 
         public void SetParentWindow(IWin32Window parentWindow)
         {
-            auth?.SetParent(parentWindow);
+            PrepareAuthHandler(parentWindow);
         }
 
         /// <summary>
