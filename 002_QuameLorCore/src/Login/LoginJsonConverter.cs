@@ -18,6 +18,12 @@ namespace QuameLor.Core.Login
         /// </summary>
         private const string FIELD_NAME_CLAZZ = "clazz";
 
+        [ThreadStatic]
+        private static bool isReading;
+
+        [ThreadStatic]
+        private static bool isWriting;
+
         public LoginJsonConverter() { }
 
         public override bool CanConvert(Type objectType)
@@ -25,6 +31,29 @@ namespace QuameLor.Core.Login
             // Also matches subclasses, so this converter handles every AppLogin-derived type, not
             // only the base type.
             return typeof(AppLogin).IsAssignableFrom(objectType);
+        }
+
+        public override bool CanRead
+        {
+            get { return !isReading; }
+        }
+
+        public override bool CanWrite
+        {
+            get { return !isWriting; }
+        }
+
+        private static T ReadSubtype<T>(JObject jo, JsonSerializer serializer)
+        {
+            isReading = true;
+            try
+            {
+                return jo.ToObject<T>(serializer);
+            }
+            finally
+            {
+                isReading = false;
+            }
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
@@ -40,31 +69,31 @@ namespace QuameLor.Core.Login
             if (clazz == typeof(AppLogin602).Name)
             {
                 // We know that the JSON we’re looking at is a seldetor-type AppLogin, so go ahead an parse it into an AppLogin602 object
-                return jo.ToObject<AppLogin602>(serializer);
+                return ReadSubtype<AppLogin602>(jo, serializer);
             }
 
             if (clazz == typeof(AppLoginCompany).Name)
             {
                 // We know that the JSON we’re looking at is an AppLoginCompany object, so go ahead an parse it into an AppLoginCompany object
-                return jo.ToObject<AppLoginCompany>(serializer);
+                return ReadSubtype<AppLoginCompany>(jo, serializer);
             }
 
             if (clazz == typeof(AppLoginOther).Name)
             {
                 // We know that the JSON we’re looking at is an AppLoginOther object, so go ahead an parse it into an AppLoginOther object
-                return jo.ToObject<AppLoginOther>(serializer);
+                return ReadSubtype<AppLoginOther>(jo, serializer);
             }
 
             if (clazz == typeof(AppLoginSofa).Name)
             {
                 // We know that the JSON we’re looking at is an AppLoginSofa object, so go ahead an parse it into an AppLoginSofa object
-                return jo.ToObject<AppLoginSofa>(serializer);
+                return ReadSubtype<AppLoginSofa>(jo, serializer);
             }
 
             if (clazz == typeof(AppLoginMSEntra).Name)
             {
                 // We know that the JSON we’re looking at is an AppLoginMSEntra object, so go ahead an parse it into an AppLoginMSEntra object
-                return jo.ToObject<AppLoginMSEntra>(serializer);
+                return ReadSubtype<AppLoginMSEntra>(jo, serializer);
             }
 
             // Reached when the tag is missing (clazz is null) or names a type not listed above; a
@@ -79,7 +108,16 @@ namespace QuameLor.Core.Login
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             // Write out the current object in JSON format to a new JObject
-            JObject jo = JObject.FromObject(value, serializer);
+            JObject jo;
+            isWriting = true;
+            try
+            {
+                jo = JObject.FromObject(value, serializer);
+            }
+            finally
+            {
+                isWriting = false;
+            }
 
             // Extract the name of the object type, which we'll use to determine the object type when we deserialize it later.
             string clazz = ((AppLogin)value).GetType().Name;
