@@ -185,9 +185,9 @@ namespace QuameLor.Core.Login
                             decrypted = ef.DecryptContent(true);
                         }
 
-                        // A parse failure is logged and swallowed, leaving only the registry login
-                        // in the list. The rewrite below can then overwrite the file with that
-                        // shorter list.
+                        // A parse failure is logged and the load stops, leaving only the registry login
+                        // in the list. The rewrite below is then skipped, so the file keeps its
+                        // contents.
                         try
                         {
                             _AppLogins.AddRange(StoredLoginXmlHelper.ParseStoredLoginsXml(decrypted, LoginEncryptionMode.ProtectedPassword, out hasIdenticalAddresses));
@@ -195,6 +195,7 @@ namespace QuameLor.Core.Login
                         catch (Exception ex)
                         {
                             Logger.Log(" >> Exception during parsing: " + ex.ToString(), Logger.Verbosity.DEFAULT);
+                            return;
                         }
                     } else {
                         // no contents loaded - bootstrap the process w/ the current encryption format
@@ -211,6 +212,7 @@ namespace QuameLor.Core.Login
                 catch (Exception ex)
                 {
                     Logger.Log(" >> Exception during unprotect: " + ex.ToString(), Logger.Verbosity.DEFAULT);
+                    return;
                 }
 
                 // if there was an old registry login or the file had old encoded addresses, store
