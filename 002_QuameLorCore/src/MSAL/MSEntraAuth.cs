@@ -359,11 +359,9 @@ namespace QuameLor.Core.MSAL
                         }
                     }
 
-                    // HResult -2146233088 is the generic HResult that System.Exception carries by
-                    // default, so any otherwise unclassified failure from the interactive call
-                    // reaches this branch and is reported as a user cancellation rather than
-                    // rethrown as is.
-                    if (x.HResult == -2146233088)
+                    // A cancelled interactive call is reported as a user cancellation; any other
+                    // unclassified failure from the interactive call is rethrown as is.
+                    if (x is OperationCanceledException)
                     {
                         Logger.Log("Interactive Login was Cancelled by User");
                         throw new MSALInteractiveLoginCancelledException(x);
