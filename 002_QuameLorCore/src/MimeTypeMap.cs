@@ -201,6 +201,8 @@ namespace QuameLor.Core {
 					break;
 
 				case "application/msexcel":
+					extension = "xls";
+					break;
 				case "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet":
 					extension = GLB.EXT_XLSX;
 					break;
