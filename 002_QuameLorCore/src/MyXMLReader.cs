@@ -45,13 +45,16 @@ namespace QuameLor.Core
         {
             // Each call reads a single character, or a whole '<'…'>' run when that character is
             // '<'.
+            if (mStream == null)
+                return;
             int iVal = mStream.Read();
             if (iVal == -1)
             {
-                // At end of stream the reader is closed, so a later Read call would throw on the
-                // closed reader.
+                // At end of stream the reader is closed, so a later Read call returns without
+                // reading.
                 mStream.Close();
                 mStream.Dispose();
+                mStream = null;
                 return;
             }
             if (((char)iVal) == '<')
