@@ -119,18 +119,19 @@ namespace QuameLor.Core
                     }
                 }
 
-                // The list is assigned before the file is read, so a failure part-way leaves a
-                // partial list that is not reloaded.
-                mNamesOfProviders = new List<string>();
+                // The list is assigned only after the file has been read in full, so a failure
+                // part-way leaves it null and loading is retried.
+                var names = new List<string>();
                 using (FileStream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     XmlDocument xmlDocument = new XmlDocument();
                     xmlDocument.Load(fileStream);
                     foreach (XmlElement element in xmlDocument.GetElementsByTagName(Properties.Resources.PROVIDERS_XML_ELEMENT))
                     {
-                        mNamesOfProviders.Add(element.InnerText);
+                        names.Add(element.InnerText);
                     }
                 }
+                mNamesOfProviders = names;
             }
             catch (Exception)
             {
