@@ -104,11 +104,10 @@ public class SaslPrep
         return normalized;
     }
 
-    // Other letters and other punctuation are treated as RTL/AL
+    // Other letters are treated as RTL/AL
     static bool IsRTLorAL(UnicodeCategory cat)
     {
-        return cat == UnicodeCategory.OtherLetter ||
-               cat == UnicodeCategory.OtherPunctuation;
+        return cat == UnicodeCategory.OtherLetter;
     }
 
     // Letters of any LTR-style script
