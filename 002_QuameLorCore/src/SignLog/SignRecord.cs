@@ -498,8 +498,8 @@ namespace QuameLor.Core.SignLog {
             AddElementToStringBuilder(ref sr, ELEM_SIGNING_TIME, SigningTime.ToUniversalTime().ToString(StringTable.c08f9929d101551add6612a6850e54c32(64184)));
           // For a standalone timestamp the TSA certificate goes into the signer fields, which is
           // why the constructor skips the timestamp attributes in that case.
-          AddElementToStringBuilder(ref sr, ELEM_SIGNING_CERT_SUBJECT, Uri.EscapeDataString(Util.StringOrEmpty(TimeStampStandalone ? TimeStampCertSubjectCN : SigningCertSubjectCN)));
-          AddElementToStringBuilder(ref sr, ELEM_SIGNING_CERT_SERIAL, Uri.EscapeDataString(Util.StringOrEmpty(TimeStampStandalone ? TimeStampCertSerial : SigningCertSerial)));
+          AddElementToStringBuilder(ref sr, ELEM_SIGNING_CERT_SUBJECT, Uri.EscapeDataString(Util.StringOrEmpty(TimeStampStandalone ? (TimeStampCertSubjectCN ?? SigningCertSubjectCN) : SigningCertSubjectCN)));
+          AddElementToStringBuilder(ref sr, ELEM_SIGNING_CERT_SERIAL, Uri.EscapeDataString(Util.StringOrEmpty(TimeStampStandalone ? (TimeStampCertSerial ?? SigningCertSerial) : SigningCertSerial)));
           AddElementToStringBuilder(ref sr, ELEM_SIGNING_CERT_ID, Util.StringOrEmpty(SigningCertID));
           AddElementToStringBuilder(ref sr, ELEM_SIGNING_CERT_STORAGE, SigningCertStorageType.ToString());
           NameValueCollection atts = new NameValueCollection();
