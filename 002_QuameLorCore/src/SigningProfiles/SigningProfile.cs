@@ -500,9 +500,10 @@ namespace QuameLor.Core.SigningProfiles
             // default, gets a fresh creation time, and counts as last edited by the user.
             AddTimeStamp = from.AddTimeStamp;
             Alias = from.Alias;
-            // Assigning through the property recomputes CertificateHash from the source's
-            // certificate instead of copying the source's stored hash.
-            Certificate = from.Certificate;
+            // The certificate and its stored hash are copied as they are, so an unresolved or
+            // HSM certificate keeps its stored reference.
+            _certificate = from.Certificate;
+            CertificateHash = from.CertificateHash;
             CreatedUTC = DateTime.Now;
             CopiedFrom = from.ID;
             Header = from.Header;
@@ -644,8 +645,8 @@ namespace QuameLor.Core.SigningProfiles
             {
                 _certificate = value;
                 // Assigning a certificate always rewrites CertificateHash, and assigning null
-                // clears it. The copy constructor relies on this, so a copied profile whose source
-                // has no resolved certificate ends up with a null hash.
+                // clears it. The copy constructor bypasses this and copies the stored hash
+                // directly.
                 CertificateHash = (value == null) ? null : value.CreateCertificateID();
             }
         }
