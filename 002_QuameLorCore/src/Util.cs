@@ -849,11 +849,11 @@ namespace QuameLor.Core
 				dwSubjectChoice = Native.CRYPTUI_WIZ_IMPORT_SUBJECT_FILE,
 				pwszFileName = StringOrEmpty(file),
 				pwszPassword = "",
-				dwFlags = Native.CRYPTUI_WIZ_NO_UI | Native.CRYPTUI_WIZ_IGNORE_NO_UI,
+				dwFlags = 0,
 			};
 
-			// The certificate is imported into the local machine stores without UI, which normally
-			// needs administrator rights.
+			// The system import wizard, where the user gives the file's password, imports the
+			// certificate into the local machine stores, which normally needs administrator rights.
 			if (!Native.CryptUIWizImport(
 					Native.CRYPTUI_WIZ_IMPORT_TO_LOCALMACHINE,
 					owner,
