@@ -77,18 +77,18 @@ namespace QuameLor.Core {
          * Returns concatenated string of error messages or empty string on success. */
         public string GetRectangleErrors() {
             string errMsg = "";
-            // Zero counts as invalid as well as negative values, so the default parameters always
-            // produce four messages. Each message ends with a newline, and an empty string means
-            // no errors.
+            // Zero counts as invalid, and so do negative values except for VerPos, so the default
+            // parameters always produce four messages. Each message ends with a newline, and an
+            // empty string means no errors.
             if (HorPos <= 0) {
                 errMsg += string.Format(Resources.SignatureConfigFile_InvalidHorizontalPosition + "\n", HorPos);
             }
             if (HorSize <= 0) {
                 errMsg += string.Format(Resources.SignatureConfigFile_InvalidHorizontalSize + "\n", HorSize);
             }
-            // A negative VerPos is rejected here too, although the field allows it for positions
+            // A negative VerPos is accepted, as the field allows it for positions
             // relative to the page bottom.
-            if (VerPos <= 0) {
+            if (VerPos == 0) {
                 errMsg += string.Format(Resources.SignatureConfigFile_InvalidVerticalPosition + "\n", VerPos);
             }
             if (VerSize <= 0) {
