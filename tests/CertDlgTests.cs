@@ -122,16 +122,19 @@ namespace Tests
         }
 
         // The dialog opens, reads the user's certificate stores in the background and lists the certificate put there, each value
-        // under its heading; choosing it closes the dialog with OK and hands the certificate back with its chain.
+        // under its heading, leaving out an expired one; choosing it closes the dialog with OK and hands the certificate back
+        // with its chain.
         [Fact]
         public void DialogLoadsAndListsTheCertificatesOfTheStore()
         {
             string cn = "CertDlg Store Test " + Guid.NewGuid().ToString("N").Substring(0, 8);
             var x509 = new X509Certificate2(MakeCertificate(cn, null, 30, "CertDlg Issuer"));
+            var expired = new X509Certificate2(MakeCertificate(cn + " expired", null, -1, "CertDlg Issuer"));
             using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
             {
                 store.Open(OpenFlags.ReadWrite);
                 store.Add(x509);
+                store.Add(expired);
             }
             try
             {
@@ -140,7 +143,7 @@ namespace Tests
                     ShowAndWaitForTheListing(dlg, () =>
                     {
                         ListView list = dlg.Controls.OfType<ListView>().Single();
-                        ListViewItem row = list.Items.Cast<ListViewItem>().Single(item => item.Text == cn);
+                        ListViewItem row = list.Items.Cast<ListViewItem>().Single(item => item.Text.StartsWith(cn));
                         Assert.Equal("CertDlg Issuer", row.SubItems[1].Text);
                         Assert.True(list.Enabled);
 
@@ -159,6 +162,7 @@ namespace Tests
                 {
                     store.Open(OpenFlags.ReadWrite);
                     store.Remove(x509);
+                    store.Remove(expired);
                 }
             }
         }

@@ -71,6 +71,41 @@ namespace Tests
             Assert.Equal(("uSofa", "", ServiceEnvironment.Pre), (sofa.Username, sofa.Password, sofa.Env));
             Assert.Equal(("4", "aEntra"), (logins[3].ID, logins[3].Alias));
         }
+
+        // An older (version 1) logins file that can't be read stays as it is: the load stops instead of
+        // rewriting the file with the empty list. The user's own file is put aside and back.
+        [Fact]
+        public void UnreadableOlderLoginsFileIsKept()
+        {
+            Util.SetCallingApp(eCallingApp.Signer);
+            string store = Path.Combine(Util.GetHomeFolder(), "applogins.dat");
+            Util.SetCallingApp(eCallingApp.eToken);
+            string usersStore = File.Exists(store) ? store + "." + Guid.NewGuid().ToString("N") + ".tests-kept" : null;
+            if (usersStore != null)
+                File.Move(store, usersStore);
+            FieldInfo logins = typeof(StoredLoginManager).GetField("_AppLogins", BindingFlags.Static | BindingFlags.NonPublic);
+            FieldInfo version = typeof(StoredLoginManager).GetField("_EncryptionVersion", BindingFlags.Static | BindingFlags.NonPublic);
+            object earlierVersion = version.GetValue(null);
+            string unreadable = StoreXml.Substring(0, 20);
+            try
+            {
+                File.WriteAllText(store, unreadable);
+                version.SetValue(null, 1);
+                logins.SetValue(null, null);
+
+                StoredLoginManager.GetLogins(StoredLoginManager.StoredLoginType.SL_ALL, false);
+
+                Assert.Equal(unreadable, File.ReadAllText(store));
+            }
+            finally
+            {
+                File.Delete(store);
+                if (usersStore != null)
+                    File.Move(usersStore, store);
+                logins.SetValue(null, null);
+                version.SetValue(null, earlierVersion);
+            }
+        }
     }
 
     /// <summary>
