@@ -73,38 +73,64 @@ namespace Tests
         }
 
         // An older (version 1) logins file that can't be read stays as it is: the load stops instead of
-        // rewriting the file with the empty list. The user's own file is put aside and back.
+        // rewriting the file with the empty list.
         [Fact]
         public void UnreadableOlderLoginsFileIsKept()
         {
-            Util.SetCallingApp(eCallingApp.Signer);
-            string store = Path.Combine(Util.GetHomeFolder(), "applogins.dat");
-            Util.SetCallingApp(eCallingApp.eToken);
-            string usersStore = File.Exists(store) ? store + "." + Guid.NewGuid().ToString("N") + ".tests-kept" : null;
-            if (usersStore != null)
-                File.Move(store, usersStore);
-            FieldInfo logins = typeof(StoredLoginManager).GetField("_AppLogins", BindingFlags.Static | BindingFlags.NonPublic);
             FieldInfo version = typeof(StoredLoginManager).GetField("_EncryptionVersion", BindingFlags.Static | BindingFlags.NonPublic);
             object earlierVersion = version.GetValue(null);
             string unreadable = StoreXml.Substring(0, 20);
-            try
+            using (var signerStore = new SignerLoginsFile())
             {
-                File.WriteAllText(store, unreadable);
-                version.SetValue(null, 1);
-                logins.SetValue(null, null);
+                try
+                {
+                    File.WriteAllText(signerStore.FilePath, unreadable);
+                    version.SetValue(null, 1);
 
-                StoredLoginManager.GetLogins(StoredLoginManager.StoredLoginType.SL_ALL, false);
+                    StoredLoginManager.GetLogins(StoredLoginManager.StoredLoginType.SL_ALL, false);
 
-                Assert.Equal(unreadable, File.ReadAllText(store));
+                    Assert.Equal(unreadable, File.ReadAllText(signerStore.FilePath));
+                }
+                finally
+                {
+                    version.SetValue(null, earlierVersion);
+                }
             }
-            finally
+        }
+    }
+
+    /// <summary>
+    /// The Signer's stored-logins file (StoredLoginManager) for a test: the file the user has there is put
+    /// aside and back afterwards, and the logins read from it are dropped before and after.
+    /// </summary>
+    internal sealed class SignerLoginsFile : IDisposable
+    {
+        private static readonly FieldInfo LoginsRead = typeof(StoredLoginManager).GetField("_AppLogins", BindingFlags.Static | BindingFlags.NonPublic);
+
+        public readonly string FilePath;
+        private readonly string usersFile;
+
+        public SignerLoginsFile()
+        {
+            Util.SetCallingApp(eCallingApp.Signer);
+            FilePath = Path.Combine(Util.GetHomeFolder(), "applogins.dat");
+            Util.SetCallingApp(eCallingApp.eToken);
+            usersFile = File.Exists(FilePath) ? FilePath + "." + Guid.NewGuid().ToString("N") + ".tests-kept" : null;
+            if (usersFile != null)
+                File.Move(FilePath, usersFile);
+            LoginsRead.SetValue(null, null);
+        }
+
+        public void Dispose()
+        {
+            if (File.Exists(FilePath))
             {
-                File.Delete(store);
-                if (usersStore != null)
-                    File.Move(usersStore, store);
-                logins.SetValue(null, null);
-                version.SetValue(null, earlierVersion);
+                File.SetAttributes(FilePath, FileAttributes.Normal);
+                File.Delete(FilePath);
             }
+            if (usersFile != null)
+                File.Move(usersFile, FilePath);
+            LoginsRead.SetValue(null, null);
         }
     }
 

@@ -453,18 +453,10 @@ namespace Tests
                 new AppLogin602("Shared", "jan602", "pw602", AppLogin.eOrigin.AddDialog, false),
                 new AppLoginCompany("Other", "eva", "pwCo", "https://ws.example/b.asmx", AppLogin.eOrigin.AddDialog, true),
             };
-            Util.SetCallingApp(eCallingApp.Signer);
-            string signerStore = Path.Combine(Util.GetHomeFolder(), "applogins.dat");
-            Util.SetCallingApp(eCallingApp.eToken);
-            string usersStore = File.Exists(signerStore) ? signerStore + "." + Guid.NewGuid().ToString("N") + ".tests-kept" : null;
-            if (usersStore != null)
-                File.Move(signerStore, usersStore);
-            FieldInfo signerLoginsRead = typeof(StoredLoginManager).GetField("_AppLogins", BindingFlags.Static | BindingFlags.NonPublic);
-            try
+            using (var signerStore = new SignerLoginsFile())
             {
                 string xml = StoredLoginXmlHelper.BuildXmlDocument(signerLogins, null).OuterXml;
-                new EncryptedStringFile(signerStore).EncryptContent(xml, 2, () => Util.Protect(xml, Constants.REG_ENT_APPLOGINS, System.Security.Cryptography.DataProtectionScope.CurrentUser));
-                signerLoginsRead.SetValue(null, null);
+                new EncryptedStringFile(signerStore.FilePath).EncryptContent(xml, 2, () => Util.Protect(xml, Constants.REG_ENT_APPLOGINS, System.Security.Cryptography.DataProtectionScope.CurrentUser));
                 using (var dlg = new LoginImportDialog())
                 {
                     dlg.Show();
@@ -481,17 +473,6 @@ namespace Tests
                     }, add.PerformClick);
                     FormAccess.Get<Button>(dlg, "ImportButton").PerformClick();
                 }
-            }
-            finally
-            {
-                if (File.Exists(signerStore))
-                {
-                    File.SetAttributes(signerStore, FileAttributes.Normal);
-                    File.Delete(signerStore);
-                }
-                if (usersStore != null)
-                    File.Move(usersStore, signerStore);
-                signerLoginsRead.SetValue(null, null);
             }
 
             var stored = Stored();
