@@ -154,25 +154,25 @@ namespace QuameLor.Core
         {
             // Only one wait dialog exists at a time, so a second call while one is shown does
             // nothing.
-            if (c6c16921bbba1fe3008138849776695f1 != null)
+            if (mWaitDlg != null)
                 return;
 
-            c6c16921bbba1fe3008138849776695f1 = new WaitDlg(msg, showCancel);
+            mWaitDlg = new WaitDlg(msg, showCancel);
 
             //Show the dialog in Center Screen
-            c6c16921bbba1fe3008138849776695f1.StartPosition = FormStartPosition.CenterScreen;
+            mWaitDlg.StartPosition = FormStartPosition.CenterScreen;
 
             //Show the wait dialog using Modal
-            c6c16921bbba1fe3008138849776695f1.Show(owner);
+            mWaitDlg.Show(owner);
         }
         public static void HideWaitDialog()
         {
-            if (c6c16921bbba1fe3008138849776695f1 == null)
+            if (mWaitDlg == null)
                 return;
 
-            c6c16921bbba1fe3008138849776695f1.Close();
+            mWaitDlg.Close();
             // The field is cleared so that the next DisplayWaitDialog can create a new dialog.
-            c6c16921bbba1fe3008138849776695f1 = null;
+            mWaitDlg = null;
         }
         public static void OpenLink(Form form, string url, string openInApplication = null)
         {
@@ -262,7 +262,7 @@ namespace QuameLor.Core
             CheckInitialized();
 
             // The cached path is recomputed when its folder has been removed since the last call.
-            if (cc39d9b2b35ee93fa0f2bce57f5da1cfa == null || !Directory.Exists(cc39d9b2b35ee93fa0f2bce57f5da1cfa))
+            if (mApplicationDataFolder == null || !Directory.Exists(mApplicationDataFolder))
             {
                 string resultPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + Common.APP_NAME_SHORT + "\\";
                 try
@@ -286,10 +286,10 @@ namespace QuameLor.Core
                 // A null result is cached as an empty string. Callers then build paths relative to
                 // the current directory, and the Directory.Exists check forces a retry on the next
                 // call.
-                cc39d9b2b35ee93fa0f2bce57f5da1cfa = resultPath == null ? string.Empty : resultPath;
+                mApplicationDataFolder = resultPath == null ? string.Empty : resultPath;
             }
 
-            return cc39d9b2b35ee93fa0f2bce57f5da1cfa;
+            return mApplicationDataFolder;
         }
 
         public static string BuildMyDocumentsSignerFolderPath(bool useSW602Folder, bool createIfNotExists)

@@ -49,7 +49,7 @@ namespace QuameLor.Core
                 // with the specified key and IV.
                 using (System.Security.Cryptography.Aes aesAlg = System.Security.Cryptography.Aes.Create())
                 {
-                    aesAlg.Key = System.Security.Cryptography.SHA256.Create().ComputeHash(keyData ?? c18984903c1e3a1b2001d3c3ad0a17323); //32B key
+                    aesAlg.Key = System.Security.Cryptography.SHA256.Create().ComputeHash(keyData ?? mDefaultAESKey); //32B key
                     aesAlg.IV = IV; //16B
 
                     // Create a decryptor to perform the stream transform.
@@ -163,7 +163,7 @@ namespace QuameLor.Core
                 }
                 byte[] ivBytes = Convert.FromBase64String(ss[1]);
 
-                byte[] keyBytes = keyData ?? c18984903c1e3a1b2001d3c3ad0a17323;
+                byte[] keyBytes = keyData ?? mDefaultAESKey;
                 return DecryptAES(cipherTextBytes, keyBytes, ivBytes, rethrowException, out errorCode);
             }
             catch (Exception e)

@@ -66,11 +66,11 @@ namespace QuameLor.Core
         public const string CONFIG_YES = "yes";
 
         /// <summary>Key used by the AES helpers when the caller passes none.</summary>
-        private static readonly byte[] c18984903c1e3a1b2001d3c3ad0a17323 = GetKeyForVersion(1);
+        private static readonly byte[] mDefaultAESKey = GetKeyForVersion(1);
         /// <summary>The wait dialog shown by DisplayWaitDialog.</summary>
-        private static WaitDlg c6c16921bbba1fe3008138849776695f1;
+        private static WaitDlg mWaitDlg;
         /// <summary>Cached result of GetApplicationDataFolder.</summary>
-        private static string cc39d9b2b35ee93fa0f2bce57f5da1cfa;
+        private static string mApplicationDataFolder;
         private static string mTempFolderTimestamp;
 
         /// <summary>The temp folder gets an application subfolder ...</summary>
@@ -899,7 +899,7 @@ namespace QuameLor.Core
                     errorCode = RetCodes.InvalidParameter;
                     return null;
                 }
-                string result = EncryptAESCore(data, keyData ?? c18984903c1e3a1b2001d3c3ad0a17323, versionPrefix);
+                string result = EncryptAESCore(data, keyData ?? mDefaultAESKey, versionPrefix);
                 errorCode = RetCodes.OK;
                 return result;
             }
