@@ -18,7 +18,7 @@ namespace QuameLor.Core
         public static System.Net.WebRequest ApplyProxy(System.Net.WebRequest request)
         {
             Logger.Log("Util.ApplyProxy: request = " +          // Don't localize
-              StringValueOrNullStr(request == null ? (string)null : request.RequestUri.ToString()) + "...", Logger.Verbosity.DEFAULT);
+              StringValueOrNullStr(request == null ? null : request.RequestUri.ToString()) + "...", Logger.Verbosity.DEFAULT);
             Logger.Indent();
             try
             {

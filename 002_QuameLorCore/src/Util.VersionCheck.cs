@@ -97,7 +97,7 @@ namespace QuameLor.Core
             {
                 // Math.Pow returns a double that is cast back to long. Each weight occupies its
                 // own byte, so OR works here as addition.
-                longValue = longValue | ((long)bytes[startingIndex + i] * (long)Math.Pow(256, count - i - 1));
+                longValue = longValue | (bytes[startingIndex + i] * (long)Math.Pow(256, count - i - 1));
             }
 
             return longValue;

@@ -270,7 +270,7 @@ namespace QuameLor.Core.CustomUrlScheme
                         // divided by it. For example, a 250000-byte file gives 250000 / 102400 =
                         // 2.44, rounded up to 3, so a 900x600 image becomes 300x200. The result is
                         // not checked against the limit again.
-                        double rf = Math.Ceiling((double)fi.Length / (double)MAX_SIGNATURE_IMAGE_SIZE);
+                        double rf = Math.Ceiling((double)fi.Length / MAX_SIGNATURE_IMAGE_SIZE);
                         // The cast to int truncates. A very narrow image divided by a large factor
                         // can therefore give a width or height of 0, and Bitmap then throws, which
                         // the catch below turns into a null result.
