@@ -278,8 +278,7 @@ namespace QuameLor.Core
         {
             Logger.DebugLog("WasInvokedExternally() now: " + InvocationFlags);
             // Tests one bit only, so this is true whatever other flags are set alongside it.
-            var result = (InvocationFlags & InvokeFlags.InvokedExternally) != 0;
-            return result;
+            return (InvocationFlags & InvokeFlags.InvokedExternally) != 0;
         }
         /// <summary>
         /// メソッド
@@ -287,8 +286,7 @@ namespace QuameLor.Core
         public static bool WasInvokedByBrowser()
         {
             Logger.DebugLog("WasInvokedExternally() now: " + InvocationFlags);
-            var result = (InvocationFlags & InvokeFlags.InvokedByBrowser) != 0;
-            return result;
+            return (InvocationFlags & InvokeFlags.InvokedByBrowser) != 0;
         }
         /// <summary>
         /// メソッド
@@ -296,8 +294,7 @@ namespace QuameLor.Core
         public static bool WasInvokedByFAS()
         {
             Logger.DebugLog("WasInvokedExternally() now: " + InvocationFlags);
-            var result = (InvocationFlags & InvokeFlags.InvokedByFAS) != 0;
-            return result;
+            return (InvocationFlags & InvokeFlags.InvokedByFAS) != 0;
         }
         /// <summary>
         /// メソッド
@@ -305,8 +302,7 @@ namespace QuameLor.Core
         public static bool WasInvokedByOutlookAddIn()
         {
             Logger.DebugLog("WasInvokedExternally() now: " + InvocationFlags);
-            var result = (InvocationFlags & InvokeFlags.InvokedByOutlookAddIn) != 0;
-            return result;
+            return (InvocationFlags & InvokeFlags.InvokedByOutlookAddIn) != 0;
         }
         /// <summary>
         /// メソッド

@@ -631,8 +631,7 @@ namespace QuameLor.Core
                     bDecodedWithNullEntropy = true;
                 }
 
-                string decodedData = Encoding.UTF8.GetString(decryptedData);
-                return decodedData;
+                return Encoding.UTF8.GetString(decryptedData);
             }
             catch (FormatException exc)
             {

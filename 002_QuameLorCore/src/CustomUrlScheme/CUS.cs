@@ -132,8 +132,7 @@ namespace QuameLor.Core.CustomUrlScheme
                             // *** x. Communication starts
                             Common.SetInvokedByFAS();
 
-                            CUSTask task = new FASTask((XmlElement)taskElementList[0]);
-                            return task;
+                            return new FASTask((XmlElement)taskElementList[0]);
                 }
             }
             catch (Exception ex)
