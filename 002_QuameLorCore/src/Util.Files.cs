@@ -126,7 +126,7 @@ namespace QuameLor.Core
                                 // GetProcessById throws if the parent has already exited. Because
                                 // result is assigned only after this call, the method then returns
                                 // -1 rather than a PID that no longer exists.
-                                Process proc = Process.GetProcessById((int)pe.th32ParentProcessID);
+                                Process.GetProcessById((int)pe.th32ParentProcessID);
                                 result = (int)pe.th32ParentProcessID;
                                 break;
                             }

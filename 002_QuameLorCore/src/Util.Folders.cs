@@ -204,7 +204,7 @@ namespace QuameLor.Core
             {
                 Logger.Log("Util.OpenLink() - failed to open URL: " + url, Logger.Verbosity.DEFAULT);
                 // This is reached only when the system-wide open throws.
-                DialogResult r = ShowMessage(form, Resources.Error_NoDefaultApplication, Resources.Error);
+                ShowMessage(form, Resources.Error_NoDefaultApplication, Resources.Error);
             }
             finally
             {
@@ -215,11 +215,11 @@ namespace QuameLor.Core
 
         public static void DisplayNotRegisteredWarning(Form parent)
         {
-            DialogResult r = (new NotRegisteredDlg(Resources.NotRegistered_NoAccount, null, Get602IDRegistrationLink(), Resources.BtnSignUp, null)).ShowDialog(parent);
+            (new NotRegisteredDlg(Resources.NotRegistered_NoAccount, null, Get602IDRegistrationLink(), Resources.BtnSignUp, null)).ShowDialog(parent);
         }
         public static void DisplayNonQSUserWarning(Form parent)
         {
-            DialogResult r = (new NotRegisteredDlg(Resources.NotRegistered_NonQS, null, Constants.QUALIFIED_SIGNER_SERVICE_URL, Resources.BtnRegister, null)).ShowDialog(parent);
+            (new NotRegisteredDlg(Resources.NotRegistered_NonQS, null, Constants.QUALIFIED_SIGNER_SERVICE_URL, Resources.BtnRegister, null)).ShowDialog(parent);
         }
         public static string Get602IDRegistrationLink()
         {
@@ -269,7 +269,7 @@ namespace QuameLor.Core
                 {
                     if (!Directory.Exists(resultPath))
                     { // create user data folder
-                        DirectoryInfo d = Directory.CreateDirectory(resultPath);
+                        Directory.CreateDirectory(resultPath);
                     }
                     // A folder that exists but cannot be written to is treated like a creation
                     // failure.
@@ -517,7 +517,7 @@ namespace QuameLor.Core
                     Logger.LogIf(log, "I3aC8f32b9257df4bd8Aa28c2df838b744d" + subFolder + "I3aC19312002eb245ee973d23d58db2687b", Logger.Verbosity.DEFAULT);
                     try
                     {
-                        DirectoryInfo di = Directory.CreateDirectory(subFolderPath);
+                        Directory.CreateDirectory(subFolderPath);
                         // The subfolder is used only if it was created. Otherwise the file goes in
                         // the temp root.
                         temp_ = subFolderPath;

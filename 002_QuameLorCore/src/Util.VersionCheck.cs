@@ -436,7 +436,7 @@ namespace QuameLor.Core
                 }
                 catch (Exception ex)
                 {
-                    var dmRes = new DetailedMessageDlg(Properties.Resources.Error_StartEToken, Properties.Resources.Error, ex.ToString(), DetailedMessageDlg.DMButtons.OK, MessageBoxIcon.Error)
+                    new DetailedMessageDlg(Properties.Resources.Error_StartEToken, Properties.Resources.Error, ex.ToString(), DetailedMessageDlg.DMButtons.OK, MessageBoxIcon.Error)
                         .ShowDialog(parent, false, null);
                     return OpenETokenResult.Failure;
                 }
@@ -872,7 +872,7 @@ namespace QuameLor.Core
             // A caller-supplied traceparent lets several requests share one trace. Otherwise each
             // request starts a new trace.
             request.Headers.Add("traceparent", (traceparent ?? Traceparent.GenerateNew(false)).ToString());
-            WebRequest proxyHandledRequest = ApplyProxy(request);
+            ApplyProxy(request);
             // The returned object is the configured request itself.
             return request;
         }
