@@ -276,8 +276,6 @@ namespace QuameLor.Core.CustomUrlScheme
                         int newWidth = (int)(img.Width / rf);
                         int newHeight = (int)(img.Height / rf);
 
-                        Rectangle r = new Rectangle(0, 0, newWidth, newHeight);
-
                         Logger.Log(String.Format(Resources.CUS_GetSignatureImage_ResizedImageParams, newWidth, newHeight), Logger.Verbosity.DEFAULT);
 
                         using (Image ri = new Bitmap(img, new Size(newWidth, newHeight)))
@@ -399,7 +397,7 @@ namespace QuameLor.Core.CustomUrlScheme
                     {
                         XmlElement attEl = doc.CreateElement(Common.ContentElement);
                         attEl.InnerText = signImg;
-                        XmlNode n = response.AppendChild(attEl);
+                        response.AppendChild(attEl);
                     }
                     else
                     {
@@ -468,7 +466,7 @@ namespace QuameLor.Core.CustomUrlScheme
                         XmlElement el = doc.CreateElement(Common.ResponseAttachmentElement);
                         el.SetAttribute(Common.NameAttribute, name ?? Util.ExtractFileName(filePath, true));
                         el.InnerText = att64;
-                        XmlNode n = root.AppendChild(el);
+                        root.AppendChild(el);
                         SetResultAttribute(root, AppResponseResult.OK);
                     }
                     catch (Exception ex)
@@ -603,7 +601,7 @@ namespace QuameLor.Core.CustomUrlScheme
                 SetResultAttribute(rootRespEl, AppResponseResult.OK);
                 SetResultAttribute(respContent, AppResponseResult.OK);
             }
-            XmlNode n = rootRespEl.AppendChild(respContent);
+            rootRespEl.AppendChild(respContent);
 
             return SendCUSResponse(data.BaseUrl + data.RespUrl, doc);
         }
@@ -634,7 +632,7 @@ namespace QuameLor.Core.CustomUrlScheme
             infoEl.SetAttribute(Common.VersionAttribute, Common.AppVersion);
             infoEl.SetAttribute(Common.NameAttribute, Common.APP_NAME_SHORT);
 
-            XmlNode infoNode = respRootEl.AppendChild(infoEl);
+            respRootEl.AppendChild(infoEl);
 
             return SendCUSResponse(data.BaseUrl + data.RespUrl, doc);
         }
@@ -732,7 +730,7 @@ namespace QuameLor.Core.CustomUrlScheme
                             }
                             else if (ex is AlgorithmMismatchException)
                             {
-                                DialogResult r = Util.InvokeMessageBox(owner, ex.Message, Util.CreateErrorTitle(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                Util.InvokeMessageBox(owner, ex.Message, Util.CreateErrorTitle(), MessageBoxButtons.OK, MessageBoxIcon.Error);
                             }
                             else
                             {
@@ -748,7 +746,7 @@ namespace QuameLor.Core.CustomUrlScheme
                                 {
                                     exMsg = ex.Message;
                                 }
-		                        DialogResult dureslt = Util.InvokeDetailedMessage(owner, string.Format(Resources.Error_SignHash_Exception, exMsg), Util.CreateMsgBoxTitle(Resources.Error), ex.ToString(), DetailedMessageDlg.DMButtons.OK, MessageBoxIcon.Error);
+		                        Util.InvokeDetailedMessage(owner, string.Format(Resources.Error_SignHash_Exception, exMsg), Util.CreateMsgBoxTitle(Resources.Error), ex.ToString(), DetailedMessageDlg.DMButtons.OK, MessageBoxIcon.Error);
                             }
                             // Every exception, whatever dialog was shown, ends the operation as
                             // canceled and not as an error.
@@ -902,7 +900,7 @@ namespace QuameLor.Core.CustomUrlScheme
                     }
                     else if (ex is AlgorithmMismatchException)
                     {
-                        DialogResult r = Util.InvokeMessageBox(owner, ex.Message, Util.CreateMsgBoxTitle(Resources.Error), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        Util.InvokeMessageBox(owner, ex.Message, Util.CreateMsgBoxTitle(Resources.Error), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                     else
                     {
@@ -915,7 +913,7 @@ namespace QuameLor.Core.CustomUrlScheme
                         {
                             exMsg = ex.Message;
                         }
-                        DialogResult dureslt = Util.InvokeDetailedMessage(owner, string.Format(Resources.Error_SignHash_Exception, exMsg), Util.CreateMsgBoxTitle(Resources.Error), ex.ToString(), DetailedMessageDlg.DMButtons.OK, MessageBoxIcon.Error);
+                        Util.InvokeDetailedMessage(owner, string.Format(Resources.Error_SignHash_Exception, exMsg), Util.CreateMsgBoxTitle(Resources.Error), ex.ToString(), DetailedMessageDlg.DMButtons.OK, MessageBoxIcon.Error);
                     }
                     // Every exception posts a cancel response before the loop is left.
                     SendSignResponse(data, null, cert, null, null, true, null);
@@ -976,7 +974,7 @@ namespace QuameLor.Core.CustomUrlScheme
 
                     XmlElement signedEl = doc.CreateElement(Common.ResponseSignedDataElement);
                     signedEl.InnerText = Convert.ToBase64String(signedData);
-                    XmlNode n1 = response.AppendChild(signedEl);
+                    response.AppendChild(signedEl);
 
                     XmlElement certEl = doc.CreateElement(Common.ResponseCertElement);
                     certEl.SetAttribute(Common.CertIdAttribute, cert.CreateCertificateID());
@@ -985,7 +983,7 @@ namespace QuameLor.Core.CustomUrlScheme
                     if (locality != null)
                         certEl.SetAttribute(Common.LOCATION_ATTRIBUTE, locality);
                     certEl.InnerText = certAsBase64;
-                    XmlNode n2 = response.AppendChild(certEl);
+                    response.AppendChild(certEl);
                 }
             }
 
@@ -1078,7 +1076,7 @@ namespace QuameLor.Core.CustomUrlScheme
                 if (data.AuthCertificate != null)
                 {
                     Logger.Log(Resources.Error_RemoteLogin_Cert, Logger.Verbosity.DEFAULT);
-                    DialogResult dResult = Util.ShowMessage(owner, Resources.Error_RemoteLogin_Cert, Util.CreateMsgBoxTitle(Resources.Error), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    Util.ShowMessage(owner, Resources.Error_RemoteLogin_Cert, Util.CreateMsgBoxTitle(Resources.Error), MessageBoxButtons.OK, MessageBoxIcon.Error);
                   
                     // With a client certificate, a transport failure leads straight to the login
                     // dialog again without a yes/no prompt. The loop ends only when the user
@@ -1087,7 +1085,7 @@ namespace QuameLor.Core.CustomUrlScheme
                 }
                 else if (data.auth == AuthMethod.ERROR)
                 {
-                    DialogResult dResult = Util.ShowMessage(owner, String.Format(Resources.Error_RemoteLogin_ConnectionError, data.OutputRaw ?? string.Empty), Util.CreateMsgBoxTitle(Resources.Error), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    Util.ShowMessage(owner, String.Format(Resources.Error_RemoteLogin_ConnectionError, data.OutputRaw ?? string.Empty), Util.CreateMsgBoxTitle(Resources.Error), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return false;
                 }
                     
@@ -1099,7 +1097,7 @@ namespace QuameLor.Core.CustomUrlScheme
                 {
                     if (!String.IsNullOrEmpty(RequestError))
                     {
-                        DialogResult dResult = Util.ShowMessage(owner, RequestError, Util.CreateMsgBoxTitle(Resources.Error), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        Util.ShowMessage(owner, RequestError, Util.CreateMsgBoxTitle(Resources.Error), MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
                 // Resetting to UNKNOWN means the next attempt starts with detection and no known
@@ -1274,7 +1272,7 @@ namespace QuameLor.Core.CustomUrlScheme
                     emptyRequest.UserAgent = Common.AppUserAgent;
                     emptyRequest.Headers.Add(Common.TRACEPARENT, Traceparent.GenerateNew(false).ToString());
                     
-                    WebRequest webRequest = Util.ApplyProxy(emptyRequest);
+                    Util.ApplyProxy(emptyRequest);
                     if (emptyRequest.CookieContainer == null)
                         emptyRequest.CookieContainer = new CookieContainer();
 
@@ -1300,7 +1298,7 @@ namespace QuameLor.Core.CustomUrlScheme
             {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(data.sUrl);
                 req.Method = Common.HTTP_HEAD_METHOD;
-                WebRequest webRequest = Util.ApplyProxy(req);
+                Util.ApplyProxy(req);
                 HttpWebResponse res = (HttpWebResponse)req.GetResponse();
                 if (res.StatusCode == HttpStatusCode.OK)
                 {
@@ -1426,7 +1424,7 @@ namespace QuameLor.Core.CustomUrlScheme
             // is still set.
             contentEl.SetAttribute(Common.ReturnCodeAttribute, bCanceled ? "" : Common.DefaultReturnCode);
             contentEl.SetAttribute(Common.HeaderAttribute, bCanceled ? "" : data.sHeadersOut);
-            XmlNode n = rootEl.AppendChild(contentEl);
+            rootEl.AppendChild(contentEl);
 
             return SendCUSResponse(data.BaseUrl + data.RespUrl, doc); 
         }
@@ -1513,9 +1511,9 @@ namespace QuameLor.Core.CustomUrlScheme
                     // example "1,10,20,110,70".
                     elCord.SetAttribute(Common.PdfCoordinatesAttribute, String.Format("{0},{1},{2},{3},{4}", data.Page, data.X1, data.Y1, data.X2, data.Y2));
                 }
-                XmlNode n1 = elResponse.AppendChild(elCord);
+                elResponse.AppendChild(elCord);
             }
-            XmlNode n = elRespRoot.AppendChild(elResponse);
+            elRespRoot.AppendChild(elResponse);
 
             return SendCUSResponse(data.BaseUrl + data.RespUrl, doc); 
         }
@@ -1562,9 +1560,9 @@ namespace QuameLor.Core.CustomUrlScheme
             {
                 // EXPORT Attributes
                 SetResultAttribute(elRespRoot, AppResponseResult.OK);
-                XmlNode n1 = elResponse.AppendChild(doc.CreateTextNode(Convert.ToBase64String(data.Output)));
+                elResponse.AppendChild(doc.CreateTextNode(Convert.ToBase64String(data.Output)));
             }
-            XmlNode n = elRespRoot.AppendChild(elResponse);
+            elRespRoot.AppendChild(elResponse);
 
             return SendCUSResponse(data.BaseUrl + data.RespUrl, doc); 
         }
@@ -1590,7 +1588,7 @@ namespace QuameLor.Core.CustomUrlScheme
                 respContent.AppendChild(doc.CreateTextNode(data.GetJSONString()));
             }
 
-            XmlNode n1 = elRespRoot.AppendChild(respContent);
+            elRespRoot.AppendChild(respContent);
             return SendCUSResponse(data.BaseUrl + data.RespUrl, doc); 
         }
 
@@ -1660,7 +1658,7 @@ namespace QuameLor.Core.CustomUrlScheme
                 req.ContentType = Common.ContentTypeXML;
                 req.UserAgent = Common.AppUserAgent;
 
-                WebRequest webRequest = Util.ApplyProxy(req);
+                Util.ApplyProxy(req);
 
                 if (cookies != null)
                 {
@@ -1751,7 +1749,7 @@ namespace QuameLor.Core.CustomUrlScheme
                     req.Timeout = timeoutSeconds * 1000;
                 }
 
-                WebRequest webRequest = Util.ApplyProxy(req);
+                Util.ApplyProxy(req);
 
                 if (!String.IsNullOrEmpty(headers))
                 {
@@ -1813,7 +1811,7 @@ namespace QuameLor.Core.CustomUrlScheme
                     {
                         // Opening the stream commits a POST with an empty body when there is no
                         // data.
-                        Stream st = req.GetRequestStream();
+                        req.GetRequestStream();
                     }
                 }
 
