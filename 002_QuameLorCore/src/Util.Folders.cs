@@ -18,7 +18,7 @@ namespace QuameLor.Core
         public static System.Net.WebRequest ApplyProxy(System.Net.WebRequest request)
         {
             Logger.Log("Util.ApplyProxy: request = " +          // Don't localize
-              StringValueOrNullStr(request == null ? (string)null : request.RequestUri.ToString()) + "...", Logger.Verbosity.DEFAULT);
+              StringValueOrNullStr(request == null ? null : request.RequestUri.ToString()) + "...", Logger.Verbosity.DEFAULT);
             Logger.Indent();
             try
             {
@@ -154,25 +154,25 @@ namespace QuameLor.Core
         {
             // Only one wait dialog exists at a time, so a second call while one is shown does
             // nothing.
-            if (c6c16921bbba1fe3008138849776695f1 != null)
+            if (mWaitDlg != null)
                 return;
 
-            c6c16921bbba1fe3008138849776695f1 = new WaitDlg(msg, showCancel);
+            mWaitDlg = new WaitDlg(msg, showCancel);
 
             //Show the dialog in Center Screen
-            c6c16921bbba1fe3008138849776695f1.StartPosition = FormStartPosition.CenterScreen;
+            mWaitDlg.StartPosition = FormStartPosition.CenterScreen;
 
             //Show the wait dialog using Modal
-            c6c16921bbba1fe3008138849776695f1.Show(owner);
+            mWaitDlg.Show(owner);
         }
         public static void HideWaitDialog()
         {
-            if (c6c16921bbba1fe3008138849776695f1 == null)
+            if (mWaitDlg == null)
                 return;
 
-            c6c16921bbba1fe3008138849776695f1.Close();
+            mWaitDlg.Close();
             // The field is cleared so that the next DisplayWaitDialog can create a new dialog.
-            c6c16921bbba1fe3008138849776695f1 = null;
+            mWaitDlg = null;
         }
         public static void OpenLink(Form form, string url, string openInApplication = null)
         {
@@ -204,7 +204,7 @@ namespace QuameLor.Core
             {
                 Logger.Log("Util.OpenLink() - failed to open URL: " + url, Logger.Verbosity.DEFAULT);
                 // This is reached only when the system-wide open throws.
-                DialogResult r = ShowMessage(form, Resources.Error_NoDefaultApplication, Resources.Error);
+                ShowMessage(form, Resources.Error_NoDefaultApplication, Resources.Error);
             }
             finally
             {
@@ -215,11 +215,11 @@ namespace QuameLor.Core
 
         public static void DisplayNotRegisteredWarning(Form parent)
         {
-            DialogResult r = (new NotRegisteredDlg(Resources.NotRegistered_NoAccount, null, Get602IDRegistrationLink(), Resources.BtnSignUp, null)).ShowDialog(parent);
+            (new NotRegisteredDlg(Resources.NotRegistered_NoAccount, null, Get602IDRegistrationLink(), Resources.BtnSignUp, null)).ShowDialog(parent);
         }
         public static void DisplayNonQSUserWarning(Form parent)
         {
-            DialogResult r = (new NotRegisteredDlg(Resources.NotRegistered_NonQS, null, Constants.QUALIFIED_SIGNER_SERVICE_URL, Resources.BtnRegister, null)).ShowDialog(parent);
+            (new NotRegisteredDlg(Resources.NotRegistered_NonQS, null, Constants.QUALIFIED_SIGNER_SERVICE_URL, Resources.BtnRegister, null)).ShowDialog(parent);
         }
         public static string Get602IDRegistrationLink()
         {
@@ -262,14 +262,14 @@ namespace QuameLor.Core
             CheckInitialized();
 
             // The cached path is recomputed when its folder has been removed since the last call.
-            if (cc39d9b2b35ee93fa0f2bce57f5da1cfa == null || !Directory.Exists(cc39d9b2b35ee93fa0f2bce57f5da1cfa))
+            if (mApplicationDataFolder == null || !Directory.Exists(mApplicationDataFolder))
             {
                 string resultPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\" + Common.APP_NAME_SHORT + "\\";
                 try
                 {
                     if (!Directory.Exists(resultPath))
                     { // create user data folder
-                        DirectoryInfo d = Directory.CreateDirectory(resultPath);
+                        Directory.CreateDirectory(resultPath);
                     }
                     // A folder that exists but cannot be written to is treated like a creation
                     // failure.
@@ -286,10 +286,10 @@ namespace QuameLor.Core
                 // A null result is cached as an empty string. Callers then build paths relative to
                 // the current directory, and the Directory.Exists check forces a retry on the next
                 // call.
-                cc39d9b2b35ee93fa0f2bce57f5da1cfa = resultPath == null ? string.Empty : resultPath;
+                mApplicationDataFolder = resultPath == null ? string.Empty : resultPath;
             }
 
-            return cc39d9b2b35ee93fa0f2bce57f5da1cfa;
+            return mApplicationDataFolder;
         }
 
         public static string BuildMyDocumentsSignerFolderPath(bool useSW602Folder, bool createIfNotExists)
@@ -517,7 +517,7 @@ namespace QuameLor.Core
                     Logger.LogIf(log, "I3aC8f32b9257df4bd8Aa28c2df838b744d" + subFolder + "I3aC19312002eb245ee973d23d58db2687b", Logger.Verbosity.DEFAULT);
                     try
                     {
-                        DirectoryInfo di = Directory.CreateDirectory(subFolderPath);
+                        Directory.CreateDirectory(subFolderPath);
                         // The subfolder is used only if it was created. Otherwise the file goes in
                         // the temp root.
                         temp_ = subFolderPath;

@@ -97,7 +97,7 @@ namespace QuameLor.Core
             {
                 // Math.Pow returns a double that is cast back to long. Each weight occupies its
                 // own byte, so OR works here as addition.
-                longValue = longValue | ((long)bytes[startingIndex + i] * (long)Math.Pow(256, count - i - 1));
+                longValue = longValue | (bytes[startingIndex + i] * (long)Math.Pow(256, count - i - 1));
             }
 
             return longValue;
@@ -436,7 +436,7 @@ namespace QuameLor.Core
                 }
                 catch (Exception ex)
                 {
-                    var dmRes = new DetailedMessageDlg(Properties.Resources.Error_StartEToken, Properties.Resources.Error, ex.ToString(), DetailedMessageDlg.DMButtons.OK, MessageBoxIcon.Error)
+                    new DetailedMessageDlg(Properties.Resources.Error_StartEToken, Properties.Resources.Error, ex.ToString(), DetailedMessageDlg.DMButtons.OK, MessageBoxIcon.Error)
                         .ShowDialog(parent, false, null);
                     return OpenETokenResult.Failure;
                 }
@@ -872,7 +872,7 @@ namespace QuameLor.Core
             // A caller-supplied traceparent lets several requests share one trace. Otherwise each
             // request starts a new trace.
             request.Headers.Add("traceparent", (traceparent ?? Traceparent.GenerateNew(false)).ToString());
-            WebRequest proxyHandledRequest = ApplyProxy(request);
+            ApplyProxy(request);
             // The returned object is the configured request itself.
             return request;
         }
