@@ -47,44 +47,44 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 			{
 				return;
 			}
-			string attribute = el.GetAttribute("Page");
-			if (!string.IsNullOrWhiteSpace(attribute))
+			string pageText = el.GetAttribute("Page");
+			if (!string.IsNullOrWhiteSpace(pageText))
 			{
 				// A failed TryParse writes 0 into Page, so an unparsable non-blank value gives
 				// page 0, not 1.
-				int.TryParse(attribute, out Page);
+				int.TryParse(pageText, out Page);
 			}
-			string attribute2 = el.GetAttribute("Placement");
-			if (!string.IsNullOrEmpty(attribute2))
+			string placementText = el.GetAttribute("Placement");
+			if (!string.IsNullOrEmpty(placementText))
 			{
 				// A value containing "x" or ';' is read as coordinates split on either, such as
 				// "10x20" or "10;20". Negative coordinates keep the default placement.
-				if (attribute2.Contains("x") || attribute2.Contains(";"))
+				if (placementText.Contains("x") || placementText.Contains(";"))
 				{
 					// With two parts, the second part must itself parse as a double for
 					// coordinates to take effect.
-					string[] array = attribute2.Split(new char[2] { 'x', ';' }, StringSplitOptions.RemoveEmptyEntries);
-					if (array.Length == 2)
+					string[] coordinates = placementText.Split(new char[2] { 'x', ';' }, StringSplitOptions.RemoveEmptyEntries);
+					if (coordinates.Length == 2)
 					{
-						bool flag = true;
-						if (!double.TryParse(array[0], out double result))
+						bool coordinatesValid = true;
+						if (!double.TryParse(coordinates[0], out double x))
 						{
-							flag = false;
-							Logging.Logger.Log("Invalid X position: " + array[0] + "Using default values");
+							coordinatesValid = false;
+							Logging.Logger.Log("Invalid X position: " + coordinates[0] + "Using default values");
 						}
-						if (!double.TryParse(array[1], out double result2))
+						if (!double.TryParse(coordinates[1], out double y))
 						{
-							flag = false;
-							Logging.Logger.Log("Invalid Y position: " + array[1] + "Using default values");
+							coordinatesValid = false;
+							Logging.Logger.Log("Invalid Y position: " + coordinates[1] + "Using default values");
 						}
-						if (!flag)
+						if (!coordinatesValid)
 						{
 							Logging.Logger.Log(string.Format("Using default values, Placement: {0}, Margin: {1}", Placement, Margin));
 						}
-						else if (result >= 0.0 && result2 >= 0.0)
+						else if (x >= 0.0 && y >= 0.0)
 						{
-							Position.X = result;
-							Position.Y = result2;
+							Position.X = x;
+							Position.Y = y;
 							Placement = ePlacement.Coords;
 						}
 						else
@@ -95,54 +95,54 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 				}
 				else
 				{
-					if (attribute2.EqualsIgnoreCase("topleft"))
+					if (placementText.EqualsIgnoreCase("topleft"))
 					{
 						Placement = ePlacement.TopLeft;
 					}
-					else if (attribute2.EqualsIgnoreCase("topright"))
+					else if (placementText.EqualsIgnoreCase("topright"))
 					{
 						Placement = ePlacement.TopRight;
 					}
-					else if (attribute2.EqualsIgnoreCase("bottomleft"))
+					else if (placementText.EqualsIgnoreCase("bottomleft"))
 					{
 						Placement = ePlacement.BottomLeft;
 					}
-					else if (attribute2.EqualsIgnoreCase("bottomright"))
+					else if (placementText.EqualsIgnoreCase("bottomright"))
 					{
 						Placement = ePlacement.BottomRight;
 					}
 					else
 					{
-						Logging.Logger.Log(string.Format("Unknown Placement value {0} received, using default value Placement: {1}", attribute2, Placement));
+						Logging.Logger.Log(string.Format("Unknown Placement value {0} received, using default value Placement: {1}", placementText, Placement));
 					}
 					// Margin is read only for named corners. Coordinate placement ignores it.
-					string attribute3 = el.GetAttribute("Margin");
-					if (!string.IsNullOrEmpty(attribute3))
+					string marginText = el.GetAttribute("Margin");
+					if (!string.IsNullOrEmpty(marginText))
 					{
-						bool flag2 = true;
-						if (attribute3.Contains("x"))
+						bool marginValid = true;
+						if (marginText.Contains("x"))
 						{
-							string[] array2 = attribute3.Split(new char[2] { 'x', ';' }, StringSplitOptions.RemoveEmptyEntries);
-							if (array2.Length == 2)
+							string[] marginParts = marginText.Split(new char[2] { 'x', ';' }, StringSplitOptions.RemoveEmptyEntries);
+							if (marginParts.Length == 2)
 							{
-								if (!double.TryParse(array2[0], out double result3))
+								if (!double.TryParse(marginParts[0], out double marginWidth))
 								{
-									flag2 = false;
-									Logging.Logger.Log("Invalid X position: " + array2[0] + "Using default values");
+									marginValid = false;
+									Logging.Logger.Log("Invalid X position: " + marginParts[0] + "Using default values");
 								}
-								if (!double.TryParse(array2[1], out double result4))
+								if (!double.TryParse(marginParts[1], out double marginHeight))
 								{
-									flag2 = false;
-									Logging.Logger.Log("Invalid Y position: " + array2[1] + "Using default values");
+									marginValid = false;
+									Logging.Logger.Log("Invalid Y position: " + marginParts[1] + "Using default values");
 								}
-								if (!flag2)
+								if (!marginValid)
 								{
 									Logging.Logger.Log("Using default values");
 								}
-								else if (result3 >= 0.0 && result4 >= 0.0)
+								else if (marginWidth >= 0.0 && marginHeight >= 0.0)
 								{
-									Margin.Width = result3;
-									Margin.Height = result4;
+									Margin.Width = marginWidth;
+									Margin.Height = marginHeight;
 								}
 								else
 								{
@@ -153,16 +153,16 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 						else
 						{
 							// A single number sets both margins, for example "30" gives 30x30.
-							flag2 = double.TryParse(attribute3, out double result5);
-							if (!flag2)
+							marginValid = double.TryParse(marginText, out double marginValue);
+							if (!marginValid)
 							{
-								// After a failed parse, result5 is 0, so the log shows 0 instead
+								// After a failed parse, marginValue is 0, so the log shows 0 instead
 								// of the input text.
-								Logging.Logger.Log(string.Format("Invalid margin value {0}, using default values... Margin: {1}", result5, Margin));
+								Logging.Logger.Log(string.Format("Invalid margin value {0}, using default values... Margin: {1}", marginValue, Margin));
 							}
-							else if (result5 >= 0.0)
+							else if (marginValue >= 0.0)
 							{
-								Margin.Width = (Margin.Height = result5);
+								Margin.Width = (Margin.Height = marginValue);
 							}
 							else
 							{
@@ -172,39 +172,39 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 					}
 				}
 			}
-			string attribute4 = el.GetAttribute("Size");
-			if (string.IsNullOrEmpty(attribute4))
+			string sizeText = el.GetAttribute("Size");
+			if (string.IsNullOrEmpty(sizeText))
 			{
 				return;
 			}
 			// Size takes "width;height". Both must be greater than 0, and zero is rejected, unlike
 			// margins and coordinates.
-			string[] array3 = attribute4.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-			if (array3.Length == 2)
+			string[] sizeParts = sizeText.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+			if (sizeParts.Length == 2)
 			{
-				bool flag3 = true;
-				if (!double.TryParse(array3[0], out double result6))
+				bool sizeValid = true;
+				if (!double.TryParse(sizeParts[0], out double width))
 				{
-					flag3 = false;
-					Logging.Logger.Log("Invalid Width: " + array3[0] + "Using default values");
+					sizeValid = false;
+					Logging.Logger.Log("Invalid Width: " + sizeParts[0] + "Using default values");
 				}
-				if (!double.TryParse(array3[1], out double result7))
+				if (!double.TryParse(sizeParts[1], out double height))
 				{
-					flag3 = false;
-					Logging.Logger.Log("Invalid Height: " + array3[1] + "Using default values");
+					sizeValid = false;
+					Logging.Logger.Log("Invalid Height: " + sizeParts[1] + "Using default values");
 				}
-				if (!flag3)
+				if (!sizeValid)
 				{
 					Logging.Logger.Log(string.Format("Using default values, Size: {0}", Size));
 				}
-				else if (!(result6 > 0.0) || !(result7 > 0.0))
+				else if (!(width > 0.0) || !(height > 0.0))
 				{
 					Logging.Logger.Log(string.Format("Size values must be positive numbers greater than 0. Defaulting to Size: {0}", Size));
 				}
 				else
 				{
-					Size.Width = result6;
-					Size.Height = result7;
+					Size.Width = width;
+					Size.Height = height;
 				}
 			}
 		}
