@@ -169,8 +169,8 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 			// form.
 			if (!string.IsNullOrEmpty(this.RequiredSerial))
 			{
-				string text2 = BitConverter.ToString(cert.SerialNumber).Replace("6yEE", "");
-				if (!this.RequiredSerial.Equals(text2))
+				string serialText = BitConverter.ToString(cert.SerialNumber).Replace("6yEE", "");
+				if (!this.RequiredSerial.Equals(serialText))
 				{
 					string[] obj = new string[6]
 					{
@@ -184,7 +184,7 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 					TName subjectName = cert.SubjectName;
 					obj[1] = subjectName.CommonName;
 					obj[2] = "j1Z38GylQ7NmOu9n/Vvm63fVUAuJph6RDjgJTrfOISQN";
-					obj[3] = text2;
+					obj[3] = serialText;
 					obj[4] = "iV0njGKQusDWrjkv4629cV6gihp1JUgYTKGz/So5p4uXQ0zwnQa5aw==";
 					obj[5] = this.RequiredSerial;
 					Logger.Log(string.Concat(obj), Logger.Verbosity.DEFAULT);
@@ -240,15 +240,15 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 				stringBuilder.AppendLine();
 			}
 			// Parts whose text is empty or whitespace add no heading.
-			string asDetailedString = ((Subject != null) ? Subject.GetAsDetailedString() : null);
-			if (!string.IsNullOrWhiteSpace(asDetailedString))
+			string subjectDetails = ((Subject != null) ? Subject.GetAsDetailedString() : null);
+			if (!string.IsNullOrWhiteSpace(subjectDetails))
 			{
-				stringBuilder.AppendLine(Resources.WebAPICertFilter_Detail_Subject).AppendLine(asDetailedString);
+				stringBuilder.AppendLine(Resources.WebAPICertFilter_Detail_Subject).AppendLine(subjectDetails);
 			}
-			string asDetailedString2 = ((Issuer != null) ? Issuer.GetAsDetailedString() : null);
-			if (!string.IsNullOrWhiteSpace(asDetailedString2))
+			string issuerDetails = ((Issuer != null) ? Issuer.GetAsDetailedString() : null);
+			if (!string.IsNullOrWhiteSpace(issuerDetails))
 			{
-				stringBuilder.AppendLine(Resources.WebAPICertFilter_Detail_Issuer).AppendLine(asDetailedString2);
+				stringBuilder.AppendLine(Resources.WebAPICertFilter_Detail_Issuer).AppendLine(issuerDetails);
 			}
 			if (!string.IsNullOrWhiteSpace(this.RequiredSerial))
 			{
@@ -427,24 +427,24 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 				// false; the same value selects the label used in the log messages.
 				TName? tName = ((!evalSubject) ? new TName?(cert.IssuerName) : new TName?(cert.SubjectName));
 				TElRelativeDistinguishedName tElRelativeDistinguishedName = (evalSubject ? cert.SubjectRDN : cert.IssuerRDN);
-				string text = (evalSubject ? "a6Ci/BNPuWbVI4+FYDnUhA==" : "afreFxmR+Aw=");
+				string nameLabel = (evalSubject ? "a6Ci/BNPuWbVI4+FYDnUhA==" : "afreFxmR+Aw=");
 				if (!string.IsNullOrEmpty(this.C))
 				{
 					string country = tName.HasValue ? tName.Value.Country : null;
 					if (country == null || !country.EqualsIgnoreCase(this.C))
 					{
-						Logger.Log(string.Format("fU6klUErt8818j179LojWrG4zR/vtxS9e4iXsRFBZU+sH+H5f4BxPWGUExZaxa78", text, (tName.HasValue ? tName.Value.CommonName : null), country, this.C), Logger.Verbosity.DEFAULT);
+						Logger.Log(string.Format("fU6klUErt8818j179LojWrG4zR/vtxS9e4iXsRFBZU+sH+H5f4BxPWGUExZaxa78", nameLabel, (tName.HasValue ? tName.Value.CommonName : null), country, this.C), Logger.Verbosity.DEFAULT);
 						return false;
 					}
 				}
 				if (!string.IsNullOrEmpty(this.CN))
 				{
-					string text2 = (tName.HasValue ? tName.Value.CommonName : null);
+					string commonName = (tName.HasValue ? tName.Value.CommonName : null);
 					// A name part that the certificate does not have fails any rule set for that
 					// part.
-					if (text2 == null || !text2.ToLower().Contains(this.CN.ToLower()))
+					if (commonName == null || !commonName.ToLower().Contains(this.CN.ToLower()))
 					{
-						Logger.Log(string.Format("fU6klUErt8818j179LojWk4W9Gz06IInyAdPoTfJBvNCK9Wa/GyruBJkbxlECBhQ", text, text2, this.CN), Logger.Verbosity.DEFAULT);
+						Logger.Log(string.Format("fU6klUErt8818j179LojWk4W9Gz06IInyAdPoTfJBvNCK9Wa/GyruBJkbxlECBhQ", nameLabel, commonName, this.CN), Logger.Verbosity.DEFAULT);
 						return false;
 					}
 				}
@@ -452,10 +452,10 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 				{
 					// Given name and surname come from the RDN by OID because TName is not used
 					// for them.
-					string text2 = ((tElRelativeDistinguishedName != null) ? tElRelativeDistinguishedName.GetFirstStringValueByOID(SB_CERT_OID_GIVEN_NAME) : null);
-					if (text2 == null || !text2.ToLower().Contains(this.GN.ToLower()))
+					string givenName = ((tElRelativeDistinguishedName != null) ? tElRelativeDistinguishedName.GetFirstStringValueByOID(SB_CERT_OID_GIVEN_NAME) : null);
+					if (givenName == null || !givenName.ToLower().Contains(this.GN.ToLower()))
 					{
-						Logger.Log(string.Format("fU6klUErt8818j179LojWk4uNvZmIF/0ZCryGR/yLkU7Pb8KEheNJyoN7WtNJQFuqQ2FydM5I4+kauWN2WdWJA==", text, (tName.HasValue ? tName.Value.CommonName : null), text2, this.GN), Logger.Verbosity.DEFAULT);
+						Logger.Log(string.Format("fU6klUErt8818j179LojWk4uNvZmIF/0ZCryGR/yLkU7Pb8KEheNJyoN7WtNJQFuqQ2FydM5I4+kauWN2WdWJA==", nameLabel, (tName.HasValue ? tName.Value.CommonName : null), givenName, this.GN), Logger.Verbosity.DEFAULT);
 						return false;
 					}
 				}
@@ -464,7 +464,7 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 					string locality = tName.HasValue ? tName.Value.Locality : null;
 					if (locality == null || !locality.ToLower().Contains(this.L.ToLower()))
 					{
-						Logger.Log(string.Format("fU6klUErt8818j179LojWk4W9Gz06IInyAdPoTfJBvO+LFIMzTZHdgTm2Zu+oENL2K6hcYGrNrpQVMQO35rCYAA==", text, (tName.HasValue ? tName.Value.CommonName : null), locality, this.L), Logger.Verbosity.DEFAULT);
+						Logger.Log(string.Format("fU6klUErt8818j179LojWk4W9Gz06IInyAdPoTfJBvO+LFIMzTZHdgTm2Zu+oENL2K6hcYGrNrpQVMQO35rCYAA==", nameLabel, (tName.HasValue ? tName.Value.CommonName : null), locality, this.L), Logger.Verbosity.DEFAULT);
 						return false;
 					}
 				}
@@ -473,7 +473,7 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 					string organization = tName.HasValue ? tName.Value.Organization : null;
 					if (organization == null || !organization.ToLower().Contains(this.O.ToLower()))
 					{
-						Logger.Log(string.Format("fU6klUErt8818j179LojWk4W9Gz06IInyAdPoTfJBvNq08GYlN1ujLalgVg5TfldRyg9qscBhEjrCHXOl4HmSRw==", text, (tName.HasValue ? tName.Value.CommonName : null), organization, this.O), Logger.Verbosity.DEFAULT);
+						Logger.Log(string.Format("fU6klUErt8818j179LojWk4W9Gz06IInyAdPoTfJBvNq08GYlN1ujLalgVg5TfldRyg9qscBhEjrCHXOl4HmSRw==", nameLabel, (tName.HasValue ? tName.Value.CommonName : null), organization, this.O), Logger.Verbosity.DEFAULT);
 						return false;
 					}
 				}
@@ -482,16 +482,16 @@ namespace QuameLor.Core.CustomUrlScheme.WebAPI
 					string organizationUnit = tName.HasValue ? tName.Value.OrganizationUnit : null;
 					if (organizationUnit == null || !organizationUnit.ToLower().Contains(this.OU.ToLower()))
 					{
-						Logger.Log(string.Format("fU6klUErt8818j179LojWk4W9Gz06IInyAdPoTfJBvNX9mrXUPPDFUc4ZwRxiT3x460Fja4kV/G+um8nvrQGUwA==", text, (tName.HasValue ? tName.Value.CommonName : null), organizationUnit, this.OU), Logger.Verbosity.DEFAULT);
+						Logger.Log(string.Format("fU6klUErt8818j179LojWk4W9Gz06IInyAdPoTfJBvNX9mrXUPPDFUc4ZwRxiT3x460Fja4kV/G+um8nvrQGUwA==", nameLabel, (tName.HasValue ? tName.Value.CommonName : null), organizationUnit, this.OU), Logger.Verbosity.DEFAULT);
 						return false;
 					}
 				}
 				if (!string.IsNullOrEmpty(this.SN))
 				{
-					string text2 = ((tElRelativeDistinguishedName != null) ? tElRelativeDistinguishedName.GetFirstStringValueByOID(SB_CERT_OID_SURNAME) : null);
-					if (text2 == null || !text2.ToLower().Contains(this.SN.ToLower()))
+					string surname = ((tElRelativeDistinguishedName != null) ? tElRelativeDistinguishedName.GetFirstStringValueByOID(SB_CERT_OID_SURNAME) : null);
+					if (surname == null || !surname.ToLower().Contains(this.SN.ToLower()))
 					{
-						Logger.Log(string.Format("fU6klUErt8818j179LojWk4W9Gz06IInyAdPoTfJBvNY+dcYz8o0RTAZOWYuv+j3M8XFG3qIVcqcrSKk1RuhDHJQ==", text, (tName.HasValue ? tName.Value.CommonName : null), text2, this.SN), Logger.Verbosity.DEFAULT);
+						Logger.Log(string.Format("fU6klUErt8818j179LojWk4W9Gz06IInyAdPoTfJBvNY+dcYz8o0RTAZOWYuv+j3M8XFG3qIVcqcrSKk1RuhDHJQ==", nameLabel, (tName.HasValue ? tName.Value.CommonName : null), surname, this.SN), Logger.Verbosity.DEFAULT);
 						return false;
 					}
 				}
