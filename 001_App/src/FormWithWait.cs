@@ -128,19 +128,19 @@ namespace App
 			{
 				while (enumerator.MoveNext())
 				{
-					object obj2 = enumerator.Current;
+					object component = enumerator.Current;
 					ContextMenuStrip contextMenuStrip;
-					if ((contextMenuStrip = (obj2 as ContextMenuStrip)) != null)
+					if ((contextMenuStrip = (component as ContextMenuStrip)) != null)
 					{
-						IEnumerator enumerator2 = contextMenuStrip.Items.GetEnumerator();
+						IEnumerator itemEnumerator = contextMenuStrip.Items.GetEnumerator();
 						try
 						{
-							while (enumerator2.MoveNext())
+							while (itemEnumerator.MoveNext())
 							{
-								ToolStripMenuItem toolStripMenuItem2;
-								if ((toolStripMenuItem2 = ((ToolStripItem)enumerator2.Current as ToolStripMenuItem)) != null)
+								ToolStripMenuItem contextMenuItem;
+								if ((contextMenuItem = ((ToolStripItem)itemEnumerator.Current as ToolStripMenuItem)) != null)
 								{
-									this.componentResources.ApplyResources(toolStripMenuItem2, toolStripMenuItem2.Name, culture);
+									this.componentResources.ApplyResources(contextMenuItem, contextMenuItem.Name, culture);
 								}
 							}
 							// A context menu is never also treated as a tray icon, so the
@@ -149,7 +149,7 @@ namespace App
 						}
 						finally
 						{
-							IDisposable disposable = enumerator2 as IDisposable;
+							IDisposable disposable = itemEnumerator as IDisposable;
 							if (disposable != null)
 							{
 								disposable.Dispose();
@@ -157,7 +157,7 @@ namespace App
 						}
 					}
 					NotifyIcon notifyIcon;
-					if ((notifyIcon = (obj2 as NotifyIcon)) != null)
+					if ((notifyIcon = (component as NotifyIcon)) != null)
 					{
 						this.componentResources.ApplyResources(notifyIcon, StringPool.ReadString(232), culture);
 					}

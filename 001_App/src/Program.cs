@@ -265,11 +265,11 @@ namespace App
 					QuameLor.Core.Logging.Logger.Log(StringPool.ReadString(21401));
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				// Any start-up failure is shown to the user with full details instead of ending
 				// the process with an unhandled exception.
-				QuameLor.Core.Util.InvokeDetailedMessage(null, string.Format(eToken.Properties.Resources.Error_RuntimeException, ex2.Message), QuameLor.Core.Properties.Resources.Error, ex2.ToString());
+				QuameLor.Core.Util.InvokeDetailedMessage(null, string.Format(eToken.Properties.Resources.Error_RuntimeException, ex.Message), QuameLor.Core.Properties.Resources.Error, ex.ToString());
 			}
 		}
 

@@ -122,9 +122,9 @@ namespace App
                 int length = value;
                 for (int i = 0; i < l; i++)
                 {
-                    int num4 = (int)Math.Pow(256.0, (double)((l - 1) - i));
-                    length_bytes[i] = (byte)(length / num4);
-                    length = value % num4;
+                    int placeValue = (int)Math.Pow(256.0, (double)((l - 1) - i));
+                    length_bytes[i] = (byte)(length / placeValue);
+                    length = value % placeValue;
                 }
             }
             return length_bytes;
