@@ -29,12 +29,12 @@ namespace QuameLor.Core.ClassExtensions
 		/// </summary>
 		public static List<T> Subset<T>(this List<T> list, int offset, int count)
 		{
-			List<T> list2 = new List<T>(count);
+			List<T> subset = new List<T>(count);
 			for (int i = offset; i < offset + count; i++)
 			{
-				list2.Add(list[i]);
+				subset.Add(list[i]);
 			}
-			return list2;
+			return subset;
 		}
 
 		/// <summary>
@@ -59,8 +59,8 @@ namespace QuameLor.Core.ClassExtensions
 			{
 				return string.Join(delim2 ?? delim1, list);
 			}
-			List<T> list2 = list.Subset(0, list.Count - 1);
-			return string.Format("{0}{1}{2}", string.Join(delim1, list2), delim2 ?? delim1, list[list.Count - 1]);
+			List<T> leadingItems = list.Subset(0, list.Count - 1);
+			return string.Format("{0}{1}{2}", string.Join(delim1, leadingItems), delim2 ?? delim1, list[list.Count - 1]);
 		}
 	}
 }

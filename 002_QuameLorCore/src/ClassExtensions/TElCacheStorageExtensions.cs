@@ -67,14 +67,14 @@ namespace QuameLor.Core.ClassExtensions
 				{
 					// A negative index ends the walk. A self-signed root that returns its own
 					// index would loop forever.
-					int num = cache.GetIssuerCertificate(certificate);
-					if (num < 0)
+					int issuerIndex = cache.GetIssuerCertificate(certificate);
+					if (issuerIndex < 0)
 					{
 						certificate = null;
 						continue;
 					}
-					list.Add(num);
-					certificate = cache.get_Certificates(num);
+					list.Add(issuerIndex);
+					certificate = cache.get_Certificates(issuerIndex);
 				}
 				while (certificate != null);
 				// Indices are removed in descending order so that earlier removals do not shift
@@ -86,15 +86,15 @@ namespace QuameLor.Core.ClassExtensions
 			{
 				return false;
 			}
-			int num2 = 0;
+			int removedCount = 0;
 			for (int j = 0; j < list.Count; j++)
 			{
 				cache.Remove(list[j]);
-				num2++;
+				removedCount++;
 			}
 			// The count always equals the list length, so this returns true whenever any chain
 			// matched.
-			return num2 == list.Count;
+			return removedCount == list.Count;
 		}
 	}
 }
