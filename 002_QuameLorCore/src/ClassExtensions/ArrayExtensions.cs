@@ -10,18 +10,17 @@ namespace QuameLor.Core.ClassExtensions
 		/// </summary>
 		public static T GetRandomItem<T>(this T[] array, Random random = null)
 		{
-			Random obj;
+			Random generator;
 			if (random == null)
 			{
 				Guid guid = Guid.NewGuid();
-				obj = new Random(guid.GetHashCode());
+				generator = new Random(guid.GetHashCode());
 			}
 			else
 			{
-				obj = random;
+				generator = random;
 			}
-			Random random2 = obj;
-			return array[random2.Next(5000) % array.Length];
+			return array[generator.Next(5000) % array.Length];
 		}
 	}
 }

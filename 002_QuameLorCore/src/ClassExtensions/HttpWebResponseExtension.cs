@@ -10,8 +10,7 @@ namespace QuameLor.Core.ClassExtensions
         /// </summary>
         public static bool IsFiddlerAutoResponse(this HttpWebResponse response)
         {
-            var isFiddlerAutoResponse = !string.IsNullOrWhiteSpace(response.GetResponseHeader("AutoResponder"));
-            return isFiddlerAutoResponse;
+            return !string.IsNullOrWhiteSpace(response.GetResponseHeader("AutoResponder"));
         }
     }
 }
