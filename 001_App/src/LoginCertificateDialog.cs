@@ -1277,7 +1277,7 @@ namespace App
                 this.BringToFront();
             }
 
-            // Implementation for #477664 - timeout for auto logins
+            // Timeout for auto logins
             if (countdownSeconds > 0)
             {
                 QuameLor.Core.Logging.Logger.Log(string.Format("LoginDialog.LoginDialog_Load Login timeout in {0} seconds.", countdownSeconds), Logger.Verbosity.Debug);

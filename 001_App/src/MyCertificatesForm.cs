@@ -312,7 +312,7 @@ namespace App
             // FocusedItem can be null, or its Tag can be something other than a certificate, so a
             // null check comes before any action.
             HSMCertificate hsmCert = listViewCertificates.FocusedItem == null ? null : listViewCertificates.FocusedItem.Tag as HSMCertificate;
-            if (hsmCert == null) // No SelectedItem (case #8085)
+            if (hsmCert == null) // No SelectedItem
             {
                 DialogResult dr = Util.ShowMessage(this, Resources.Error_NullHSMCertificate, CoreResources.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
@@ -479,7 +479,7 @@ namespace App
                 return;
             }
             HSMCertificate hsmCert = listViewCertificates.FocusedItem == null ? null : listViewCertificates.FocusedItem.Tag as HSMCertificate;
-            if (hsmCert == null) // No SelectedItem (case #8085)
+            if (hsmCert == null) // No SelectedItem
             {
                 DialogResult dr = Util.ShowMessage(this, Resources.Error_NullHSMCertificate, CoreResources.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
