@@ -51,21 +51,21 @@ namespace App
 
                 switch (buffer[i])
                 {
-                    case 49:
+                    case IsActiveTag:
                     {
                         // Any nonzero byte counts as true. Serialize writes only 0 or 1.
                         IsActive = buffer[i + headerLength] != 0;
                         break;
                     }
 
-                    case 50:
+                    case LifeTimeTag:
                     {
                         int length = Math.Max(0, Math.Min(valueLength, end - i - headerLength));
                         LifeTime = Util.BytesToULong(ref buffer, i + headerLength, length);
                         break;
                     }
 
-                    case 51:
+                    case CheckCertTypeTag:
                     {
                         CheckCertType = buffer[i + headerLength] != 0;
                         break;
@@ -102,10 +102,10 @@ namespace App
         }
         public override byte[] Serialize()
         {
-            var outgoingMsg = new TlvWriter(48);
-            outgoingMsg.AddTaggedByte(49, (byte)(IsActive ? 1 : 0));
-            outgoingMsg.AddTaggedBytes((byte)50, System.BitConverter.GetBytes(LifeTime));
-            outgoingMsg.AddTaggedByte((byte)51, (byte)(CheckCertType ? 1 : 0));
+            var outgoingMsg = new TlvWriter(HeaderSize);
+            outgoingMsg.AddTaggedByte(IsActiveTag, (byte)(IsActive ? 1 : 0));
+            outgoingMsg.AddTaggedBytes(LifeTimeTag, System.BitConverter.GetBytes(LifeTime));
+            outgoingMsg.AddTaggedByte(CheckCertTypeTag, (byte)(CheckCertType ? 1 : 0));
             return outgoingMsg.Close();
         }
     }

@@ -90,7 +90,7 @@ namespace App
                                 jaz++;
                                 break;
                             }
-                            case 0x20: // sub-CSP
+                            case PinCacheEntry.HeaderSize: // sub-CSP
                             {
                                 PinCacheEntry cspRecord = PinCacheEntry.FromBytes(ref data, jaz, true);
                                 Logger.DebugLog("CspBackupData constructor: Processing CspEntry for label = " + Util.StringValueOrNullStr(cspRecord.Container) + " in legacy format.");
@@ -238,11 +238,11 @@ namespace App
             {
                 return VersionRecord.FromBytes(ref data, position);
             }
-            else if (data[position] == 0x30)
+            else if (data[position] == CacheSettings.HeaderSize)
             {
                 return CacheSettings.FromBytes(ref data, position);
             }
-            else if (data[position] == 0x20)
+            else if (data[position] == PinCacheEntry.HeaderSize)
             {
                 return PinCacheEntry.FromBytes(ref data, position, LegacyFormat);
             }
