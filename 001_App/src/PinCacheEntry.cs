@@ -116,7 +116,7 @@ namespace App
             {
                 switch (buffer[i])
                 {
-                    case 33:
+                    case ContainerTag:
                     {
                         // The single length byte is capped by the bytes left before end, so a
                         // value of 200 with 50 bytes left reads 50.
@@ -132,7 +132,7 @@ namespace App
                         break;
                     }
 
-                    case 34:
+                    case CipherVersionTag:
                     {
                         // The cipher version takes one value byte and no length byte, so only one
                         // extra byte is skipped.
@@ -141,7 +141,7 @@ namespace App
                         break;
                     }
 
-                    case 35:
+                    case EncryptedPinTag:
                     {
                         int val = Math.Min((int)buffer[i + 1], end - i - 2);
                         if (val > 0)
@@ -154,7 +154,7 @@ namespace App
                         break;
                     }
 
-                    case 36:
+                    case SecondaryPinTag:
                     {
                         int val = Math.Min((int)buffer[i + 1], end - i - 2);
                         if (val > 0)
@@ -167,7 +167,7 @@ namespace App
                         break;
                     }
 
-                    case 37:
+                    case UpdatedAtTag:
                     {
                         int length = Math.Max(0, Math.Min((int)buffer[i + 1], end - i - 2));
                         UpdatedAtTicks = Util.BytesToULong(ref buffer, i + 2, length);
@@ -175,7 +175,7 @@ namespace App
                         break;
                     }
 
-                    case 38:
+                    case LifeTimeTag:
                     {
                         int length = Math.Max(0, Math.Min((int)buffer[i + 1], end - i - 2));
                         LifeTime = Util.BytesToLongBE(ref buffer, i + 2, length);
@@ -213,7 +213,7 @@ namespace App
                 // items do not break older readers.
                 switch (buffer[i])
                 {
-                    case 33:
+                    case ContainerTag:
                     {
                         int val = Math.Min(valueLength, end - i - headerLength);
                         if (val > 0)
@@ -224,7 +224,7 @@ namespace App
                         break;
                     }
 
-                    case 34:
+                    case CipherVersionTag:
                     {
                         // The cipher version and the certificate type are read as the first value
                         // byte only.
@@ -232,7 +232,7 @@ namespace App
                         break;
                     }
 
-                    case 35:
+                    case EncryptedPinTag:
                     {
                         int val = Math.Min(valueLength, end - i - headerLength);
                         if (val > 0)
@@ -244,7 +244,7 @@ namespace App
                         break;
                     }
 
-                    case 36:
+                    case SecondaryPinTag:
                     {
                         int val = Math.Min(valueLength, end - i - headerLength);
                         if (val > 0)
@@ -256,14 +256,14 @@ namespace App
                         break;
                     }
 
-                    case 37:
+                    case UpdatedAtTag:
                     {
                         int length = Math.Max(0, Math.Min(valueLength, end - i - headerLength));
                         UpdatedAtTicks = Util.BytesToULong(ref buffer, i + headerLength, length);
                         break;
                     }
 
-                    case 39:
+                    case CertTypeTag:
                     {
                         CertType = buffer[i + headerLength];
                         break;
@@ -294,43 +294,43 @@ namespace App
         /// </summary>
         private TlvWriter BuildLegacyWriter()
         {
-            var outgoingMsg = new TlvWriter(32);
-            outgoingMsg.AddShortTaggedBytes((byte)33, System.Text.Encoding.UTF8.GetBytes(Util.StringOrEmpty(Container)));
+            var outgoingMsg = new TlvWriter(HeaderSize);
+            outgoingMsg.AddShortTaggedBytes(ContainerTag, System.Text.Encoding.UTF8.GetBytes(Util.StringOrEmpty(Container)));
             // The cipher version and the secondary PIN are only written when an encrypted PIN
             // exists. An entry without one keeps just the container and the timestamps.
             if (EncryptedPIN != null)
             {
-                outgoingMsg.AddTagByte((byte)34, (byte)CipherVersion);
-                outgoingMsg.AddShortTaggedBytes((byte)35, EncryptedPIN);
+                outgoingMsg.AddTagByte(CipherVersionTag, (byte)CipherVersion);
+                outgoingMsg.AddShortTaggedBytes(EncryptedPinTag, EncryptedPIN);
                 if (this.secondaryPin != null)
                 {
-                    outgoingMsg.AddShortTaggedBytes((byte)36, this.secondaryPin);
+                    outgoingMsg.AddShortTaggedBytes(SecondaryPinTag, this.secondaryPin);
                 }
             }
 
             // BitConverter uses machine byte order, which on Windows is little-endian, and writes
             // 8 bytes.
-            outgoingMsg.AddShortTaggedBytes((byte)37, BitConverter.GetBytes(UpdatedAtTicks));
-            outgoingMsg.AddShortTaggedBytes((byte)38, BitConverter.GetBytes(LifeTime));
+            outgoingMsg.AddShortTaggedBytes(UpdatedAtTag, BitConverter.GetBytes(UpdatedAtTicks));
+            outgoingMsg.AddShortTaggedBytes(LifeTimeTag, BitConverter.GetBytes(LifeTime));
             return outgoingMsg;
         }
 
         private TlvWriter BuildWriter()
         {
-            var outgoingMsg = new TlvWriter(32);
-            outgoingMsg.AddTaggedBytes((byte)33, System.Text.Encoding.UTF8.GetBytes(Util.StringOrEmpty(Container)));
+            var outgoingMsg = new TlvWriter(HeaderSize);
+            outgoingMsg.AddTaggedBytes(ContainerTag, System.Text.Encoding.UTF8.GetBytes(Util.StringOrEmpty(Container)));
             if (EncryptedPIN != null)
             {
-                outgoingMsg.AddTaggedByte((byte)34, (byte)CipherVersion);
-                outgoingMsg.AddTaggedBytes((byte)35, EncryptedPIN);
+                outgoingMsg.AddTaggedByte(CipherVersionTag, (byte)CipherVersion);
+                outgoingMsg.AddTaggedBytes(EncryptedPinTag, EncryptedPIN);
                 if (this.secondaryPin != null)
                 {
-                    outgoingMsg.AddTaggedBytes(36, this.secondaryPin);
+                    outgoingMsg.AddTaggedBytes(SecondaryPinTag, this.secondaryPin);
                 }
             }
 
-            outgoingMsg.AddTaggedBytes((byte)37, BitConverter.GetBytes(UpdatedAtTicks));
-            outgoingMsg.AddTaggedByte((byte)39, (byte)CertType);
+            outgoingMsg.AddTaggedBytes(UpdatedAtTag, BitConverter.GetBytes(UpdatedAtTicks));
+            outgoingMsg.AddTaggedByte(CertTypeTag, (byte)CertType);
             return outgoingMsg;
         }
     }
