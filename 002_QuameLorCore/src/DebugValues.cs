@@ -122,7 +122,7 @@ namespace QuameLor.Core
             }
 
             // read ShorterUrlAllowed from registry..
-            var _val_DSigLink = (int)(Util.Registry_GetValue_Safe(hkEntry, Debug_ShorterUrlAllowed, (int)-1, false));
+            var _val_DSigLink = (int)(Util.Registry_GetValue_Safe(hkEntry, Debug_ShorterUrlAllowed, -1, false));
             // Only the exact value 1 turns on short links. The default of -1 and any other number
             // leave them off.
             this.UrlShortFormEnabled = _val_DSigLink == 1 ? true : false;

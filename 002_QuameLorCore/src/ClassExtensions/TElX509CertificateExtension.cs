@@ -167,7 +167,7 @@ namespace QuameLor.Core.ClassExtensions {
                         var struc = (Native.CRYPT_KEY_PROV_INFO)Marshal.PtrToStructure(ptrKeyProvInfo, typeof(Native.CRYPT_KEY_PROV_INFO));
                         // The container and provider names come from the key provider info. If the
                         // CAPI open fails, the same provider name is tried through CNG below.
-                        if (Native.CryptAcquireContext(ref hProv, struc.pwszContainerName, struc.pwszProvName, (uint)struc.dwProvType, 0)) {
+                        if (Native.CryptAcquireContext(ref hProv, struc.pwszContainerName, struc.pwszProvName, struc.dwProvType, 0)) {
                             // This call passes a null buffer only to learn the size; its return
                             // value is ignored. pcbData still holds the earlier size on entry and
                             // is overwritten by the call.
