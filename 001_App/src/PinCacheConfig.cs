@@ -69,7 +69,7 @@ namespace App
             Active = inserted >= 0;
             Enabled = inserted > 0;
 
-            MaximumLifeTime = UsingExtraLifeTime ? 1440 : 60;
+            MaximumLifeTime = UsingExtraLifeTime ? PinCache_Lifetime_Maximum_Extra : PinCache_Lifetime_Maximum_Default;
             // Clamped into [5, max]: 0 becomes 5, and 3000 becomes 60, or 1440 with extended
             // lifetime.
             LifeTime = Math.Max(MinimumLifeTime, Math.Min(time, MaximumLifeTime));

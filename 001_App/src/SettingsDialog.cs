@@ -780,7 +780,7 @@ namespace App
             if (ps.UsingExtraLifeTime)
                 this.lblPinCacheLifetimeLimit.Text = String.Format(eToken.Properties.Resources.Label_PinCache_LifeTimeLimit_Extra, 24);
             else
-                this.lblPinCacheLifetimeLimit.Text = String.Format(eToken.Properties.Resources.Label_PinCache_LifeTimeLimit_Default, 60);
+                this.lblPinCacheLifetimeLimit.Text = String.Format(eToken.Properties.Resources.Label_PinCache_LifeTimeLimit_Default, Core.Constants.PinCache_Lifetime_Maximum_Default);
 
             // The range is set before Value. NumericUpDown throws ArgumentOutOfRangeException for
             // a value outside Minimum..Maximum, and the designer range (1..60) might not contain
