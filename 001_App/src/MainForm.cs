@@ -1159,7 +1159,7 @@ namespace App
 
                 ChangeTrayIcon(TrayIconMode.Online);
 
-                if ((int)ClientState.LogOutInterval >= 600000)
+                if ((int)ClientState.LogOutInterval >= (int)IntervalConverter.ALOInterval.TenMinutes)
                 {
                     StartStopLogOutTimer(true);
                 }
