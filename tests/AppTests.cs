@@ -40,7 +40,7 @@ namespace Tests
 
         private static byte[] Entry(string container, byte[] pin, ulong updatedAt)
         {
-            var writer = new TlvWriter(PinCacheEntry.HeaderSize);
+            var writer = new TlvWriter(PinCacheEntry.ObjectTag);
             writer.AddTaggedBytes(PinCacheEntry.ContainerTag, Encoding.UTF8.GetBytes(container));
             writer.AddTaggedByte(PinCacheEntry.CipherVersionTag, 2);
             writer.AddTaggedBytes(PinCacheEntry.EncryptedPinTag, pin);

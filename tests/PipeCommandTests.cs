@@ -91,7 +91,7 @@ namespace Tests
             cache.AddBytes(new VersionRecord(2).Serialize());
             foreach (string container in containers)
             {
-                var entry = new TlvWriter(PinCacheEntry.HeaderSize);
+                var entry = new TlvWriter(PinCacheEntry.ObjectTag);
                 entry.AddTaggedBytes(PinCacheEntry.ContainerTag, Encoding.UTF8.GetBytes(container));
                 entry.AddTaggedBytes(PinCacheEntry.UpdatedAtTag, BitConverter.GetBytes(Native.GetTickCount64()));
                 cache.AddBytes(entry.Close());

@@ -5,15 +5,14 @@ using System.Linq;
 namespace App
 {
     /// <summary>
-    /// Tag 0x12 record holding the PIN cache mode. The constant named HeaderSize is this tag value,
-    /// not a size.
+    /// Tag 0x12 record holding the PIN cache mode.
     /// </summary>
     internal class CacheModeRecord : CacheRecord
     {
         /// <summary>
         /// V2 parsovani dat. Tag 0x12.
         /// </summary>
-        public const byte HeaderSize = 0x12; // PC
+        public const byte ObjectTag = 0x12; // PC
 
         public CacheModeRecord(QuameLor.Core.CustomUrlScheme.WebAPI.ePinCacheMode mode)
         {

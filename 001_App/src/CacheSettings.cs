@@ -10,7 +10,7 @@ namespace App
     /// </summary>
     internal class CacheSettings : CacheRecord
     {
-        public const byte HeaderSize = 48;
+        public const byte ObjectTag = 48;
         public const byte IsActiveTag = 49;
         public const byte LifeTimeTag = 50;
         public const byte CheckCertTypeTag = 51;
@@ -102,7 +102,7 @@ namespace App
         }
         public override byte[] Serialize()
         {
-            var outgoingMsg = new TlvWriter(HeaderSize);
+            var outgoingMsg = new TlvWriter(ObjectTag);
             outgoingMsg.AddTaggedByte(IsActiveTag, (byte)(IsActive ? 1 : 0));
             outgoingMsg.AddTaggedBytes(LifeTimeTag, System.BitConverter.GetBytes(LifeTime));
             outgoingMsg.AddTaggedByte(CheckCertTypeTag, (byte)(CheckCertType ? 1 : 0));

@@ -79,7 +79,7 @@ namespace App
                             // In the legacy layout the mode is a bare tag byte followed directly
                             // by the mode value, with no length byte; unknown values leave the
                             // current mode unchanged.
-                            case CacheModeRecord.HeaderSize: // typ | PC tag
+                            case CacheModeRecord.ObjectTag: // typ | PC tag
                             {
                                 if (Enum.IsDefined(typeof(QuameLor.Core.CustomUrlScheme.WebAPI.ePinCacheMode), (int)data[jaz + 1]))
                                 {
@@ -90,7 +90,7 @@ namespace App
                                 jaz++;
                                 break;
                             }
-                            case PinCacheEntry.HeaderSize: // sub-CSP
+                            case PinCacheEntry.ObjectTag: // sub-CSP
                             {
                                 PinCacheEntry cspRecord = PinCacheEntry.FromBytes(ref data, jaz, true);
                                 Logger.DebugLog("CspBackupData constructor: Processing CspEntry for label = " + Util.StringValueOrNullStr(cspRecord.Container) + " in legacy format.");
@@ -230,19 +230,19 @@ namespace App
         /// </summary>
         private CacheRecord ReadRecord(ref byte[] data, int position)
         {
-            if (data[position] == CacheModeRecord.HeaderSize)
+            if (data[position] == CacheModeRecord.ObjectTag)
             {
                 return CacheModeRecord.FromBytes(ref data, position);
             }
-            else if (data[position] == VersionRecord.HeaderSize)
+            else if (data[position] == VersionRecord.ObjectTag)
             {
                 return VersionRecord.FromBytes(ref data, position);
             }
-            else if (data[position] == CacheSettings.HeaderSize)
+            else if (data[position] == CacheSettings.ObjectTag)
             {
                 return CacheSettings.FromBytes(ref data, position);
             }
-            else if (data[position] == PinCacheEntry.HeaderSize)
+            else if (data[position] == PinCacheEntry.ObjectTag)
             {
                 return PinCacheEntry.FromBytes(ref data, position, LegacyFormat);
             }

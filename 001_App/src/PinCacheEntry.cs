@@ -10,7 +10,7 @@ namespace App
     /// </summary>
     internal class PinCacheEntry : CacheRecord
     {
-        public const byte HeaderSize = 32;
+        public const byte ObjectTag = 32;
         public const byte ContainerTag = 33;
         public const byte CipherVersionTag = 34;
         public const byte EncryptedPinTag = 35;
@@ -294,7 +294,7 @@ namespace App
         /// </summary>
         private TlvWriter BuildLegacyWriter()
         {
-            var outgoingMsg = new TlvWriter(HeaderSize);
+            var outgoingMsg = new TlvWriter(ObjectTag);
             outgoingMsg.AddShortTaggedBytes(ContainerTag, System.Text.Encoding.UTF8.GetBytes(Util.StringOrEmpty(Container)));
             // The cipher version and the secondary PIN are only written when an encrypted PIN
             // exists. An entry without one keeps just the container and the timestamps.
@@ -317,7 +317,7 @@ namespace App
 
         private TlvWriter BuildWriter()
         {
-            var outgoingMsg = new TlvWriter(HeaderSize);
+            var outgoingMsg = new TlvWriter(ObjectTag);
             outgoingMsg.AddTaggedBytes(ContainerTag, System.Text.Encoding.UTF8.GetBytes(Util.StringOrEmpty(Container)));
             if (EncryptedPIN != null)
             {

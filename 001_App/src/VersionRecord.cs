@@ -5,14 +5,14 @@ using System.Linq;
 namespace App
 {
     /// <summary>
-    /// Tag 0x13 format version. The constant named HeaderSize is the tag value.
+    /// Tag 0x13 format version.
     /// </summary>
     internal class VersionRecord : CacheRecord
     {
         /// <summary>
         /// V2 parsovani dat. Tag 0x13.
         /// </summary>
-        public const byte HeaderSize = 0x13;
+        public const byte ObjectTag = 0x13;
 
         public VersionRecord(int version)
         {
