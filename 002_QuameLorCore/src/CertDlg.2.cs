@@ -18,9 +18,9 @@ namespace QuameLor.Core
 			{
 				// Double-click and the OK button both arrive here; with no selection nothing
 				// happens and the dialog stays open.
-				if (cc3a3028e212da9f9cb42f43c2cd11d94.SelectedIndices == null || cc3a3028e212da9f9cb42f43c2cd11d94.SelectedIndices.Count == 0)
+				if (certificatesListView.SelectedIndices == null || certificatesListView.SelectedIndices.Count == 0)
 					return;
-				ListViewItem item = cc3a3028e212da9f9cb42f43c2cd11d94.SelectedItems[0];
+				ListViewItem item = certificatesListView.SelectedItems[0];
                 
                 if (item == null || item.Tag == null)
 				{
@@ -36,7 +36,7 @@ namespace QuameLor.Core
 					Logger.Verbosity.DEFAULT);
 				// Hardware-module certificates are refused while the option behind this checkbox
 				// is on, before any timestamp, reason or locality is read.
-				if (item.Tag is PKCS11CertInfo2 && c4c38be8a8d08978848242795af605577.Checked)
+				if (item.Tag is PKCS11CertInfo2 && _visSigEnableCheckBox.Checked)
 				{
 					Logger.Log(Properties.Resources.Warning_VisualizationNotAvailableForSelectedCertificate_Log, Logger.Verbosity.DEFAULT);
 					DialogResult mb = Util.ShowMessage(this, 
@@ -58,7 +58,7 @@ namespace QuameLor.Core
 
 				// support of the offline mode
 
-				if (c993e7713b4a5a19150cf8f33da2a378c.Checked && Common.SpecMode == SpecialMode.KB)
+				if (timeStampCheckBox.Checked && Common.SpecMode == SpecialMode.KB)
 				{
 					if (Common.Connection.IsOffline)
 					{
@@ -67,25 +67,25 @@ namespace QuameLor.Core
 					}
 				};
 
-				UseTimeStamp = c993e7713b4a5a19150cf8f33da2a378c.Checked;
+				UseTimeStamp = timeStampCheckBox.Checked;
 			
 
 				// if the selected predefined text, take it
 				if (Options.ReasonCombo.PresetText != null)
 				{
 							
-					Reason = c5d2a483f3cc75b159808fc8b653d3a1e.Text = Options.ReasonCombo.PresetText;
+					Reason = reasonsCombo.Text = Options.ReasonCombo.PresetText;
 
 				}
 					// if the selected custom text, take it
-				else if (c5d2a483f3cc75b159808fc8b653d3a1e.SelectedIndex == 1 && cae9f7bdb197c97bcd6c928472ac19fac)
+				else if (reasonsCombo.SelectedIndex == 1 && cae9f7bdb197c97bcd6c928472ac19fac)
 				{
 					Reason = CertDlg.CustomReason;
 				}
 					// if selected a predefined text (not first option i.e. "Choose a reason")
-				else if (c5d2a483f3cc75b159808fc8b653d3a1e.SelectedIndex > 0)
+				else if (reasonsCombo.SelectedIndex > 0)
 				{
-					Reason = (string) c5d2a483f3cc75b159808fc8b653d3a1e.SelectedItem;
+					Reason = (string) reasonsCombo.SelectedItem;
 				}
 					// otherwise, no text selected, so it's null, which means no text selected
 				else
@@ -95,7 +95,7 @@ namespace QuameLor.Core
 
 				
 
-				Locality = cbcd59cb3bd6f2a63aba2ae3e2ffd4cce.Text;
+				Locality = localityTextBox.Text;
 
 				// In this mode the certificate comes from the preselected object and no chain is
 				// built; CertificateProcessing is not called on this path.

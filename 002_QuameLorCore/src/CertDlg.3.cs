@@ -77,7 +77,7 @@ namespace QuameLor.Core
                             () =>
                             {
                                 var version = QuameLor.Core.Common.VersionToString();
-                                cc3a3028e212da9f9cb42f43c2cd11d94.Columns[cerificateFilterColumnIndex].Text =
+                                certificatesListView.Columns[cerificateFilterColumnIndex].Text =
                                     String.Format(Resources.CertDlg_Column_Filter_WithVersion,
                                         $"{version}");
                             }));
@@ -628,12 +628,12 @@ namespace QuameLor.Core
         /// </summary>
         private void certFetchingBackgroundworker_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
-            ce1164dd15bbf19d585d5f556dc804bd2.Visible = false;
-            ce7dc6b2f31cb9ad9c6cd679325898790.Visible = false;
+            statusLabel.Visible = false;
+            messagePanel.Visible = false;
 
-            if (cc3a3028e212da9f9cb42f43c2cd11d94.Items != null)
-                if (cc3a3028e212da9f9cb42f43c2cd11d94.Items.Count > 0)
-                    cc3a3028e212da9f9cb42f43c2cd11d94.Items.Clear();
+            if (certificatesListView.Items != null)
+                if (certificatesListView.Items.Count > 0)
+                    certificatesListView.Items.Clear();
 
             // A worker that threw has no usable result, so the list is left empty and only the
             // controls below are updated.
@@ -647,7 +647,7 @@ namespace QuameLor.Core
                         Logger.Log($"Adding cert {items.Count} items to list", Logger.Verbosity.DEFAULT);
                         try
                         {
-                            cc3a3028e212da9f9cb42f43c2cd11d94.Items.AddRange(items.ToArray());
+                            certificatesListView.Items.AddRange(items.ToArray());
                         }
                         catch (Exception ex)
                         {
@@ -679,20 +679,20 @@ namespace QuameLor.Core
                     c99522e2a58fefe703ec679c9ae13e9b3 == false)
                 {
                     // remove unneeded column
-                    c236648db1b13b24da23e73c98917d980.Width += c2c3fb1e4eb6cdf004fe8347fecb03f0f.Width - 10;
-                    cc3a3028e212da9f9cb42f43c2cd11d94.Columns.Remove(c2c3fb1e4eb6cdf004fe8347fecb03f0f);
+                    columnHeader5.Width += columnHeader6.Width - 10;
+                    certificatesListView.Columns.Remove(columnHeader6);
                 }
-                if (cc3a3028e212da9f9cb42f43c2cd11d94.Items.Count > 0)
+                if (certificatesListView.Items.Count > 0)
                 {
                     // sort after start
                     c79a5cbf4103c29584fe76336cdefa568.Order = SortOrder.Ascending;
                     c79a5cbf4103c29584fe76336cdefa568.SortColumn = 0;
-                    cc3a3028e212da9f9cb42f43c2cd11d94.Sort();
+                    certificatesListView.Sort();
                     try
                     {
                         // Setting the sort icon can throw a Win32Exception. It is purely visual,
                         // so it is ignored.
-                        cc3a3028e212da9f9cb42f43c2cd11d94.SetSortIcon(c79a5cbf4103c29584fe76336cdefa568.SortColumn, c79a5cbf4103c29584fe76336cdefa568.Order);
+                        certificatesListView.SetSortIcon(c79a5cbf4103c29584fe76336cdefa568.SortColumn, c79a5cbf4103c29584fe76336cdefa568.Order);
                     }
                     catch (Win32Exception)
                     {
@@ -703,24 +703,24 @@ namespace QuameLor.Core
             }
 
             // Each label is shown only when its counter from the worker is above zero.
-            c429d4f3caa0d3b5714befd0e7df234e9.Visible = c25377570f31eb6c9c6c94668bad9da78 > 0;
-            c6814c64d759b6a118eff1e74e89d3a1f.Visible = cf836d332c3769b71c5260a0ea56edb8b > 0;
-            c6f21f58fa0aa894994e2cb7dc17521ec.Visible = c0362494c2e6a98624c2ab864553e1f71 > 0;
+            hintPanel.Visible = c25377570f31eb6c9c6c94668bad9da78 > 0;
+            qscdLabel.Visible = cf836d332c3769b71c5260a0ea56edb8b > 0;
+            nonQscdLabel.Visible = c0362494c2e6a98624c2ab864553e1f71 > 0;
             RefreshShowAllControls();
 
             if (c25377570f31eb6c9c6c94668bad9da78 > 0)
             {
-                cd71770dd4f374e122b7f62a176a40c7d.Text = string.Format(Resources.CertDlg_Filter_Active, c25377570f31eb6c9c6c94668bad9da78);
+                hintLabel.Text = string.Format(Resources.CertDlg_Filter_Active, c25377570f31eb6c9c6c94668bad9da78);
                 Logger.Log($"{c25377570f31eb6c9c6c94668bad9da78} certificates filtered, setting ShowAll link.", Logger.Verbosity.DEFAULT);
 
                 // The hand cursor signals that the link can be used only when a filter is loaded.
                 if (c5f90403fa3916159bab15dc3835d3c8b != null || c12c88b93ff9218170bc91208a255cb26 != null)
                 {
-                    cd71770dd4f374e122b7f62a176a40c7d.Cursor = Cursors.Hand;
+                    hintLabel.Cursor = Cursors.Hand;
                 }
                 else
                 {
-                    cd71770dd4f374e122b7f62a176a40c7d.Cursor = Cursors.Default;
+                    hintLabel.Cursor = Cursors.Default;
                 }
             }
 
@@ -728,21 +728,21 @@ namespace QuameLor.Core
             // a selected item.
             if (!c2e64678923956cb9dff4e63d6bdda24f)
             {
-                ccf0941cb2c7f0d4b85a6fc4fa23d8ac5.Enabled = (c3d283db970751bcedd5f7e5818e9dd9c.Count > 0) && (cc3a3028e212da9f9cb42f43c2cd11d94.SelectedItems.Count > 0);
-                cc3a3028e212da9f9cb42f43c2cd11d94.Enabled = true;
-                c4dbe541f994d9c34124aee025104dd51.Enabled = c8f23fe1d5f44fbfcba4e4528e8069b96.Enabled = true;
+                selectButton.Enabled = (c3d283db970751bcedd5f7e5818e9dd9c.Count > 0) && (certificatesListView.SelectedItems.Count > 0);
+                certificatesListView.Enabled = true;
+                refreshButton.Enabled = importButton.Enabled = true;
             }
 
-            if (cdd8b1649d0674f0b3a076f4e128de7a6.Visible)
+            if (certTypeFilterPanel.Visible)
             {
-                cd56a8416712720309728b1d661b7c464.Enabled = Options.AllowShowAll;
+                certTypeHintLabel.Enabled = Options.AllowShowAll;
 
                 // When this flag is set, the panel is hidden once the certificates have been
                 // loaded.
                 if (c9abb9933fb64ee835b7618d0d68b5ee8)
                 {
                     // hide itself with certificates
-                    cdd8b1649d0674f0b3a076f4e128de7a6.Visible = false;
+                    certTypeFilterPanel.Visible = false;
                     RefreshShowAllControls();
                 }
             }
@@ -762,49 +762,49 @@ namespace QuameLor.Core
             {
                 // The certificate type chooses which one of the three checkboxes is ticked. Any
                 // type other than Public or QualifiedSigning selects the first.
-                ced3201763c641b9fbe08da50328ab0e7.Checked = false;
-                cc8c19baca225f13b899d5a9cb99246eb.Checked = true;
-                this.c0100ac3faf1c9974e33007d2c6347acf.Checked = false;
+                showAllMenuItem.Checked = false;
+                showPublicMenuItem.Checked = true;
+                this.showQualifiedSigningMenuItem.Checked = false;
             }
             else if (Options.CertType == CertDlgOptions.CertificateType.QualifiedSigning)
             {
-                ced3201763c641b9fbe08da50328ab0e7.Checked = false;
-                cc8c19baca225f13b899d5a9cb99246eb.Checked = false;
-                this.c0100ac3faf1c9974e33007d2c6347acf.Checked = true;
+                showAllMenuItem.Checked = false;
+                showPublicMenuItem.Checked = false;
+                this.showQualifiedSigningMenuItem.Checked = true;
             }
             else
             {
-                ced3201763c641b9fbe08da50328ab0e7.Checked = true;
-                cc8c19baca225f13b899d5a9cb99246eb.Checked = false;
-                this.c0100ac3faf1c9974e33007d2c6347acf.Checked = false;
+                showAllMenuItem.Checked = true;
+                showPublicMenuItem.Checked = false;
+                this.showQualifiedSigningMenuItem.Checked = false;
             }
 
             try
             {
                 Cursor = Cursors.WaitCursor;
-                if (cdd8b1649d0674f0b3a076f4e128de7a6.Visible)
+                if (certTypeFilterPanel.Visible)
                 {
-                    cd56a8416712720309728b1d661b7c464.Enabled = false; // do not allow that once is certificate list refetching
+                    certTypeHintLabel.Enabled = false; // do not allow that once is certificate list refetching
                 }
 
                 // The buttons and the list stay disabled until the worker completes, where they
                 // are re-enabled.
-                c4dbe541f994d9c34124aee025104dd51.Enabled = c8f23fe1d5f44fbfcba4e4528e8069b96.Enabled = false; //disable them, so they can't be clicked before it is finished
-                ccf0941cb2c7f0d4b85a6fc4fa23d8ac5.Enabled = false;
-                if (cc3a3028e212da9f9cb42f43c2cd11d94.Items.Count == 0)
+                refreshButton.Enabled = importButton.Enabled = false; //disable them, so they can't be clicked before it is finished
+                selectButton.Enabled = false;
+                if (certificatesListView.Items.Count == 0)
                 {
                     // The placeholder is centred over the list. For example, with a 400 px list
                     // and a 100 px label, it sits at the list's Left + 150.
-                    ce7dc6b2f31cb9ad9c6cd679325898790.Left = cc3a3028e212da9f9cb42f43c2cd11d94.Left +
-                                                                 (cc3a3028e212da9f9cb42f43c2cd11d94.Width - ce7dc6b2f31cb9ad9c6cd679325898790.Width) /
+                    messagePanel.Left = certificatesListView.Left +
+                                                                 (certificatesListView.Width - messagePanel.Width) /
                                                                  2;
-                    ce7dc6b2f31cb9ad9c6cd679325898790.Top = cc3a3028e212da9f9cb42f43c2cd11d94.Top +
-                                                                (cc3a3028e212da9f9cb42f43c2cd11d94.Height - ce7dc6b2f31cb9ad9c6cd679325898790.Height) /
+                    messagePanel.Top = certificatesListView.Top +
+                                                                (certificatesListView.Height - messagePanel.Height) /
                                                                 2;
-                    ce7dc6b2f31cb9ad9c6cd679325898790.Visible = true;
+                    messagePanel.Visible = true;
                 }
 
-                cc3a3028e212da9f9cb42f43c2cd11d94.Enabled = false;
+                certificatesListView.Enabled = false;
                 // The worker and its handlers are created only once. Attaching the handlers again
                 // on a later load would run each handler twice.
                 if (c7d5e5835f1712fd08c22907325299e9a == null)

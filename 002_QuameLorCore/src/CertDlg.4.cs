@@ -32,13 +32,13 @@ namespace QuameLor.Core
 
     private void tabReason_SelectedIndexChanged(object sender, System.EventArgs e)
     {
-      cb756a4d5e42688e07d7d2bf133207ef1.Enabled = c5d2a483f3cc75b159808fc8b653d3a1e.Enabled;
+      reasonLabel.Enabled = reasonsCombo.Enabled;
     }
 
     //if user selects to add a custom reason, but doesn't specify it - revert the choice back
     private void tabReason_SelectedIndexChanging(object sender, System.EventArgs e)
     {
-      if (c5d2a483f3cc75b159808fc8b653d3a1e.SelectedIndex == 1)
+      if (reasonsCombo.SelectedIndex == 1)
       {
         if (cae9f7bdb197c97bcd6c928472ac19fac)
         {
@@ -61,17 +61,17 @@ namespace QuameLor.Core
             {
               // A custom reason was chosen but none was entered, so the selection goes back to the
               // index that was active before this change.
-              c5d2a483f3cc75b159808fc8b653d3a1e.SelectedIndex = ca89b52bde0fd6771b441506abf0b8e96;
+              reasonsCombo.SelectedIndex = ca89b52bde0fd6771b441506abf0b8e96;
               // Keep the stored index in step with what the control shows after the revert, so a
               // later revert returns to the same place.
-              ca89b52bde0fd6771b441506abf0b8e96 = c5d2a483f3cc75b159808fc8b653d3a1e.SelectedIndex;
+              ca89b52bde0fd6771b441506abf0b8e96 = reasonsCombo.SelectedIndex;
               return;
             }
           }
         }
       }
       // Remember the index just accepted, so a later empty custom reason can return to it.
-      ca89b52bde0fd6771b441506abf0b8e96 = c5d2a483f3cc75b159808fc8b653d3a1e.SelectedIndex;
+      ca89b52bde0fd6771b441506abf0b8e96 = reasonsCombo.SelectedIndex;
       // Clear the flag after each accepted change, so the next move to index 1 asks for a custom
       // reason again instead of skipping the prompt.
       c554717088a7b000c5de770413fb7d820 = false;
@@ -136,8 +136,8 @@ namespace QuameLor.Core
     {
       // The image controls are enabled only while the checkbox is ticked and the flag is false.
       // The image box also needs AllowImageChange.
-      ca1b3f7a6f37a1a2c17029f2bf316c099.Enabled = cab7391db49a55a75ae249ba406149b4b.Enabled = c4c38be8a8d08978848242795af605577.Checked && !c2e64678923956cb9dff4e63d6bdda24f;
-      c6a4ba9f0954cc50909a9a2e64f01f052.Enabled = c4c38be8a8d08978848242795af605577.Checked && Options.AllowImageChange;
+      _visSigTextCheckBox.Enabled = editTextButton.Enabled = _visSigEnableCheckBox.Checked && !c2e64678923956cb9dff4e63d6bdda24f;
+      visualSignatureImagePictureBox.Enabled = _visSigEnableCheckBox.Checked && Options.AllowImageChange;
     }
 
     private void chkUseTimestamp_CheckedChanged(object sender, EventArgs e)
@@ -146,7 +146,7 @@ namespace QuameLor.Core
       if (Options.TimeStampRequired)
         return;
 
-      if (c993e7713b4a5a19150cf8f33da2a378c.Checked)
+      if (timeStampCheckBox.Checked)
       {
         if (!cf0d8a65b11fa4a4cd1101ad2e00c570f)
         {
@@ -156,11 +156,11 @@ namespace QuameLor.Core
           // Both checks below can clear the checkbox. Setting Checked to false fires this handler
           // again, but that call does nothing because the box is no longer checked.
           if (!isValid)
-            c993e7713b4a5a19150cf8f33da2a378c.Checked = false;
+            timeStampCheckBox.Checked = false;
 
           if (!Util.IsWSEnabledForCurrentAccount())
           {
-            c993e7713b4a5a19150cf8f33da2a378c.Checked = false;
+            timeStampCheckBox.Checked = false;
             Util.DisplayNotRegisteredWarning(this);
           }
         }
@@ -215,7 +215,7 @@ namespace QuameLor.Core
     #region ListView events
     private void lvw_ColumnClick(object sender, ColumnClickEventArgs e)
     {
-      cc3a3028e212da9f9cb42f43c2cd11d94.ColumnClicked(e);
+      certificatesListView.ColumnClicked(e);
     }
     #endregion ListView events
 
@@ -225,18 +225,18 @@ namespace QuameLor.Core
     {
       // All three panels follow the parent width less 5 pixels. For example, a parent 400 pixels
       // wide gives each panel 395.
-      c726b364168ca5a08dc49483e57bb5ed9.Width = c4124afbda9913a19822c8687c0426dc8.Width = c429d4f3caa0d3b5714befd0e7df234e9.Width = cfa6d36085f75b831f78869a25298ccea.Width - 5;
+      statusPanel.Width = infoPanel.Width = hintPanel.Width = statusFlowLayoutPanel.Width - 5;
     }
 
     private void cmdViewInfo_Click(object sender, System.EventArgs e)
     {
       // With nothing selected the click does nothing.
-      if (cc3a3028e212da9f9cb42f43c2cd11d94.SelectedItems == null || cc3a3028e212da9f9cb42f43c2cd11d94.SelectedItems.Count == 0)
+      if (certificatesListView.SelectedItems == null || certificatesListView.SelectedItems.Count == 0)
       {
         // didn't select anything
         return;
       }
-      var item1 = cc3a3028e212da9f9cb42f43c2cd11d94.SelectedItems[0];
+      var item1 = certificatesListView.SelectedItems[0];
       if (item1 == null || item1.Tag == null)
       {
         Logger.Log("ERROR: no selected item or item.Tag is empty", Logger.Verbosity.DEFAULT);
@@ -597,7 +597,7 @@ namespace QuameLor.Core
       // When preview is off, the image box is hidden and nothing is loaded.
       if (!Options.ShowVisualImagePreview)
       {
-        c6a4ba9f0954cc50909a9a2e64f01f052.Visible = false;
+        visualSignatureImagePictureBox.Visible = false;
         return;
       }
       try
@@ -636,11 +636,11 @@ namespace QuameLor.Core
           if (imageFromStream.Width > 128 || imageFromStream.Height > 128)
           {
             var resizedVersion = imageFromStream.GetThumbnailImage(128, 128, () => false, IntPtr.Zero);
-            c6a4ba9f0954cc50909a9a2e64f01f052.Image = resizedVersion ?? imageFromStream;
+            visualSignatureImagePictureBox.Image = resizedVersion ?? imageFromStream;
           }
           else
           {
-            c6a4ba9f0954cc50909a9a2e64f01f052.Image = new Bitmap(imageFromStream);
+            visualSignatureImagePictureBox.Image = new Bitmap(imageFromStream);
           }
         }
       }

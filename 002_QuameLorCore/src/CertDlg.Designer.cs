@@ -17,51 +17,25 @@ namespace QuameLor.Core
         private ToolStripMenuItem UseDefaultImageMenuItem;
         private Panel panelWait;
         private FlowLayoutPanel flowLayoutPanelWait;
-        private Label c6814c64d759b6a118eff1e74e89d3a1f;
-        private Label c6f21f58fa0aa894994e2cb7dc17521ec;
+        private Label qscdLabel;
+        private Label nonQscdLabel;
 
         // The controls of CertDlg.cs under the other pieces' names.
-        private ListView cc3a3028e212da9f9cb42f43c2cd11d94 => certificatesListView;
         private ListView listViewCertificates => certificatesListView;
-        private ComboBox c5d2a483f3cc75b159808fc8b653d3a1e => reasonsCombo;
         private ComboBox comboReason => reasonsCombo;
-        private TextBox cbcd59cb3bd6f2a63aba2ae3e2ffd4cce => localityTextBox;
         private TextBox textBoxLocation => localityTextBox;
-        private CheckBox c993e7713b4a5a19150cf8f33da2a378c => timeStampCheckBox;
         private CheckBox checkBoxTimeStamp => timeStampCheckBox;
-        private CheckBox c4c38be8a8d08978848242795af605577 => _visSigEnableCheckBox;
         private CheckBox visualSignature_checkBox => _visSigEnableCheckBox;
-        private CheckBox ca1b3f7a6f37a1a2c17029f2bf316c099 => _visSigTextCheckBox;
         private CheckBox checkBoxCustomText => _visSigTextCheckBox;
-        private Button cab7391db49a55a75ae249ba406149b4b => editTextButton;
         private Button buttonSetCustomText => editTextButton;
-        private PictureBox c6a4ba9f0954cc50909a9a2e64f01f052 => visualSignatureImagePictureBox;
         private PictureBox pictureBox => visualSignatureImagePictureBox;
-        private Button ccf0941cb2c7f0d4b85a6fc4fa23d8ac5 => selectButton;
         private Button btnOk => selectButton;
-        private Button c4dbe541f994d9c34124aee025104dd51 => refreshButton;
         private Button button_RefreshStoreCerts => refreshButton;
-        private Button c8f23fe1d5f44fbfcba4e4528e8069b96 => importButton;
-        private Label cb756a4d5e42688e07d7d2bf133207ef1 => reasonLabel;
-        private ToolStripMenuItem ced3201763c641b9fbe08da50328ab0e7 => showAllMenuItem;
-        private ToolStripMenuItem cc8c19baca225f13b899d5a9cb99246eb => showPublicMenuItem;
         private ToolStripMenuItem PublicMenuItem => showPublicMenuItem;
-        private ToolStripMenuItem c0100ac3faf1c9974e33007d2c6347acf => showQualifiedSigningMenuItem;
         private ToolStripMenuItem QualifiedSigningMenuItem => showQualifiedSigningMenuItem;
         private ContextMenuStrip contextMenuStripInfo1 => certificateContextMenu;
         private ToolStripMenuItem InfoMenuItem => certificateMenuItem;
-        private Panel cdd8b1649d0674f0b3a076f4e128de7a6 => certTypeFilterPanel;
-        private Label cd56a8416712720309728b1d661b7c464 => certTypeHintLabel;
-        private Panel ce7dc6b2f31cb9ad9c6cd679325898790 => messagePanel;
-        private FlowLayoutPanel cfa6d36085f75b831f78869a25298ccea => statusFlowLayoutPanel;
-        private Panel c726b364168ca5a08dc49483e57bb5ed9 => statusPanel;
-        private Panel c4124afbda9913a19822c8687c0426dc8 => infoPanel;
-        private Panel c429d4f3caa0d3b5714befd0e7df234e9 => hintPanel;
-        private Label cd71770dd4f374e122b7f62a176a40c7d => hintLabel;
-        private Label ce1164dd15bbf19d585d5f556dc804bd2 => statusLabel;
         private Label labelStatus => statusLabel;
-        private ColumnHeader c236648db1b13b24da23e73c98917d980 => columnHeader5;
-        private ColumnHeader c2c3fb1e4eb6cdf004fe8347fecb03f0f => columnHeader6;
 
         private void InitializeComponent()
         {
@@ -127,10 +101,10 @@ namespace QuameLor.Core
             hintLabel = new Label { Dock = DockStyle.Fill };
             hintPanel = new Panel { Size = new Size(595, 18), Visible = false };
             hintPanel.Controls.Add(hintLabel);
-            c6814c64d759b6a118eff1e74e89d3a1f = new Label { AutoSize = true, Visible = false, ForeColor = Constants.Colors.LVI_QSCD, Text = "Qualified device (QSCD)" };
-            c6f21f58fa0aa894994e2cb7dc17521ec = new Label { AutoSize = true, Visible = false, ForeColor = Constants.Colors.LVI_NONQSCD, Text = "Other hardware device" };
+            qscdLabel = new Label { AutoSize = true, Visible = false, ForeColor = Constants.Colors.LVI_QSCD, Text = "Qualified device (QSCD)" };
+            nonQscdLabel = new Label { AutoSize = true, Visible = false, ForeColor = Constants.Colors.LVI_NONQSCD, Text = "Other hardware device" };
             statusFlowLayoutPanel = new FlowLayoutPanel { Location = new Point(12, 282), Size = new Size(600, 60), FlowDirection = FlowDirection.TopDown, WrapContents = false };
-            statusFlowLayoutPanel.Controls.AddRange(new Control[] { statusPanel, infoPanel, hintPanel, c6814c64d759b6a118eff1e74e89d3a1f, c6f21f58fa0aa894994e2cb7dc17521ec });
+            statusFlowLayoutPanel.Controls.AddRange(new Control[] { statusPanel, infoPanel, hintPanel, qscdLabel, nonQscdLabel });
 
             _visSigEnableCheckBox = new CheckBox { AutoSize = true, Text = "Visible signature" };
             _visSigTextCheckBox = new CheckBox { AutoSize = true, Text = "Add text" };
