@@ -47,7 +47,7 @@ namespace QuameLor.Core
 				}
 				// Items shown in the unavailable color can only be refused when the flag checked
 				// first is set.
-				if (c99522e2a58fefe703ec679c9ae13e9b3 && item.ForeColor == Constants.Colors.LVI_UNAVAILABLE)
+				if (nativeHsmEnabled && item.ForeColor == Constants.Colors.LVI_UNAVAILABLE)
 				{
 					DialogResult mb = Util.ShowMessage(this, 
 						Properties.Resources.Warning_CertificateNotAvailableForCurrentAction,
@@ -78,7 +78,7 @@ namespace QuameLor.Core
 
 				}
 					// if the selected custom text, take it
-				else if (reasonsCombo.SelectedIndex == 1 && cae9f7bdb197c97bcd6c928472ac19fac)
+				else if (reasonsCombo.SelectedIndex == 1 && m_useReasonCustom)
 				{
 					Reason = CertDlg.CustomReason;
 				}
@@ -99,9 +99,9 @@ namespace QuameLor.Core
 
 				// In this mode the certificate comes from the preselected object and no chain is
 				// built; CertificateProcessing is not called on this path.
-				if (c2e64678923956cb9dff4e63d6bdda24f)
+				if (_settingsLocked)
 				{
-					selectedCert = c19f05621246c1183fc2d26f5fc2dc6ac?.Certificate;
+					selectedCert = profile?.Certificate;
 				}
 				else
 				{
@@ -169,7 +169,7 @@ namespace QuameLor.Core
 
             // Reached after every path that does not return early, so the flag is set and the
             // dialog closes with OK.
-            c787715d8b6da53a9cc1fae9a73d2ef1e = true;
+            myClosing = true;
 
 			this.DialogResult = DialogResult.OK;
 
@@ -180,15 +180,15 @@ namespace QuameLor.Core
 		{
 			bool running = false;
 
-			if (this.cfa5ecb88ca6b9202d9be4c5b7ec8e1a4 == null)
+			if (this.m_timer == null)
 			{
 				PKCS11CertInfo2 foundCert = null;
 
-				this.cfa5ecb88ca6b9202d9be4c5b7ec8e1a4 = new System.Windows.Forms.Timer();
+				this.m_timer = new System.Windows.Forms.Timer();
 				// The handler is attached only when the timer is first created, so it keeps the
 				// retries, interval and running values captured on that first call; later calls
 				// only stop the timer, reset Interval and restart it.
-				this.cfa5ecb88ca6b9202d9be4c5b7ec8e1a4.Tick += new EventHandler((sender, e) =>
+				this.m_timer.Tick += new EventHandler((sender, e) =>
 				{
 					// The running flag keeps a tick from starting a new check while an earlier one
 					// has not yet reached the finally block.
@@ -235,18 +235,18 @@ namespace QuameLor.Core
 				StopTimer();
 			}
 
-			this.cfa5ecb88ca6b9202d9be4c5b7ec8e1a4.Interval = interval;
+			this.m_timer.Interval = interval;
 
 			Logger.Log("signing profile started", Logger.Verbosity.DEFAULT);
 
-			this.cfa5ecb88ca6b9202d9be4c5b7ec8e1a4.Start();
+			this.m_timer.Start();
 		}
 
 		private void StopTimer()
 		{
-			if (cfa5ecb88ca6b9202d9be4c5b7ec8e1a4 != null && cfa5ecb88ca6b9202d9be4c5b7ec8e1a4.Enabled)
+			if (m_timer != null && m_timer.Enabled)
 			{
-				cfa5ecb88ca6b9202d9be4c5b7ec8e1a4.Stop();
+				m_timer.Stop();
 			}
 		}
 
@@ -330,9 +330,9 @@ namespace QuameLor.Core
 				Logger.Log("Processing content of LocalUser;My system store to build certificate chain...", Logger.Verbosity.DEFAULT);
 		
 				// The system store is created once and reused for later chain builds.
-				if (c3d283db970751bcedd5f7e5818e9dd9c == null)
-					this.c3d283db970751bcedd5f7e5818e9dd9c = CreateWinCertStorage(true, true, true);
-				TElX509CertificateChain chain = c3d283db970751bcedd5f7e5818e9dd9c.BuildChain(certificate);
+				if (mCertStorage == null)
+					this.mCertStorage = CreateWinCertStorage(true, true, true);
+				TElX509CertificateChain chain = mCertStorage.BuildChain(certificate);
 				for (int i = 0; i < chain.Count; i++)
 				{
 					TElX509Certificate cert = chain.Certificates[i];
@@ -373,23 +373,23 @@ namespace QuameLor.Core
 			ArrayList itemsToAdd = new ArrayList();
 
 			// Both counters are reset at the start of each enumeration.
-			c25377570f31eb6c9c6c94668bad9da78 = 0;
-			cf836d332c3769b71c5260a0ea56edb8b = 0;
+			neSelectableCerts = 0;
+			neQscd = 0;
 
-			c3d283db970751bcedd5f7e5818e9dd9c = CreateWinCertStorage(true, true, true);
+			mCertStorage = CreateWinCertStorage(true, true, true);
 
-			Logger.Log($"backgroundWorker1_DoWork: WinCertStore contains {c3d283db970751bcedd5f7e5818e9dd9c.Count} certificates" + (Options.ShowValidCertificatesOnly ? (", which are enumerated until an unsuitable certificate is discovered.") : ("")), Logger.Verbosity.DEFAULT);
+			Logger.Log($"backgroundWorker1_DoWork: WinCertStore contains {mCertStorage.Count} certificates" + (Options.ShowValidCertificatesOnly ? (", which are enumerated until an unsuitable certificate is discovered.") : ("")), Logger.Verbosity.DEFAULT);
 
-			if (c3d283db970751bcedd5f7e5818e9dd9c.Count > 0)
+			if (mCertStorage.Count > 0)
 			{
 				TElX509Certificate cert = null;
 				bool completeCertsListingInWinCertStorage = false;
 
-				for (int i = 0; i < c3d283db970751bcedd5f7e5818e9dd9c.Count; i++)
+				for (int i = 0; i < mCertStorage.Count; i++)
 				{
 					try
 					{
-						cert = c3d283db970751bcedd5f7e5818e9dd9c.Certificates[i];
+						cert = mCertStorage.Certificates[i];
 						if (cert == null)
 						{
 							Logger.Log($"WinCertStore.Certificates[{i}] -> SKIP NULL", Logger.Verbosity.DEFAULT);
@@ -401,8 +401,8 @@ namespace QuameLor.Core
 
 						if (!IsSuitableCertificate(
 							ref cert,
-							c12c88b93ff9218170bc91208a255cb26,
-							c5f90403fa3916159bab15dc3835d3c8b,
+							fasCertificateFilter,
+							webApiCertificateFilter,
 							Options.CertType,
 							Options.CertSuitabilityOptions,
 							out completeCertsListingInWinCertStorage))
@@ -411,7 +411,7 @@ namespace QuameLor.Core
 							// sets this output flag.
 							if (completeCertsListingInWinCertStorage)
 							{
-								c25377570f31eb6c9c6c94668bad9da78++;
+								neSelectableCerts++;
 							}
 							// Certificates that fail the suitability check are never added to the
 							// list.
@@ -434,13 +434,13 @@ namespace QuameLor.Core
 						if (ClassExtensions.TElX509CertificateExtension.IsQualifiedOnQSCD(cert))
 						{
 							item.ForeColor = Constants.Colors.LVI_QSCD;
-							cf836d332c3769b71c5260a0ea56edb8b++;
+							neQscd++;
 							isQSCD = true;
 						}
 						else if (ClassExtensions.TElX509CertificateExtension.IsOnHardware(cert, out _))
 						{
 							item.ForeColor = Constants.Colors.LVI_NONQSCD;
-							c0362494c2e6a98624c2ab864553e1f71++;
+							neNonqscd++;
 							isOnHardware = true;
 						}
 
@@ -463,11 +463,11 @@ namespace QuameLor.Core
 							$", Is qualified and has private key on HSM/eTokenGOST/ruToken records in the WinCertStore={isOnHardware}"
 							, Logger.Verbosity.DEFAULT);
 
-						if (!string.IsNullOrWhiteSpace(c9bc9fc720753cfbde36a76933f28a449))
+						if (!string.IsNullOrWhiteSpace(CertHash))
 						{
 							// Preselects the certificate whose ID matches the stored value; a null
 							// or blank stored value selects nothing.
-							if (c9bc9fc720753cfbde36a76933f28a449.Equals(ClassExtensions.TElX509CertificateExtension.CreateCertificateID(cert)))
+							if (CertHash.Equals(ClassExtensions.TElX509CertificateExtension.CreateCertificateID(cert)))
 							{
 								item.Selected = true;
 							}

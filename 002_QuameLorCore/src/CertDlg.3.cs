@@ -32,13 +32,13 @@ namespace QuameLor.Core
         {
             var certlist = new ConcurrentBag<ListViewItem>();
             var myPairs = new ConcurrentBag<int>();
-            c25377570f31eb6c9c6c94668bad9da78 = 0;
-            cf836d332c3769b71c5260a0ea56edb8b = c0362494c2e6a98624c2ab864553e1f71 = 0;
+            neSelectableCerts = 0;
+            neQscd = neNonqscd = 0;
 
             WorkingText(Resources.CertDlg_Resolving_Windows);
-            c3d283db970751bcedd5f7e5818e9dd9c = CreateWinCertStorage(true, true, true);
+            mCertStorage = CreateWinCertStorage(true, true, true);
 
-            Logger.Log("Opening Windows certificate storage, count = " + c3d283db970751bcedd5f7e5818e9dd9c.Count + " items" +
+            Logger.Log("Opening Windows certificate storage, count = " + mCertStorage.Count + " items" +
                        (Options.ShowValidCertificatesOnly ? ", valid only" : "") + ".",
                 Logger.Verbosity.DEFAULT);
 
@@ -52,7 +52,7 @@ namespace QuameLor.Core
                 else
                     eTokenAllowed = Common.UserData.RemoteSigningAvailable;
 
-            if (c3d283db970751bcedd5f7e5818e9dd9c.Count > 0)
+            if (mCertStorage.Count > 0)
             {
                 var checkForPrivateKeyExistence = false;
                 // A missing registry value gives 0, which turns the private-key check off. That
@@ -67,7 +67,7 @@ namespace QuameLor.Core
                 if (documentSignatureCheck)
                     Logger.Log("documentSignatureCheck=true", Logger.Verbosity.DEFAULT);
 
-                c99522e2a58fefe703ec679c9ae13e9b3 =
+                nativeHsmEnabled =
                     (int)Util.Registry_GetValue_Safe(Constants.Registry.Keys.User.SIGNER, RegistrySettings.TSA.ENABLE_NATIVE_HSM, 1) > 0;
 
                 try
@@ -89,9 +89,9 @@ namespace QuameLor.Core
 
                 // Each iteration writes to shared fields (counters, remote and the flags), so the
                 // outcome can depend on the order the iterations run.
-                Parallel.For(0, c3d283db970751bcedd5f7e5818e9dd9c.Count, i =>
+                Parallel.For(0, mCertStorage.Count, i =>
                 {
-                    var cert = c3d283db970751bcedd5f7e5818e9dd9c[i];
+                    var cert = mCertStorage[i];
 
                     var reason = "";
                     var filteredBy = "";
@@ -102,16 +102,16 @@ namespace QuameLor.Core
 
                     filteredBy = "";
                     var filterResult = CertificateFilter.ALLOW;
-                    if (c12c88b93ff9218170bc91208a255cb26.HasCertificateFilteringRule(cert))
+                    if (fasCertificateFilter.HasCertificateFilteringRule(cert))
                     {
-                        filterResult = c12c88b93ff9218170bc91208a255cb26.Check(cert, Options.CertSuitabilityOptions, out reason);
+                        filterResult = fasCertificateFilter.Check(cert, Options.CertSuitabilityOptions, out reason);
                         filteredBy = RuleCertificateFilter.Name;
                     }
 
                     // The generic filter runs only when no rule applies. A rule's own result is
                     // never passed on to it.
                     if (filterResult == CertificateFilter.ALLOW &&
-                        !c12c88b93ff9218170bc91208a255cb26.HasCertificateFilteringRule(cert))
+                        !fasCertificateFilter.HasCertificateFilteringRule(cert))
                     {
                         filterResult = CertificateFilter.Check(cert, Options.CertSuitabilityOptions, out reason);
                         // The filter version is appended to the reason only on this path.
@@ -123,8 +123,8 @@ namespace QuameLor.Core
                     {
                         if ((Options.AllowBluetoothCertificatesListing &&
                             Options.AllowNativeHSMCertificatesListing == false &&
-                            c5f90403fa3916159bab15dc3835d3c8b != null &&
-                            c5f90403fa3916159bab15dc3835d3c8b.HasCertificateFilteringRule(cert)) == false &&
+                            webApiCertificateFilter != null &&
+                            webApiCertificateFilter.HasCertificateFilteringRule(cert)) == false &&
                             (Options.AllowBluetoothCertificatesListing == false &&
                             Options.AllowNativeHSMCertificatesListing &&
                             FiltersHelper.IsNativeHSMCertificate(cert)) == false)
@@ -135,7 +135,7 @@ namespace QuameLor.Core
                             if ((Options.AllowBluetoothCertificatesListing &&
                                 Options.AllowNativeHSMCertificatesListing &&
                                 (FiltersHelper.IsNativeHSMCertificate(cert) ||
-                                c5f90403fa3916159bab15dc3835d3c8b != null && c5f90403fa3916159bab15dc3835d3c8b.HasCertificateFilteringRule(cert)))) { }
+                                webApiCertificateFilter != null && webApiCertificateFilter.HasCertificateFilteringRule(cert)))) { }
                             else
                             {
                                 myPairs.Add(i);
@@ -220,17 +220,17 @@ namespace QuameLor.Core
                     certlist.Add(li);
                     // Only listed certificates are counted here. The hidden counters are never
                     // increased in this variant.
-                    cf836d332c3769b71c5260a0ea56edb8b++; // shown
+                    neQscd++; // shown
                 });
                 RestoreCheckboxSelection();
                 if (checkForPrivateKeyExistence)
                 {
-                    if (c3d283db970751bcedd5f7e5818e9dd9c.Count != myPairs.Count)
+                    if (mCertStorage.Count != myPairs.Count)
                     {
                         try
                         {
                             var defaultCertStorage = new TElMemoryCertStorage();
-                            c3d283db970751bcedd5f7e5818e9dd9c.ExportTo(defaultCertStorage);
+                            mCertStorage.ExportTo(defaultCertStorage);
                             var indicesToRemove = myPairs.OrderByDescending(i => i).ToList();
 
                             foreach (var index in indicesToRemove)
@@ -264,15 +264,15 @@ namespace QuameLor.Core
         {
             var certlist = new ConcurrentBag<ListViewItem>();
             var myPairs = new ConcurrentBag<int>();
-            c25377570f31eb6c9c6c94668bad9da78 = 0;
+            neSelectableCerts = 0;
             // The counters are reset on every run so that a refresh does not add to the previous
             // totals.
-            cf836d332c3769b71c5260a0ea56edb8b = c0362494c2e6a98624c2ab864553e1f71 = 0;
+            neQscd = neNonqscd = 0;
 
             WorkingText(Resources.CertDlg_Resolving_Windows);
             // The storage is replaced on each run; list items carry their certificate as their Tag.
-            c3d283db970751bcedd5f7e5818e9dd9c = CreateWinCertStorage(true, true, true);
-            Logger.Log($"Opening Windows certificate storage, count = {c3d283db970751bcedd5f7e5818e9dd9c.Count}, suitability check = {Options.CertSuitabilityOptions}", Logger.Verbosity.DEFAULT);
+            mCertStorage = CreateWinCertStorage(true, true, true);
+            Logger.Log($"Opening Windows certificate storage, count = {mCertStorage.Count}, suitability check = {Options.CertSuitabilityOptions}", Logger.Verbosity.DEFAULT);
 
             var eTokenAllowed = false;
             if (Common.UserData != null)
@@ -281,7 +281,7 @@ namespace QuameLor.Core
                 else
                     eTokenAllowed = Common.UserData.RemoteSigningAvailable;
 
-            if (c3d283db970751bcedd5f7e5818e9dd9c.Count > 0)
+            if (mCertStorage.Count > 0)
             {
                 var checkForPrivateKeyExistence = false;
                 checkForPrivateKeyExistence = (int)Util.Registry_GetValue_Safe(Constants.Registry.Keys.Machine.SIGNER,
@@ -297,17 +297,17 @@ namespace QuameLor.Core
                 // When the loaded filter forbids HSM, native HSM is forced off whatever the
                 // registry says. Otherwise the registry decides, and a missing value (default 1)
                 // means enabled.
-                if (c5f90403fa3916159bab15dc3835d3c8b != null && !c5f90403fa3916159bab15dc3835d3c8b.HSMAllowed)
+                if (webApiCertificateFilter != null && !webApiCertificateFilter.HSMAllowed)
                 {
-                    c99522e2a58fefe703ec679c9ae13e9b3 = false;
+                    nativeHsmEnabled = false;
                 }
                 else
                 {
-                    c99522e2a58fefe703ec679c9ae13e9b3 =
+                    nativeHsmEnabled =
                     (int)Util.Registry_GetValue_Safe(Constants.Registry.Keys.User.SIGNER, RegistrySettings.TSA.ENABLE_NATIVE_HSM, 1) > 0;
                 }
 
-                var count = c3d283db970751bcedd5f7e5818e9dd9c.Count;
+                var count = mCertStorage.Count;
                 if (count > 0)
                 {
                     var cancellationTokenSource = new CancellationTokenSource();
@@ -370,7 +370,7 @@ namespace QuameLor.Core
                                 if (i % 50 == 0) WorkingText(string.Format(Resources.CertDlg_Resolving_Windows + @" {0}%", ((i) * 100) / count));
 
                                 var j = i;
-                                var cert = c3d283db970751bcedd5f7e5818e9dd9c[j];
+                                var cert = mCertStorage[j];
 
                                 string reason;
 
@@ -387,11 +387,11 @@ namespace QuameLor.Core
                                 // A specific rule takes precedence. The generic CertificateFilter
                                 // runs only when no rule matches this certificate and the result
                                 // is still NO_FILTER.
-                                if (c12c88b93ff9218170bc91208a255cb26.HasCertificateFilteringRule(cert))
+                                if (fasCertificateFilter.HasCertificateFilteringRule(cert))
                                 {
-                                    filterResult = c12c88b93ff9218170bc91208a255cb26.Check(cert, Options.CertSuitabilityOptions, out reason);
+                                    filterResult = fasCertificateFilter.Check(cert, Options.CertSuitabilityOptions, out reason);
                                 }
-                                if (filterResult == CertificateFilter.NO_FILTER && !c12c88b93ff9218170bc91208a255cb26.HasCertificateFilteringRule(cert))
+                                if (filterResult == CertificateFilter.NO_FILTER && !fasCertificateFilter.HasCertificateFilteringRule(cert))
                                 {
                                     filterResult = CertificateFilter.Check(cert, Options.CertSuitabilityOptions, out reason);
                                 }
@@ -422,8 +422,8 @@ namespace QuameLor.Core
                                     // certificates that are not native HSM are rejected.
                                     if ((Options.AllowBluetoothCertificatesListing == true &&
                                         Options.AllowNativeHSMCertificatesListing == false &&
-                                        c5f90403fa3916159bab15dc3835d3c8b != null &&
-                                        c5f90403fa3916159bab15dc3835d3c8b.HasCertificateFilteringRule(cert) == false) ||
+                                        webApiCertificateFilter != null &&
+                                        webApiCertificateFilter.HasCertificateFilteringRule(cert) == false) ||
                                         (Options.AllowBluetoothCertificatesListing == false &&
                                         Options.AllowNativeHSMCertificatesListing == true &&
                                         FiltersHelper.IsNativeHSMCertificate(cert) == false))
@@ -431,7 +431,7 @@ namespace QuameLor.Core
                                         if (Options.AllowBluetoothCertificatesListing == true &&
                                             Options.AllowNativeHSMCertificatesListing == true &&
                                             (FiltersHelper.IsNativeHSMCertificate(cert) ||
-                                            c5f90403fa3916159bab15dc3835d3c8b != null && c5f90403fa3916159bab15dc3835d3c8b.HasCertificateFilteringRule(cert)))
+                                            webApiCertificateFilter != null && webApiCertificateFilter.HasCertificateFilteringRule(cert)))
                                         {
                                             // muze pokracovat
                                         }
@@ -452,7 +452,7 @@ namespace QuameLor.Core
                                         // nor native HSM is enabled. In remote mode, every
                                         // certificate is rejected unless all certificates are
                                         // allowed for remote signing.
-                                        if ((!eTokenAllowed && Fas.HasCertificateWithPrivateKey(cert, checkForPrivateKeyExistence) && QuameLor.Core.HSM.TSA.CompareConfig(QuameLor.Core.HSM.TSA.HSMEnabled) == false && c99522e2a58fefe703ec679c9ae13e9b3 == false)
+                                        if ((!eTokenAllowed && Fas.HasCertificateWithPrivateKey(cert, checkForPrivateKeyExistence) && QuameLor.Core.HSM.TSA.CompareConfig(QuameLor.Core.HSM.TSA.HSMEnabled) == false && nativeHsmEnabled == false)
                                            || (remote && Options.AllowAllCertificatesForRemoteSigning == false))
                                         {
                                             // For a generic certificate with the origin check
@@ -533,11 +533,11 @@ namespace QuameLor.Core
                                 // share these fields.
                                 if (filterResult == CertificateFilter.ALLOW)
                                 {
-                                    cf836d332c3769b71c5260a0ea56edb8b++;
+                                    neQscd++;
                                 }
                                 else
                                 {
-                                    c0362494c2e6a98624c2ab864553e1f71++;
+                                    neNonqscd++;
                                 }
                             }
                         }, tasks.Count)
@@ -580,12 +580,12 @@ namespace QuameLor.Core
                     // When every certificate was rejected, nothing remains after removal, so no
                     // file is written. The file then holds only the certificates whose indices are
                     // not in myPairs.
-                    if (c3d283db970751bcedd5f7e5818e9dd9c.Count != myPairs.Count)
+                    if (mCertStorage.Count != myPairs.Count)
                     {
                         try
                         {
                             var defaultCertStorage = new TElMemoryCertStorage();
-                            c3d283db970751bcedd5f7e5818e9dd9c.ExportTo(defaultCertStorage);
+                            mCertStorage.ExportTo(defaultCertStorage);
                             // Indices are removed from the highest down, so each removal does not
                             // shift the positions still to be removed. For example, with {2, 5},
                             // index 5 goes first, then 2. This relies on the exported copy keeping
@@ -669,14 +669,14 @@ namespace QuameLor.Core
 
             // This flag is cleared below, so the column removal and the initial sort happen only
             // after the first load, not after each refresh.
-            if (c746bd509d7dfa129d55abc95c120f1ac)
+            if (_isFirstLoad)
             {
                 // The column is dropped only when no Bluetooth, native-HSM or configured-HSM
                 // certificates can be listed. Its width, minus 10 px, is given to the neighbouring
                 // column so the total stays about the same.
                 if (Options.AllowBluetoothCertificatesListing == false &&
                     Options.AllowNativeHSMCertificatesListing == false &&
-                    c99522e2a58fefe703ec679c9ae13e9b3 == false)
+                    nativeHsmEnabled == false)
                 {
                     // remove unneeded column
                     columnHeader5.Width += columnHeader6.Width - 10;
@@ -685,36 +685,36 @@ namespace QuameLor.Core
                 if (certificatesListView.Items.Count > 0)
                 {
                     // sort after start
-                    c79a5cbf4103c29584fe76336cdefa568.Order = SortOrder.Ascending;
-                    c79a5cbf4103c29584fe76336cdefa568.SortColumn = 0;
+                    certSortingComparer.Order = SortOrder.Ascending;
+                    certSortingComparer.SortColumn = 0;
                     certificatesListView.Sort();
                     try
                     {
                         // Setting the sort icon can throw a Win32Exception. It is purely visual,
                         // so it is ignored.
-                        certificatesListView.SetSortIcon(c79a5cbf4103c29584fe76336cdefa568.SortColumn, c79a5cbf4103c29584fe76336cdefa568.Order);
+                        certificatesListView.SetSortIcon(certSortingComparer.SortColumn, certSortingComparer.Order);
                     }
                     catch (Win32Exception)
                     {
                     }
                 }
 
-                c746bd509d7dfa129d55abc95c120f1ac = false;
+                _isFirstLoad = false;
             }
 
             // Each label is shown only when its counter from the worker is above zero.
-            hintPanel.Visible = c25377570f31eb6c9c6c94668bad9da78 > 0;
-            qscdLabel.Visible = cf836d332c3769b71c5260a0ea56edb8b > 0;
-            nonQscdLabel.Visible = c0362494c2e6a98624c2ab864553e1f71 > 0;
+            hintPanel.Visible = neSelectableCerts > 0;
+            qscdLabel.Visible = neQscd > 0;
+            nonQscdLabel.Visible = neNonqscd > 0;
             RefreshShowAllControls();
 
-            if (c25377570f31eb6c9c6c94668bad9da78 > 0)
+            if (neSelectableCerts > 0)
             {
-                hintLabel.Text = string.Format(Resources.CertDlg_Filter_Active, c25377570f31eb6c9c6c94668bad9da78);
-                Logger.Log($"{c25377570f31eb6c9c6c94668bad9da78} certificates filtered, setting ShowAll link.", Logger.Verbosity.DEFAULT);
+                hintLabel.Text = string.Format(Resources.CertDlg_Filter_Active, neSelectableCerts);
+                Logger.Log($"{neSelectableCerts} certificates filtered, setting ShowAll link.", Logger.Verbosity.DEFAULT);
 
                 // The hand cursor signals that the link can be used only when a filter is loaded.
-                if (c5f90403fa3916159bab15dc3835d3c8b != null || c12c88b93ff9218170bc91208a255cb26 != null)
+                if (webApiCertificateFilter != null || fasCertificateFilter != null)
                 {
                     hintLabel.Cursor = Cursors.Hand;
                 }
@@ -726,9 +726,9 @@ namespace QuameLor.Core
 
             // Controls disabled at load are re-enabled here. OK needs both a non-empty storage and
             // a selected item.
-            if (!c2e64678923956cb9dff4e63d6bdda24f)
+            if (!_settingsLocked)
             {
-                selectButton.Enabled = (c3d283db970751bcedd5f7e5818e9dd9c.Count > 0) && (certificatesListView.SelectedItems.Count > 0);
+                selectButton.Enabled = (mCertStorage.Count > 0) && (certificatesListView.SelectedItems.Count > 0);
                 certificatesListView.Enabled = true;
                 refreshButton.Enabled = importButton.Enabled = true;
             }
@@ -739,7 +739,7 @@ namespace QuameLor.Core
 
                 // When this flag is set, the panel is hidden once the certificates have been
                 // loaded.
-                if (c9abb9933fb64ee835b7618d0d68b5ee8)
+                if (hideFilterPanelAfterLoad)
                 {
                     // hide itself with certificates
                     certTypeFilterPanel.Visible = false;
@@ -807,18 +807,18 @@ namespace QuameLor.Core
                 certificatesListView.Enabled = false;
                 // The worker and its handlers are created only once. Attaching the handlers again
                 // on a later load would run each handler twice.
-                if (c7d5e5835f1712fd08c22907325299e9a == null)
+                if (m_backgroundWorker1 == null)
                 {
-                    c7d5e5835f1712fd08c22907325299e9a = new BackgroundWorker();
-                    c7d5e5835f1712fd08c22907325299e9a.DoWork += populateCertificatesMultiStorePurrAndSmart;
-                    c7d5e5835f1712fd08c22907325299e9a.RunWorkerCompleted +=
+                    m_backgroundWorker1 = new BackgroundWorker();
+                    m_backgroundWorker1.DoWork += populateCertificatesMultiStorePurrAndSmart;
+                    m_backgroundWorker1.RunWorkerCompleted +=
                         certFetchingBackgroundworker_Completed;
                 }
 
                 //run worker only once, next time is started by clicking on refresh button
-                if (!c7d5e5835f1712fd08c22907325299e9a.IsBusy)
+                if (!m_backgroundWorker1.IsBusy)
                 {
-                    c7d5e5835f1712fd08c22907325299e9a.RunWorkerAsync();
+                    m_backgroundWorker1.RunWorkerAsync();
                 }
             }
             catch (Exception ex)

@@ -27,7 +27,7 @@ namespace QuameLor.Core
     // Preview function
     private void cmdOCSPPreview_Click(object sender, System.EventArgs e)
     {
-      new SignDataPreviewDlg(c92aa83e39b1c9b93d74220b1a948499b).ShowDialog(this);
+      new SignDataPreviewDlg(previewData).ShowDialog(this);
     }
 
     private void tabReason_SelectedIndexChanged(object sender, System.EventArgs e)
@@ -40,9 +40,9 @@ namespace QuameLor.Core
     {
       if (reasonsCombo.SelectedIndex == 1)
       {
-        if (cae9f7bdb197c97bcd6c928472ac19fac)
+        if (m_useReasonCustom)
         {
-          if (!c554717088a7b000c5de770413fb7d820)
+          if (!ComboReasonFiringSurpressed)
           {
             string reason = null;
             if (Callbacks.OnCertDlgCustomReason != null)
@@ -61,20 +61,20 @@ namespace QuameLor.Core
             {
               // A custom reason was chosen but none was entered, so the selection goes back to the
               // index that was active before this change.
-              reasonsCombo.SelectedIndex = ca89b52bde0fd6771b441506abf0b8e96;
+              reasonsCombo.SelectedIndex = ReasonDefaultIndex;
               // Keep the stored index in step with what the control shows after the revert, so a
               // later revert returns to the same place.
-              ca89b52bde0fd6771b441506abf0b8e96 = reasonsCombo.SelectedIndex;
+              ReasonDefaultIndex = reasonsCombo.SelectedIndex;
               return;
             }
           }
         }
       }
       // Remember the index just accepted, so a later empty custom reason can return to it.
-      ca89b52bde0fd6771b441506abf0b8e96 = reasonsCombo.SelectedIndex;
+      ReasonDefaultIndex = reasonsCombo.SelectedIndex;
       // Clear the flag after each accepted change, so the next move to index 1 asks for a custom
       // reason again instead of skipping the prompt.
-      c554717088a7b000c5de770413fb7d820 = false;
+      ComboReasonFiringSurpressed = false;
     }
 
     private void cmdImportCert_Click(object sender, System.EventArgs e)
@@ -99,21 +99,21 @@ namespace QuameLor.Core
       {
         try
         {
-          if (caa89486fe7bf2c7f12068c63d3930f45 == null)
+          if (m_opendialog == null)
           {
-            caa89486fe7bf2c7f12068c63d3930f45 = new OpenFileDialog() { Title = QuameLor.Core.Properties.Resources.FileDialog_Title_Open_SelectCertificate, Filter = Resources.FileDialog_PKCS12 + "|*.p12;*.pfx" };
+            m_opendialog = new OpenFileDialog() { Title = QuameLor.Core.Properties.Resources.FileDialog_Title_Open_SelectCertificate, Filter = Resources.FileDialog_PKCS12 + "|*.p12;*.pfx" };
           }
 
           // The dialog object is reused between clicks, so the file name is cleared to stop the
           // previous choice from being offered again.
-          caa89486fe7bf2c7f12068c63d3930f45.FileName = "";
+          m_opendialog.FileName = "";
 
-          if (caa89486fe7bf2c7f12068c63d3930f45.ShowDialog(this) == DialogResult.OK)
+          if (m_opendialog.ShowDialog(this) == DialogResult.OK)
           {
             Logger.Log("Importing certificate...", Logger.Verbosity.DEFAULT);
 
             // If the system importer reports failure, the list is not refreshed.
-            if (!Util.RunSystemCertImporter(caa89486fe7bf2c7f12068c63d3930f45.FileName, this.Handle))
+            if (!Util.RunSystemCertImporter(m_opendialog.FileName, this.Handle))
             {
               return;
             }
@@ -136,7 +136,7 @@ namespace QuameLor.Core
     {
       // The image controls are enabled only while the checkbox is ticked and the flag is false.
       // The image box also needs AllowImageChange.
-      _visSigTextCheckBox.Enabled = editTextButton.Enabled = _visSigEnableCheckBox.Checked && !c2e64678923956cb9dff4e63d6bdda24f;
+      _visSigTextCheckBox.Enabled = editTextButton.Enabled = _visSigEnableCheckBox.Checked && !_settingsLocked;
       visualSignatureImagePictureBox.Enabled = _visSigEnableCheckBox.Checked && Options.AllowImageChange;
     }
 
@@ -148,7 +148,7 @@ namespace QuameLor.Core
 
       if (timeStampCheckBox.Checked)
       {
-        if (!cf0d8a65b11fa4a4cd1101ad2e00c570f)
+        if (!skipTimeStampSubscriptionCheck)
         {
           var isValid = true;
           if (QuameLor.Core.Callbacks.OnCheckValidSubscription != null)
@@ -351,7 +351,7 @@ namespace QuameLor.Core
 
       if (!options.HasFlag(CertSuitabilityOptions.AllowSelfSigned))
       {
-        c716179ae1f1083a4b815545284d308d4.Validate(cert, ref mValidity, ref c879ed30a0221f401e4575b2c0db9d288);
+        mSigningValidator.Validate(cert, ref mValidity, ref mValidityReason);
 
         if (mValidity == TSBCertificateValidity.cvSelfSigned)
         {
@@ -604,7 +604,7 @@ namespace QuameLor.Core
       {
         // The image is resolved in order: the file from the selected profile, then the default
         // image file, then the built-in default image.
-        VisualSignatureImage = c19f05621246c1183fc2d26f5fc2dc6ac?.SignatureImageFile;
+        VisualSignatureImage = profile?.SignatureImageFile;
         if (string.IsNullOrEmpty(VisualSignatureImage))
         {
           VisualSignatureImage = Settings.SignatureImageSettings.DefaultImageFile;

@@ -571,7 +571,7 @@ namespace QuameLor.Core
 
                 try
                 {
-                    TElX509Certificate cert = Scope.Owner.c3d283db970751bcedd5f7e5818e9dd9c.Certificates[index];
+                    TElX509Certificate cert = Scope.Owner.mCertStorage.Certificates[index];
                     if (cert == null)
                     {
                         Logger.Log(A.cdf737f97909ca679823dea3805220f8d.c08f9929d101551add6612a6850e54c32(9003) + index + A.cdf737f97909ca679823dea3805220f8d.c08f9929d101551add6612a6850e54c32(9034), Logger.Verbosity.DEFAULT);
@@ -589,11 +589,11 @@ namespace QuameLor.Core
                     // IsSuitableCertificate takes cert by ref and may replace it. Every later
                     // check reads the replaced instance. Rejected expired certificates are counted
                     // with Interlocked because LoadCertificate runs concurrently for many indices.
-                    if (!IsSuitableCertificate(ref cert, Scope.Owner.c12c88b93ff9218170bc91208a255cb26, Scope.Owner.c5f90403fa3916159bab15dc3835d3c8b, Scope.Owner.Options.CertType, Scope.Owner.Options.CertSuitabilityOptions, out ExpiredCert))
+                    if (!IsSuitableCertificate(ref cert, Scope.Owner.fasCertificateFilter, Scope.Owner.webApiCertificateFilter, Scope.Owner.Options.CertType, Scope.Owner.Options.CertSuitabilityOptions, out ExpiredCert))
                     {
                         if (ExpiredCert)
                         {
-                            Interlocked.Increment(ref Scope.Owner.c25377570f31eb6c9c6c94668bad9da78);
+                            Interlocked.Increment(ref Scope.Owner.neSelectableCerts);
                         }
                         return;
                     }
@@ -604,7 +604,7 @@ namespace QuameLor.Core
                         // When the owner's show-all flag is off, an EC certificate is dropped
                         // outright. When it is on, the certificate is kept, and AddCert = false
                         // later greys it out.
-                        if (!Scope.Owner.c99522e2a58fefe703ec679c9ae13e9b3)
+                        if (!Scope.Owner.nativeHsmEnabled)
                         {
                             Logger.Log(A.cdf737f97909ca679823dea3805220f8d.c08f9929d101551add6612a6850e54c32(165743) + cert.GetCertDisplayName(1, CertDisplayNameOptions.CommonName) + A.cdf737f97909ca679823dea3805220f8d.c08f9929d101551add6612a6850e54c32(165798), Logger.Verbosity.DEFAULT);
                             return;
@@ -625,7 +625,7 @@ namespace QuameLor.Core
                         // certificates.
                         if (!Scope.Owner.Options.AllowETokenCertificatesListing || !Scope.SSCDConnected)
                         {
-                            if (!Scope.Owner.c99522e2a58fefe703ec679c9ae13e9b3)
+                            if (!Scope.Owner.nativeHsmEnabled)
                             {
                                 Logger.Log(A.cdf737f97909ca679823dea3805220f8d.c08f9929d101551add6612a6850e54c32(165995) + cert.GetCertDisplayName(1, CertDisplayNameOptions.CommonName) + A.cdf737f97909ca679823dea3805220f8d.c08f9929d101551add6612a6850e54c32(166068),
                                     Logger.Verbosity.DEFAULT);
@@ -665,13 +665,13 @@ namespace QuameLor.Core
                                 CertColor = Constants.Colors.LVI_QSCD;
                                 // Interlocked is needed because several loads can run at the same
                                 // time and update these shared counters on the owner.
-                                Interlocked.Increment(ref Scope.Owner.cf836d332c3769b71c5260a0ea56edb8b);
+                                Interlocked.Increment(ref Scope.Owner.neQscd);
                                 QualifiedCert = true;
                             }
                             else
                             {
                                 CertColor = Constants.Colors.LVI_NONQSCD;
-                                Interlocked.Increment(ref Scope.Owner.c0362494c2e6a98624c2ab864553e1f71);
+                                Interlocked.Increment(ref Scope.Owner.neNonqscd);
                                 NonQualifiedCert = true;
                             }
                         }
@@ -693,11 +693,11 @@ namespace QuameLor.Core
                     // CertItems is a ConcurrentBag, so items arrive in no fixed order. The list
                     // order comes from the sorter, not from the order of loading.
                     Scope.CertItems.Add(item);
-                    if (!string.IsNullOrWhiteSpace(Scope.Owner.c9bc9fc720753cfbde36a76933f28a449))
+                    if (!string.IsNullOrWhiteSpace(Scope.Owner.CertHash))
                     {
                         // The item is selected only if its certificate ID exactly equals the
                         // preselected ID. A null or whitespace ID never selects anything.
-                        if (Scope.Owner.c9bc9fc720753cfbde36a76933f28a449.Equals(cert.CreateCertificateID()))
+                        if (Scope.Owner.CertHash.Equals(cert.CreateCertificateID()))
                             item.Selected = true;
                     }
                 }
