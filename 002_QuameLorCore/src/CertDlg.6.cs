@@ -527,7 +527,7 @@ namespace QuameLor.Core
                 // never equals zero again, so the owner call runs only once.
                 if (State.RemainingTicks-- == 0)
                 {
-                    State.Owner.c42968741dc9a3f5bdaff4c60ff0da962();
+                    State.Owner.StopTimer();
                     if (!State.CredentialDialogFound)
                     {
                         Logger.Log(A.cdf737f97909ca679823dea3805220f8d.c08f9929d101551add6612a6850e54c32(165670), Logger.Verbosity.DEFAULT);
@@ -546,7 +546,7 @@ namespace QuameLor.Core
             internal void RequestRetry()
             {
                 // Both load states ask the owner for a retry with the same arguments, 5 and 2000.
-                Owner.c8cb78fd1bbe400f05452e808b09dcaa5(5, 2000);
+                Owner.WindowsElevationPrompt(5, 2000);
             }
         }
 
@@ -718,7 +718,7 @@ namespace QuameLor.Core
 
             internal void RequestRetry()
             {
-                Owner.c8cb78fd1bbe400f05452e808b09dcaa5(5, 2000);
+                Owner.WindowsElevationPrompt(5, 2000);
             }
         }
 

@@ -85,10 +85,6 @@ namespace QuameLor.Core
 
         private void WorkingText(string text) => SetStatusText(text);
 
-        private void c42968741dc9a3f5bdaff4c60ff0da962() => StopTimer();
-
-        private void c8cb78fd1bbe400f05452e808b09dcaa5(int retries, int interval) => WindowsElevationPrompt(retries, interval);
-
         /// <summary>Lists the certificates again, as the first load does.</summary>
         private void cmdRefresh_Click(object sender, EventArgs e) => reloadCertificates(sender, e);
 
