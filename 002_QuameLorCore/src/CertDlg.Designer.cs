@@ -9,7 +9,7 @@ namespace QuameLor.Core
     /// </summary>
     public partial class CertDlg
     {
-        // Controls named only by CertDlg.5.cs and the legend labels of CertDlg.3.cs.
+        // Controls named only by CertDlg.ProfileAndEvents.cs and the legend labels of CertDlg.Listing.cs.
         private ToolStripMenuItem CertListMenuItem;
         private ToolStripMenuItem UnqualifiedMenuItem;
         private ContextMenuStrip contextMenuStripImage;

@@ -78,7 +78,7 @@ namespace QuameLor.Core
             public bool skipHardwareDetection;
         }
 
-        /// <summary>The sorter CertDlg.cs sets on the list is the column sorter of CertDlg.6.cs.</summary>
+        /// <summary>The sorter CertDlg.cs sets on the list is the column sorter of CertDlg.NestedTypes.cs.</summary>
         private sealed class CertSortingComparer : CertListSorter
         {
         }
