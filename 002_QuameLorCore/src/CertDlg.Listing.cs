@@ -32,13 +32,13 @@ namespace QuameLor.Core
         {
             var certlist = new ConcurrentBag<ListViewItem>();
             var myPairs = new ConcurrentBag<int>();
-            c25377570f31eb6c9c6c94668bad9da78 = 0;
-            cf836d332c3769b71c5260a0ea56edb8b = c0362494c2e6a98624c2ab864553e1f71 = 0;
+            neSelectableCerts = 0;
+            neQscd = neNonqscd = 0;
 
             WorkingText(Resources.CertDlg_Resolving_Windows);
-            c3d283db970751bcedd5f7e5818e9dd9c = CreateWinCertStorage(true, true, true);
+            mCertStorage = CreateWinCertStorage(true, true, true);
 
-            Logger.Log("Opening Windows certificate storage, count = " + c3d283db970751bcedd5f7e5818e9dd9c.Count + " items" +
+            Logger.Log("Opening Windows certificate storage, count = " + mCertStorage.Count + " items" +
                        (Options.ShowValidCertificatesOnly ? ", valid only" : "") + ".",
                 Logger.Verbosity.DEFAULT);
 
@@ -52,7 +52,7 @@ namespace QuameLor.Core
                 else
                     eTokenAllowed = Common.UserData.RemoteSigningAvailable;
 
-            if (c3d283db970751bcedd5f7e5818e9dd9c.Count > 0)
+            if (mCertStorage.Count > 0)
             {
                 var checkForPrivateKeyExistence = false;
                 // A missing registry value gives 0, which turns the private-key check off. That
@@ -67,7 +67,7 @@ namespace QuameLor.Core
                 if (documentSignatureCheck)
                     Logger.Log("documentSignatureCheck=true", Logger.Verbosity.DEFAULT);
 
-                c99522e2a58fefe703ec679c9ae13e9b3 =
+                nativeHsmEnabled =
                     (int)Util.Registry_GetValue_Safe(Constants.Registry.Keys.User.SIGNER, RegistrySettings.TSA.ENABLE_NATIVE_HSM, 1) > 0;
 
                 try
@@ -77,7 +77,7 @@ namespace QuameLor.Core
                             () =>
                             {
                                 var version = QuameLor.Core.Common.VersionToString();
-                                cc3a3028e212da9f9cb42f43c2cd11d94.Columns[cerificateFilterColumnIndex].Text =
+                                certificatesListView.Columns[cerificateFilterColumnIndex].Text =
                                     String.Format(Resources.CertDlg_Column_Filter_WithVersion,
                                         $"{version}");
                             }));
@@ -89,9 +89,9 @@ namespace QuameLor.Core
 
                 // Each iteration writes to shared fields (counters, remote and the flags), so the
                 // outcome can depend on the order the iterations run.
-                Parallel.For(0, c3d283db970751bcedd5f7e5818e9dd9c.Count, i =>
+                Parallel.For(0, mCertStorage.Count, i =>
                 {
-                    var cert = c3d283db970751bcedd5f7e5818e9dd9c[i];
+                    var cert = mCertStorage[i];
 
                     var reason = "";
                     var filteredBy = "";
@@ -102,16 +102,16 @@ namespace QuameLor.Core
 
                     filteredBy = "";
                     var filterResult = CertificateFilter.ALLOW;
-                    if (c12c88b93ff9218170bc91208a255cb26.HasCertificateFilteringRule(cert))
+                    if (fasCertificateFilter.HasCertificateFilteringRule(cert))
                     {
-                        filterResult = c12c88b93ff9218170bc91208a255cb26.Check(cert, Options.CertSuitabilityOptions, out reason);
+                        filterResult = fasCertificateFilter.Check(cert, Options.CertSuitabilityOptions, out reason);
                         filteredBy = RuleCertificateFilter.Name;
                     }
 
                     // The generic filter runs only when no rule applies. A rule's own result is
                     // never passed on to it.
                     if (filterResult == CertificateFilter.ALLOW &&
-                        !c12c88b93ff9218170bc91208a255cb26.HasCertificateFilteringRule(cert))
+                        !fasCertificateFilter.HasCertificateFilteringRule(cert))
                     {
                         filterResult = CertificateFilter.Check(cert, Options.CertSuitabilityOptions, out reason);
                         // The filter version is appended to the reason only on this path.
@@ -123,8 +123,8 @@ namespace QuameLor.Core
                     {
                         if ((Options.AllowBluetoothCertificatesListing &&
                             Options.AllowNativeHSMCertificatesListing == false &&
-                            c5f90403fa3916159bab15dc3835d3c8b != null &&
-                            c5f90403fa3916159bab15dc3835d3c8b.HasCertificateFilteringRule(cert)) == false &&
+                            webApiCertificateFilter != null &&
+                            webApiCertificateFilter.HasCertificateFilteringRule(cert)) == false &&
                             (Options.AllowBluetoothCertificatesListing == false &&
                             Options.AllowNativeHSMCertificatesListing &&
                             FiltersHelper.IsNativeHSMCertificate(cert)) == false)
@@ -135,7 +135,7 @@ namespace QuameLor.Core
                             if ((Options.AllowBluetoothCertificatesListing &&
                                 Options.AllowNativeHSMCertificatesListing &&
                                 (FiltersHelper.IsNativeHSMCertificate(cert) ||
-                                c5f90403fa3916159bab15dc3835d3c8b != null && c5f90403fa3916159bab15dc3835d3c8b.HasCertificateFilteringRule(cert)))) { }
+                                webApiCertificateFilter != null && webApiCertificateFilter.HasCertificateFilteringRule(cert)))) { }
                             else
                             {
                                 myPairs.Add(i);
@@ -220,17 +220,17 @@ namespace QuameLor.Core
                     certlist.Add(li);
                     // Only listed certificates are counted here. The hidden counters are never
                     // increased in this variant.
-                    cf836d332c3769b71c5260a0ea56edb8b++; // shown
+                    neQscd++; // shown
                 });
                 RestoreCheckboxSelection();
                 if (checkForPrivateKeyExistence)
                 {
-                    if (c3d283db970751bcedd5f7e5818e9dd9c.Count != myPairs.Count)
+                    if (mCertStorage.Count != myPairs.Count)
                     {
                         try
                         {
                             var defaultCertStorage = new TElMemoryCertStorage();
-                            c3d283db970751bcedd5f7e5818e9dd9c.ExportTo(defaultCertStorage);
+                            mCertStorage.ExportTo(defaultCertStorage);
                             var indicesToRemove = myPairs.OrderByDescending(i => i).ToList();
 
                             foreach (var index in indicesToRemove)
@@ -264,15 +264,15 @@ namespace QuameLor.Core
         {
             var certlist = new ConcurrentBag<ListViewItem>();
             var myPairs = new ConcurrentBag<int>();
-            c25377570f31eb6c9c6c94668bad9da78 = 0;
+            neSelectableCerts = 0;
             // The counters are reset on every run so that a refresh does not add to the previous
             // totals.
-            cf836d332c3769b71c5260a0ea56edb8b = c0362494c2e6a98624c2ab864553e1f71 = 0;
+            neQscd = neNonqscd = 0;
 
             WorkingText(Resources.CertDlg_Resolving_Windows);
             // The storage is replaced on each run; list items carry their certificate as their Tag.
-            c3d283db970751bcedd5f7e5818e9dd9c = CreateWinCertStorage(true, true, true);
-            Logger.Log($"Opening Windows certificate storage, count = {c3d283db970751bcedd5f7e5818e9dd9c.Count}, suitability check = {Options.CertSuitabilityOptions}", Logger.Verbosity.DEFAULT);
+            mCertStorage = CreateWinCertStorage(true, true, true);
+            Logger.Log($"Opening Windows certificate storage, count = {mCertStorage.Count}, suitability check = {Options.CertSuitabilityOptions}", Logger.Verbosity.DEFAULT);
 
             var eTokenAllowed = false;
             if (Common.UserData != null)
@@ -281,7 +281,7 @@ namespace QuameLor.Core
                 else
                     eTokenAllowed = Common.UserData.RemoteSigningAvailable;
 
-            if (c3d283db970751bcedd5f7e5818e9dd9c.Count > 0)
+            if (mCertStorage.Count > 0)
             {
                 var checkForPrivateKeyExistence = false;
                 checkForPrivateKeyExistence = (int)Util.Registry_GetValue_Safe(Constants.Registry.Keys.Machine.SIGNER,
@@ -297,17 +297,17 @@ namespace QuameLor.Core
                 // When the loaded filter forbids HSM, native HSM is forced off whatever the
                 // registry says. Otherwise the registry decides, and a missing value (default 1)
                 // means enabled.
-                if (c5f90403fa3916159bab15dc3835d3c8b != null && !c5f90403fa3916159bab15dc3835d3c8b.HSMAllowed)
+                if (webApiCertificateFilter != null && !webApiCertificateFilter.HSMAllowed)
                 {
-                    c99522e2a58fefe703ec679c9ae13e9b3 = false;
+                    nativeHsmEnabled = false;
                 }
                 else
                 {
-                    c99522e2a58fefe703ec679c9ae13e9b3 =
+                    nativeHsmEnabled =
                     (int)Util.Registry_GetValue_Safe(Constants.Registry.Keys.User.SIGNER, RegistrySettings.TSA.ENABLE_NATIVE_HSM, 1) > 0;
                 }
 
-                var count = c3d283db970751bcedd5f7e5818e9dd9c.Count;
+                var count = mCertStorage.Count;
                 if (count > 0)
                 {
                     var cancellationTokenSource = new CancellationTokenSource();
@@ -370,7 +370,7 @@ namespace QuameLor.Core
                                 if (i % 50 == 0) WorkingText(string.Format(Resources.CertDlg_Resolving_Windows + @" {0}%", ((i) * 100) / count));
 
                                 var j = i;
-                                var cert = c3d283db970751bcedd5f7e5818e9dd9c[j];
+                                var cert = mCertStorage[j];
 
                                 string reason;
 
@@ -387,11 +387,11 @@ namespace QuameLor.Core
                                 // A specific rule takes precedence. The generic CertificateFilter
                                 // runs only when no rule matches this certificate and the result
                                 // is still NO_FILTER.
-                                if (c12c88b93ff9218170bc91208a255cb26.HasCertificateFilteringRule(cert))
+                                if (fasCertificateFilter.HasCertificateFilteringRule(cert))
                                 {
-                                    filterResult = c12c88b93ff9218170bc91208a255cb26.Check(cert, Options.CertSuitabilityOptions, out reason);
+                                    filterResult = fasCertificateFilter.Check(cert, Options.CertSuitabilityOptions, out reason);
                                 }
-                                if (filterResult == CertificateFilter.NO_FILTER && !c12c88b93ff9218170bc91208a255cb26.HasCertificateFilteringRule(cert))
+                                if (filterResult == CertificateFilter.NO_FILTER && !fasCertificateFilter.HasCertificateFilteringRule(cert))
                                 {
                                     filterResult = CertificateFilter.Check(cert, Options.CertSuitabilityOptions, out reason);
                                 }
@@ -422,8 +422,8 @@ namespace QuameLor.Core
                                     // certificates that are not native HSM are rejected.
                                     if ((Options.AllowBluetoothCertificatesListing == true &&
                                         Options.AllowNativeHSMCertificatesListing == false &&
-                                        c5f90403fa3916159bab15dc3835d3c8b != null &&
-                                        c5f90403fa3916159bab15dc3835d3c8b.HasCertificateFilteringRule(cert) == false) ||
+                                        webApiCertificateFilter != null &&
+                                        webApiCertificateFilter.HasCertificateFilteringRule(cert) == false) ||
                                         (Options.AllowBluetoothCertificatesListing == false &&
                                         Options.AllowNativeHSMCertificatesListing == true &&
                                         FiltersHelper.IsNativeHSMCertificate(cert) == false))
@@ -431,7 +431,7 @@ namespace QuameLor.Core
                                         if (Options.AllowBluetoothCertificatesListing == true &&
                                             Options.AllowNativeHSMCertificatesListing == true &&
                                             (FiltersHelper.IsNativeHSMCertificate(cert) ||
-                                            c5f90403fa3916159bab15dc3835d3c8b != null && c5f90403fa3916159bab15dc3835d3c8b.HasCertificateFilteringRule(cert)))
+                                            webApiCertificateFilter != null && webApiCertificateFilter.HasCertificateFilteringRule(cert)))
                                         {
                                             // muze pokracovat
                                         }
@@ -452,7 +452,7 @@ namespace QuameLor.Core
                                         // nor native HSM is enabled. In remote mode, every
                                         // certificate is rejected unless all certificates are
                                         // allowed for remote signing.
-                                        if ((!eTokenAllowed && Fas.HasCertificateWithPrivateKey(cert, checkForPrivateKeyExistence) && QuameLor.Core.HSM.TSA.CompareConfig(QuameLor.Core.HSM.TSA.HSMEnabled) == false && c99522e2a58fefe703ec679c9ae13e9b3 == false)
+                                        if ((!eTokenAllowed && Fas.HasCertificateWithPrivateKey(cert, checkForPrivateKeyExistence) && QuameLor.Core.HSM.TSA.CompareConfig(QuameLor.Core.HSM.TSA.HSMEnabled) == false && nativeHsmEnabled == false)
                                            || (remote && Options.AllowAllCertificatesForRemoteSigning == false))
                                         {
                                             // For a generic certificate with the origin check
@@ -533,11 +533,11 @@ namespace QuameLor.Core
                                 // share these fields.
                                 if (filterResult == CertificateFilter.ALLOW)
                                 {
-                                    cf836d332c3769b71c5260a0ea56edb8b++;
+                                    neQscd++;
                                 }
                                 else
                                 {
-                                    c0362494c2e6a98624c2ab864553e1f71++;
+                                    neNonqscd++;
                                 }
                             }
                         }, tasks.Count)
@@ -580,12 +580,12 @@ namespace QuameLor.Core
                     // When every certificate was rejected, nothing remains after removal, so no
                     // file is written. The file then holds only the certificates whose indices are
                     // not in myPairs.
-                    if (c3d283db970751bcedd5f7e5818e9dd9c.Count != myPairs.Count)
+                    if (mCertStorage.Count != myPairs.Count)
                     {
                         try
                         {
                             var defaultCertStorage = new TElMemoryCertStorage();
-                            c3d283db970751bcedd5f7e5818e9dd9c.ExportTo(defaultCertStorage);
+                            mCertStorage.ExportTo(defaultCertStorage);
                             // Indices are removed from the highest down, so each removal does not
                             // shift the positions still to be removed. For example, with {2, 5},
                             // index 5 goes first, then 2. This relies on the exported copy keeping
@@ -628,12 +628,12 @@ namespace QuameLor.Core
         /// </summary>
         private void certFetchingBackgroundworker_Completed(object sender, RunWorkerCompletedEventArgs e)
         {
-            ce1164dd15bbf19d585d5f556dc804bd2.Visible = false;
-            ce7dc6b2f31cb9ad9c6cd679325898790.Visible = false;
+            statusLabel.Visible = false;
+            messagePanel.Visible = false;
 
-            if (cc3a3028e212da9f9cb42f43c2cd11d94.Items != null)
-                if (cc3a3028e212da9f9cb42f43c2cd11d94.Items.Count > 0)
-                    cc3a3028e212da9f9cb42f43c2cd11d94.Items.Clear();
+            if (certificatesListView.Items != null)
+                if (certificatesListView.Items.Count > 0)
+                    certificatesListView.Items.Clear();
 
             // A worker that threw has no usable result, so the list is left empty and only the
             // controls below are updated.
@@ -647,7 +647,7 @@ namespace QuameLor.Core
                         Logger.Log($"Adding cert {items.Count} items to list", Logger.Verbosity.DEFAULT);
                         try
                         {
-                            cc3a3028e212da9f9cb42f43c2cd11d94.Items.AddRange(items.ToArray());
+                            certificatesListView.Items.AddRange(items.ToArray());
                         }
                         catch (Exception ex)
                         {
@@ -669,80 +669,80 @@ namespace QuameLor.Core
 
             // This flag is cleared below, so the column removal and the initial sort happen only
             // after the first load, not after each refresh.
-            if (c746bd509d7dfa129d55abc95c120f1ac)
+            if (_isFirstLoad)
             {
                 // The column is dropped only when no Bluetooth, native-HSM or configured-HSM
                 // certificates can be listed. Its width, minus 10 px, is given to the neighbouring
                 // column so the total stays about the same.
                 if (Options.AllowBluetoothCertificatesListing == false &&
                     Options.AllowNativeHSMCertificatesListing == false &&
-                    c99522e2a58fefe703ec679c9ae13e9b3 == false)
+                    nativeHsmEnabled == false)
                 {
                     // remove unneeded column
-                    c236648db1b13b24da23e73c98917d980.Width += c2c3fb1e4eb6cdf004fe8347fecb03f0f.Width - 10;
-                    cc3a3028e212da9f9cb42f43c2cd11d94.Columns.Remove(c2c3fb1e4eb6cdf004fe8347fecb03f0f);
+                    columnHeader5.Width += columnHeader6.Width - 10;
+                    certificatesListView.Columns.Remove(columnHeader6);
                 }
-                if (cc3a3028e212da9f9cb42f43c2cd11d94.Items.Count > 0)
+                if (certificatesListView.Items.Count > 0)
                 {
                     // sort after start
-                    c79a5cbf4103c29584fe76336cdefa568.Order = SortOrder.Ascending;
-                    c79a5cbf4103c29584fe76336cdefa568.SortColumn = 0;
-                    cc3a3028e212da9f9cb42f43c2cd11d94.Sort();
+                    certSortingComparer.Order = SortOrder.Ascending;
+                    certSortingComparer.SortColumn = 0;
+                    certificatesListView.Sort();
                     try
                     {
                         // Setting the sort icon can throw a Win32Exception. It is purely visual,
                         // so it is ignored.
-                        cc3a3028e212da9f9cb42f43c2cd11d94.SetSortIcon(c79a5cbf4103c29584fe76336cdefa568.SortColumn, c79a5cbf4103c29584fe76336cdefa568.Order);
+                        certificatesListView.SetSortIcon(certSortingComparer.SortColumn, certSortingComparer.Order);
                     }
                     catch (Win32Exception)
                     {
                     }
                 }
 
-                c746bd509d7dfa129d55abc95c120f1ac = false;
+                _isFirstLoad = false;
             }
 
             // Each label is shown only when its counter from the worker is above zero.
-            c429d4f3caa0d3b5714befd0e7df234e9.Visible = c25377570f31eb6c9c6c94668bad9da78 > 0;
-            c6814c64d759b6a118eff1e74e89d3a1f.Visible = cf836d332c3769b71c5260a0ea56edb8b > 0;
-            c6f21f58fa0aa894994e2cb7dc17521ec.Visible = c0362494c2e6a98624c2ab864553e1f71 > 0;
+            hintPanel.Visible = neSelectableCerts > 0;
+            qscdLabel.Visible = neQscd > 0;
+            nonQscdLabel.Visible = neNonqscd > 0;
             RefreshShowAllControls();
 
-            if (c25377570f31eb6c9c6c94668bad9da78 > 0)
+            if (neSelectableCerts > 0)
             {
-                cd71770dd4f374e122b7f62a176a40c7d.Text = string.Format(Resources.CertDlg_Filter_Active, c25377570f31eb6c9c6c94668bad9da78);
-                Logger.Log($"{c25377570f31eb6c9c6c94668bad9da78} certificates filtered, setting ShowAll link.", Logger.Verbosity.DEFAULT);
+                hintLabel.Text = string.Format(Resources.CertDlg_Filter_Active, neSelectableCerts);
+                Logger.Log($"{neSelectableCerts} certificates filtered, setting ShowAll link.", Logger.Verbosity.DEFAULT);
 
                 // The hand cursor signals that the link can be used only when a filter is loaded.
-                if (c5f90403fa3916159bab15dc3835d3c8b != null || c12c88b93ff9218170bc91208a255cb26 != null)
+                if (webApiCertificateFilter != null || fasCertificateFilter != null)
                 {
-                    cd71770dd4f374e122b7f62a176a40c7d.Cursor = Cursors.Hand;
+                    hintLabel.Cursor = Cursors.Hand;
                 }
                 else
                 {
-                    cd71770dd4f374e122b7f62a176a40c7d.Cursor = Cursors.Default;
+                    hintLabel.Cursor = Cursors.Default;
                 }
             }
 
             // Controls disabled at load are re-enabled here. OK needs both a non-empty storage and
             // a selected item.
-            if (!c2e64678923956cb9dff4e63d6bdda24f)
+            if (!_settingsLocked)
             {
-                ccf0941cb2c7f0d4b85a6fc4fa23d8ac5.Enabled = (c3d283db970751bcedd5f7e5818e9dd9c.Count > 0) && (cc3a3028e212da9f9cb42f43c2cd11d94.SelectedItems.Count > 0);
-                cc3a3028e212da9f9cb42f43c2cd11d94.Enabled = true;
-                c4dbe541f994d9c34124aee025104dd51.Enabled = c8f23fe1d5f44fbfcba4e4528e8069b96.Enabled = true;
+                selectButton.Enabled = (mCertStorage.Count > 0) && (certificatesListView.SelectedItems.Count > 0);
+                certificatesListView.Enabled = true;
+                refreshButton.Enabled = importButton.Enabled = true;
             }
 
-            if (cdd8b1649d0674f0b3a076f4e128de7a6.Visible)
+            if (certTypeFilterPanel.Visible)
             {
-                cd56a8416712720309728b1d661b7c464.Enabled = Options.AllowShowAll;
+                certTypeHintLabel.Enabled = Options.AllowShowAll;
 
                 // When this flag is set, the panel is hidden once the certificates have been
                 // loaded.
-                if (c9abb9933fb64ee835b7618d0d68b5ee8)
+                if (hideFilterPanelAfterLoad)
                 {
                     // hide itself with certificates
-                    cdd8b1649d0674f0b3a076f4e128de7a6.Visible = false;
+                    certTypeFilterPanel.Visible = false;
                     RefreshShowAllControls();
                 }
             }
@@ -762,63 +762,63 @@ namespace QuameLor.Core
             {
                 // The certificate type chooses which one of the three checkboxes is ticked. Any
                 // type other than Public or QualifiedSigning selects the first.
-                ced3201763c641b9fbe08da50328ab0e7.Checked = false;
-                cc8c19baca225f13b899d5a9cb99246eb.Checked = true;
-                this.c0100ac3faf1c9974e33007d2c6347acf.Checked = false;
+                showAllMenuItem.Checked = false;
+                showPublicMenuItem.Checked = true;
+                this.showQualifiedSigningMenuItem.Checked = false;
             }
             else if (Options.CertType == CertDlgOptions.CertificateType.QualifiedSigning)
             {
-                ced3201763c641b9fbe08da50328ab0e7.Checked = false;
-                cc8c19baca225f13b899d5a9cb99246eb.Checked = false;
-                this.c0100ac3faf1c9974e33007d2c6347acf.Checked = true;
+                showAllMenuItem.Checked = false;
+                showPublicMenuItem.Checked = false;
+                this.showQualifiedSigningMenuItem.Checked = true;
             }
             else
             {
-                ced3201763c641b9fbe08da50328ab0e7.Checked = true;
-                cc8c19baca225f13b899d5a9cb99246eb.Checked = false;
-                this.c0100ac3faf1c9974e33007d2c6347acf.Checked = false;
+                showAllMenuItem.Checked = true;
+                showPublicMenuItem.Checked = false;
+                this.showQualifiedSigningMenuItem.Checked = false;
             }
 
             try
             {
                 Cursor = Cursors.WaitCursor;
-                if (cdd8b1649d0674f0b3a076f4e128de7a6.Visible)
+                if (certTypeFilterPanel.Visible)
                 {
-                    cd56a8416712720309728b1d661b7c464.Enabled = false; // do not allow that once is certificate list refetching
+                    certTypeHintLabel.Enabled = false; // do not allow that once is certificate list refetching
                 }
 
                 // The buttons and the list stay disabled until the worker completes, where they
                 // are re-enabled.
-                c4dbe541f994d9c34124aee025104dd51.Enabled = c8f23fe1d5f44fbfcba4e4528e8069b96.Enabled = false; //disable them, so they can't be clicked before it is finished
-                ccf0941cb2c7f0d4b85a6fc4fa23d8ac5.Enabled = false;
-                if (cc3a3028e212da9f9cb42f43c2cd11d94.Items.Count == 0)
+                refreshButton.Enabled = importButton.Enabled = false; //disable them, so they can't be clicked before it is finished
+                selectButton.Enabled = false;
+                if (certificatesListView.Items.Count == 0)
                 {
                     // The placeholder is centred over the list. For example, with a 400 px list
                     // and a 100 px label, it sits at the list's Left + 150.
-                    ce7dc6b2f31cb9ad9c6cd679325898790.Left = cc3a3028e212da9f9cb42f43c2cd11d94.Left +
-                                                                 (cc3a3028e212da9f9cb42f43c2cd11d94.Width - ce7dc6b2f31cb9ad9c6cd679325898790.Width) /
+                    messagePanel.Left = certificatesListView.Left +
+                                                                 (certificatesListView.Width - messagePanel.Width) /
                                                                  2;
-                    ce7dc6b2f31cb9ad9c6cd679325898790.Top = cc3a3028e212da9f9cb42f43c2cd11d94.Top +
-                                                                (cc3a3028e212da9f9cb42f43c2cd11d94.Height - ce7dc6b2f31cb9ad9c6cd679325898790.Height) /
+                    messagePanel.Top = certificatesListView.Top +
+                                                                (certificatesListView.Height - messagePanel.Height) /
                                                                 2;
-                    ce7dc6b2f31cb9ad9c6cd679325898790.Visible = true;
+                    messagePanel.Visible = true;
                 }
 
-                cc3a3028e212da9f9cb42f43c2cd11d94.Enabled = false;
+                certificatesListView.Enabled = false;
                 // The worker and its handlers are created only once. Attaching the handlers again
                 // on a later load would run each handler twice.
-                if (c7d5e5835f1712fd08c22907325299e9a == null)
+                if (m_backgroundWorker1 == null)
                 {
-                    c7d5e5835f1712fd08c22907325299e9a = new BackgroundWorker();
-                    c7d5e5835f1712fd08c22907325299e9a.DoWork += populateCertificatesMultiStorePurrAndSmart;
-                    c7d5e5835f1712fd08c22907325299e9a.RunWorkerCompleted +=
+                    m_backgroundWorker1 = new BackgroundWorker();
+                    m_backgroundWorker1.DoWork += populateCertificatesMultiStorePurrAndSmart;
+                    m_backgroundWorker1.RunWorkerCompleted +=
                         certFetchingBackgroundworker_Completed;
                 }
 
                 //run worker only once, next time is started by clicking on refresh button
-                if (!c7d5e5835f1712fd08c22907325299e9a.IsBusy)
+                if (!m_backgroundWorker1.IsBusy)
                 {
-                    c7d5e5835f1712fd08c22907325299e9a.RunWorkerAsync();
+                    m_backgroundWorker1.RunWorkerAsync();
                 }
             }
             catch (Exception ex)

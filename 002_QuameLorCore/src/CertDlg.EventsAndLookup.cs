@@ -27,22 +27,22 @@ namespace QuameLor.Core
     // Preview function
     private void cmdOCSPPreview_Click(object sender, System.EventArgs e)
     {
-      new SignDataPreviewDlg(c92aa83e39b1c9b93d74220b1a948499b).ShowDialog(this);
+      new SignDataPreviewDlg(previewData).ShowDialog(this);
     }
 
     private void tabReason_SelectedIndexChanged(object sender, System.EventArgs e)
     {
-      cb756a4d5e42688e07d7d2bf133207ef1.Enabled = c5d2a483f3cc75b159808fc8b653d3a1e.Enabled;
+      reasonLabel.Enabled = reasonsCombo.Enabled;
     }
 
     //if user selects to add a custom reason, but doesn't specify it - revert the choice back
     private void tabReason_SelectedIndexChanging(object sender, System.EventArgs e)
     {
-      if (c5d2a483f3cc75b159808fc8b653d3a1e.SelectedIndex == 1)
+      if (reasonsCombo.SelectedIndex == 1)
       {
-        if (cae9f7bdb197c97bcd6c928472ac19fac)
+        if (m_useReasonCustom)
         {
-          if (!c554717088a7b000c5de770413fb7d820)
+          if (!ComboReasonFiringSurpressed)
           {
             string reason = null;
             if (Callbacks.OnCertDlgCustomReason != null)
@@ -61,20 +61,20 @@ namespace QuameLor.Core
             {
               // A custom reason was chosen but none was entered, so the selection goes back to the
               // index that was active before this change.
-              c5d2a483f3cc75b159808fc8b653d3a1e.SelectedIndex = ca89b52bde0fd6771b441506abf0b8e96;
+              reasonsCombo.SelectedIndex = ReasonDefaultIndex;
               // Keep the stored index in step with what the control shows after the revert, so a
               // later revert returns to the same place.
-              ca89b52bde0fd6771b441506abf0b8e96 = c5d2a483f3cc75b159808fc8b653d3a1e.SelectedIndex;
+              ReasonDefaultIndex = reasonsCombo.SelectedIndex;
               return;
             }
           }
         }
       }
       // Remember the index just accepted, so a later empty custom reason can return to it.
-      ca89b52bde0fd6771b441506abf0b8e96 = c5d2a483f3cc75b159808fc8b653d3a1e.SelectedIndex;
+      ReasonDefaultIndex = reasonsCombo.SelectedIndex;
       // Clear the flag after each accepted change, so the next move to index 1 asks for a custom
       // reason again instead of skipping the prompt.
-      c554717088a7b000c5de770413fb7d820 = false;
+      ComboReasonFiringSurpressed = false;
     }
 
     private void cmdImportCert_Click(object sender, System.EventArgs e)
@@ -99,21 +99,21 @@ namespace QuameLor.Core
       {
         try
         {
-          if (caa89486fe7bf2c7f12068c63d3930f45 == null)
+          if (m_opendialog == null)
           {
-            caa89486fe7bf2c7f12068c63d3930f45 = new OpenFileDialog() { Title = QuameLor.Core.Properties.Resources.FileDialog_Title_Open_SelectCertificate, Filter = Resources.FileDialog_PKCS12 + "|*.p12;*.pfx" };
+            m_opendialog = new OpenFileDialog() { Title = QuameLor.Core.Properties.Resources.FileDialog_Title_Open_SelectCertificate, Filter = Resources.FileDialog_PKCS12 + "|*.p12;*.pfx" };
           }
 
           // The dialog object is reused between clicks, so the file name is cleared to stop the
           // previous choice from being offered again.
-          caa89486fe7bf2c7f12068c63d3930f45.FileName = "";
+          m_opendialog.FileName = "";
 
-          if (caa89486fe7bf2c7f12068c63d3930f45.ShowDialog(this) == DialogResult.OK)
+          if (m_opendialog.ShowDialog(this) == DialogResult.OK)
           {
             Logger.Log("Importing certificate...", Logger.Verbosity.DEFAULT);
 
             // If the system importer reports failure, the list is not refreshed.
-            if (!Util.RunSystemCertImporter(caa89486fe7bf2c7f12068c63d3930f45.FileName, this.Handle))
+            if (!Util.RunSystemCertImporter(m_opendialog.FileName, this.Handle))
             {
               return;
             }
@@ -136,8 +136,8 @@ namespace QuameLor.Core
     {
       // The image controls are enabled only while the checkbox is ticked and the flag is false.
       // The image box also needs AllowImageChange.
-      ca1b3f7a6f37a1a2c17029f2bf316c099.Enabled = cab7391db49a55a75ae249ba406149b4b.Enabled = c4c38be8a8d08978848242795af605577.Checked && !c2e64678923956cb9dff4e63d6bdda24f;
-      c6a4ba9f0954cc50909a9a2e64f01f052.Enabled = c4c38be8a8d08978848242795af605577.Checked && Options.AllowImageChange;
+      _visSigTextCheckBox.Enabled = editTextButton.Enabled = _visSigEnableCheckBox.Checked && !_settingsLocked;
+      visualSignatureImagePictureBox.Enabled = _visSigEnableCheckBox.Checked && Options.AllowImageChange;
     }
 
     private void chkUseTimestamp_CheckedChanged(object sender, EventArgs e)
@@ -146,9 +146,9 @@ namespace QuameLor.Core
       if (Options.TimeStampRequired)
         return;
 
-      if (c993e7713b4a5a19150cf8f33da2a378c.Checked)
+      if (timeStampCheckBox.Checked)
       {
-        if (!cf0d8a65b11fa4a4cd1101ad2e00c570f)
+        if (!skipTimeStampSubscriptionCheck)
         {
           var isValid = true;
           if (QuameLor.Core.Callbacks.OnCheckValidSubscription != null)
@@ -156,11 +156,11 @@ namespace QuameLor.Core
           // Both checks below can clear the checkbox. Setting Checked to false fires this handler
           // again, but that call does nothing because the box is no longer checked.
           if (!isValid)
-            c993e7713b4a5a19150cf8f33da2a378c.Checked = false;
+            timeStampCheckBox.Checked = false;
 
           if (!Util.IsWSEnabledForCurrentAccount())
           {
-            c993e7713b4a5a19150cf8f33da2a378c.Checked = false;
+            timeStampCheckBox.Checked = false;
             Util.DisplayNotRegisteredWarning(this);
           }
         }
@@ -215,7 +215,7 @@ namespace QuameLor.Core
     #region ListView events
     private void lvw_ColumnClick(object sender, ColumnClickEventArgs e)
     {
-      cc3a3028e212da9f9cb42f43c2cd11d94.ColumnClicked(e);
+      certificatesListView.ColumnClicked(e);
     }
     #endregion ListView events
 
@@ -225,18 +225,18 @@ namespace QuameLor.Core
     {
       // All three panels follow the parent width less 5 pixels. For example, a parent 400 pixels
       // wide gives each panel 395.
-      c726b364168ca5a08dc49483e57bb5ed9.Width = c4124afbda9913a19822c8687c0426dc8.Width = c429d4f3caa0d3b5714befd0e7df234e9.Width = cfa6d36085f75b831f78869a25298ccea.Width - 5;
+      statusPanel.Width = infoPanel.Width = hintPanel.Width = statusFlowLayoutPanel.Width - 5;
     }
 
     private void cmdViewInfo_Click(object sender, System.EventArgs e)
     {
       // With nothing selected the click does nothing.
-      if (cc3a3028e212da9f9cb42f43c2cd11d94.SelectedItems == null || cc3a3028e212da9f9cb42f43c2cd11d94.SelectedItems.Count == 0)
+      if (certificatesListView.SelectedItems == null || certificatesListView.SelectedItems.Count == 0)
       {
         // didn't select anything
         return;
       }
-      var item1 = cc3a3028e212da9f9cb42f43c2cd11d94.SelectedItems[0];
+      var item1 = certificatesListView.SelectedItems[0];
       if (item1 == null || item1.Tag == null)
       {
         Logger.Log("ERROR: no selected item or item.Tag is empty", Logger.Verbosity.DEFAULT);
@@ -351,7 +351,7 @@ namespace QuameLor.Core
 
       if (!options.HasFlag(CertSuitabilityOptions.AllowSelfSigned))
       {
-        c716179ae1f1083a4b815545284d308d4.Validate(cert, ref mValidity, ref c879ed30a0221f401e4575b2c0db9d288);
+        mSigningValidator.Validate(cert, ref mValidity, ref mValidityReason);
 
         if (mValidity == TSBCertificateValidity.cvSelfSigned)
         {
@@ -597,14 +597,14 @@ namespace QuameLor.Core
       // When preview is off, the image box is hidden and nothing is loaded.
       if (!Options.ShowVisualImagePreview)
       {
-        c6a4ba9f0954cc50909a9a2e64f01f052.Visible = false;
+        visualSignatureImagePictureBox.Visible = false;
         return;
       }
       try
       {
         // The image is resolved in order: the file from the selected profile, then the default
         // image file, then the built-in default image.
-        VisualSignatureImage = c19f05621246c1183fc2d26f5fc2dc6ac?.SignatureImageFile;
+        VisualSignatureImage = profile?.SignatureImageFile;
         if (string.IsNullOrEmpty(VisualSignatureImage))
         {
           VisualSignatureImage = Settings.SignatureImageSettings.DefaultImageFile;
@@ -636,11 +636,11 @@ namespace QuameLor.Core
           if (imageFromStream.Width > 128 || imageFromStream.Height > 128)
           {
             var resizedVersion = imageFromStream.GetThumbnailImage(128, 128, () => false, IntPtr.Zero);
-            c6a4ba9f0954cc50909a9a2e64f01f052.Image = resizedVersion ?? imageFromStream;
+            visualSignatureImagePictureBox.Image = resizedVersion ?? imageFromStream;
           }
           else
           {
-            c6a4ba9f0954cc50909a9a2e64f01f052.Image = new Bitmap(imageFromStream);
+            visualSignatureImagePictureBox.Image = new Bitmap(imageFromStream);
           }
         }
       }
