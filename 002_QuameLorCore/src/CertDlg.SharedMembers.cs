@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Concurrent;
-using System.ComponentModel;
 using System.Threading;
 using System.Windows.Forms;
 using QuameLor.Core.CustomUrlScheme.WebAPI;
 using QuameLor.Core.eToken;
 using QuameLor.Core.FAS.CertificateFilter;
-using QuameLor.Core.SigningProfiles;
-using SBCertValidator;
 using SBWinCertStorage;
 using SBX509;
 
