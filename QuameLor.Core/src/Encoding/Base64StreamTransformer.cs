@@ -29,12 +29,7 @@ namespace QuameLor.Core.Encodings
             int numWritten = 0;
             do
             {
-                // Reads repeat until the chunk is full or the stream ends, so a short read, such
-                // as from a network stream, is not treated as the final block.
-                numRead = 0;
-                int n;
-                while (numRead < inBuf.Length && (n = mInStream.Read(inBuf, numRead, inBuf.Length - numRead)) > 0)
-                    numRead += n;
+                numRead = ReadChunk(inBuf);
                 if (numRead == inBuf.Length)
                 {
                     encCount = mTransform.TransformBlock(inBuf, 0, numRead, outBuf, 0);
@@ -73,11 +68,7 @@ namespace QuameLor.Core.Encodings
             int numWritten = 0;
             do
             {
-                // As in EncodeTo, reads repeat until the chunk is full or the stream ends.
-                numRead = 0;
-                int n;
-                while (numRead < inBuf.Length && (n = mInStream.Read(inBuf, numRead, inBuf.Length - numRead)) > 0)
-                    numRead += n;
+                numRead = ReadChunk(inBuf);
                 if (numRead == inBuf.Length)
                 {
                     // Whitespace in the input is ignored by the transform, so one 4-byte chunk may
@@ -101,6 +92,18 @@ namespace QuameLor.Core.Encodings
             return numWritten;
         }
 
+        /// <summary>
+        /// Reads until the chunk is full or the stream ends, so a short read, such as from a
+        /// network stream, is not treated as the final block.
+        /// </summary>
+        private int ReadChunk(byte[] chunk)
+        {
+            int numRead = 0;
+            int n;
+            while (numRead < chunk.Length && (n = mInStream.Read(chunk, numRead, chunk.Length - numRead)) > 0)
+                numRead += n;
+            return numRead;
+        }
 
         public void Dispose()
         {
