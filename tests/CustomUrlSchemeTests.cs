@@ -144,6 +144,50 @@ namespace Tests
             Assert.Equal("1,10,20,110,70", el.GetAttribute("pdfcoordinates"));
         }
 
+        // A certificate with no private key can't sign: after the error dialog the page gets one
+        // response, the cancel, and no second one.
+        [Fact]
+        public void SignAndSendResponse_SigningFailure_PostsOnlyTheCancel()
+        {
+            Common.ProxySettings = new ProxySettings { Mode = ProxySettings.ProxyMode.NO_PROXY };
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            var results = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                listener.Start();
+                Task serve = Task.Run(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            HttpListenerContext ctx = listener.GetContext();
+                            var doc = new XmlDocument();
+                            doc.Load(ctx.Request.InputStream);
+                            results.Enqueue(((XmlElement)doc.SelectSingleNode("//*[@result]")).GetAttribute("result"));
+                            ctx.Response.StatusCode = 200;
+                            ctx.Response.Close();
+                        }
+                    }
+                    catch (HttpListenerException) { }
+                    catch (ObjectDisposedException) { }
+                });
+
+                var data = new FormSignData { DocID = "doc-42", BaseUrl = "http://127.0.0.1:" + port + "/", RespUrl = "resp", Data = new byte[] { 1, 2, 3 } };
+                FormAccess.WhenShown(f => f is DetailedMessageDlg, dlg => dlg.DialogResult = System.Windows.Forms.DialogResult.OK,
+                    () => CUS.SignAndSendResponse(data, MakeCertificate("No Key", 7), false, null, null)?.Close());
+                listener.Stop();
+                serve.Wait(5000);
+            }
+
+            Assert.Equal(new[] { Common.RESULT_CANCEL }, results);
+        }
+
         private static TElX509Certificate MakeCertificate(string cn, long serial)
         {
             var keys = new RsaKeyPairGenerator();

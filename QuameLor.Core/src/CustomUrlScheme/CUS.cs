@@ -872,9 +872,8 @@ namespace QuameLor.Core.CustomUrlScheme
                             {
                                 continue;
                             }
-                            // Closing the dialog without OK leaves the loop, and whatever
-                            // signedData holds at that point is posted.
-                            break;
+                            // Closing the dialog without OK cancels, as in SignAndCreateResponse.
+                            return SendSignResponse(data, null, cert, null, null, true, null);
                         }
                         else if (dureslt == DialogResult.No)
                         {
@@ -883,8 +882,7 @@ namespace QuameLor.Core.CustomUrlScheme
                         }
                         else if (dureslt == DialogResult.Cancel)
                         {
-                            SendSignResponse(data, null, cert, null, null, true, null);
-                            break;
+                            return SendSignResponse(data, null, cert, null, null, true, null);
                         }
                     }
                 }
@@ -915,9 +913,8 @@ namespace QuameLor.Core.CustomUrlScheme
                         }
                         Util.InvokeDetailedMessage(owner, string.Format(Resources.Error_SignHash_Exception, exMsg), Util.CreateMsgBoxTitle(Resources.Error), ex.ToString(), DetailedMessageDlg.DMButtons.OK, MessageBoxIcon.Error);
                     }
-                    // Every exception posts a cancel response before the loop is left.
-                    SendSignResponse(data, null, cert, null, null, true, null);
-                    break;  // *** cancel signature in all cases
+                    // Every exception posts a cancel response and ends the operation.
+                    return SendSignResponse(data, null, cert, null, null, true, null);  // *** cancel signature in all cases
                 }
             } // while
 
