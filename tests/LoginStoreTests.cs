@@ -49,6 +49,15 @@ namespace Tests
             Assert.NotEqual(StoreXml, new EncryptedStringFile(path).DecryptContent(false, saltId, null));
         }
 
+        // A file that can't be encrypted (no key for the version) keeps the caller's fallback text.
+        [Fact]
+        public void FallbackTextIsSavedWhenTheContentCannotBeEncrypted()
+        {
+            new EncryptedStringFile(path).EncryptContent(StoreXml, CipherVersion, () => "fallback", 1000, null);
+
+            Assert.Equal("fallback", File.ReadAllText(path));
+        }
+
         [Fact]
         public void StoredLoginsXmlGivesEachLoginKindAndSkipsUnknownTypes()
         {

@@ -253,6 +253,7 @@ namespace QuameLor.Core.EncryptedFiles
                             if (fallback != null)
                             {
                                 streamWriter.Write(fallback);
+                                wrote = true;
                             }
                         }
                     }
@@ -280,9 +281,8 @@ namespace QuameLor.Core.EncryptedFiles
                 }
                 else
                 {
-                    // Nothing usable was written, so the partial file is removed. This also
-                    // removes fallback output, and when no temp name was used it deletes the
-                    // original target.
+                    // Nothing usable was written, so the partial file is removed. When no temp
+                    // name was used it deletes the original target.
                     try
                     {
                         File.Delete(targetPath);
