@@ -590,9 +590,10 @@ namespace QuameLor.Core
             string dataToSet = null;
             try
             {
-                // If Protect fails it returns "", and that empty string is still written to the
-                // registry and reported as success.
+                // If Protect fails it returns "" for non-empty data; the stored value is then
+                // left as it is and false returned.
                 dataToSet = Protect(data, entropy, scope);
+                if (dataToSet == "" && !string.IsNullOrEmpty(data)) return false;
                 Registry.SetValue(key, value, dataToSet);
                 return true;
             }
