@@ -148,7 +148,7 @@ namespace QuameLor.Core.Pipes
         private async void runPipeServer()
         {
             byte[] inBuffer = new byte[kMessageBufferSize];
-            char[] inChars = new char[kMessageBufferSize];
+            char[] inChars = new char[Encoding.UTF8.GetMaxCharCount(kMessageBufferSize)];
             int read = 0;
             Decoder inputDecoder = Encoding.UTF8.GetDecoder();
             StringBuilder readMessage = new StringBuilder();
@@ -188,8 +188,9 @@ namespace QuameLor.Core.Pipes
                     }
                     mPipe.EndWaitForConnection(waiter);
                     clientPID = GetNamedPipeClientProcID();
-                    var cproc = Process.GetProcessById((int)clientPID);
-                    Logger.Log($"-PipeServer[runPipeServerBackground] Client[{clientPID}] {Util.StringValueOrNullStr(cproc?.ProcessName)} connection received on {GetType().Name}[{GetTypeStr()}]", Logger.Verbosity.DEFAULT);
+                    string clientName = null;
+                    try { clientName = Process.GetProcessById((int)clientPID).ProcessName; } catch (Exception) { }
+                    Logger.Log($"-PipeServer[runPipeServerBackground] Client[{clientPID}] {Util.StringValueOrNullStr(clientName)} connection received on {GetType().Name}[{GetTypeStr()}]", Logger.Verbosity.DEFAULT);
                     while (true)
                     {
                         do
@@ -197,9 +198,8 @@ namespace QuameLor.Core.Pipes
                             read = mPipe.Read(inBuffer, 0, kMessageBufferSize);
                             if (read > 0)
                             {
-                                var lastCharsCount = inputDecoder.GetCharCount(inBuffer, 0, read);
                                 var charsDecodedCount = inputDecoder.GetChars(inBuffer, 0, read, inChars, 0, false);
-                                readMessage.Append(inChars, 0, lastCharsCount);
+                                readMessage.Append(inChars, 0, charsDecodedCount);
                             }
                         }
                         while (read > 0 && mPipe.IsMessageComplete == false);
