@@ -185,7 +185,8 @@ namespace App
                     // The check runs on a worker thread so the wait indicator can be shown.
                     // checkCredentials returns an exception instead of throwing, so every failure
                     // reaches the branches below as a value.
-                    object result = await System.Threading.Tasks.Task.Factory.StartNew(() => checkCredentials());
+                    string enteredUrl = EnteredUrl, username = mUsername.Text, password = mPassword.Text;
+                    object result = await System.Threading.Tasks.Task.Factory.StartNew(() => checkCredentials(enteredUrl, username, password));
                     EndWaiting();
                     if (result is SDKInfo)
                     {
@@ -249,20 +250,20 @@ namespace App
         }
 
         /// <summary>
-        /// This runs off the UI thread but reads the text boxes directly. It returns an SDKInfo on
+        /// This runs off the UI thread, on the text box values the caller read. It returns an SDKInfo on
         /// success or the caught Exception. If the URL is recognised by FFAuth, the service address
         /// and a fresh token come from FormFlow instead of from the typed user name and password.
         /// </summary>
-        private object checkCredentials()
+        private object checkCredentials(string enteredUrl, string enteredUser, string enteredPassword)
         {
             string url = null, user = null, password = null;
             bool fromFormFlow = false;
             try
             {
-                Logger.Log("Checking webservice " + EnteredUrl + "...", Logger.Verbosity.Basic);
-                if (FFAuth.CheckUrl(EnteredUrl))
+                Logger.Log("Checking webservice " + enteredUrl + "...", Logger.Verbosity.Basic);
+                if (FFAuth.CheckUrl(enteredUrl))
                 {
-                    FFAuth ffa = new FFAuth(EnteredUrl, mUsername.Text, mPassword.Text);
+                    FFAuth ffa = new FFAuth(enteredUrl, enteredUser, enteredPassword);
                     if (ffa.GetInfo())
                     {
                         string ffaURL = ffa.GetAuthURL();
@@ -281,16 +282,16 @@ namespace App
                     // Only service addresses ending in .asmx are accepted. For example,
                     // "host/ws/Service.asmx" passes, while "host/ws" is rejected before any
                     // network call.
-                    if (!EnteredUrl.EndsWith(".asmx", StringComparison.OrdinalIgnoreCase))
-                        throw new WarningException(string.Format(Resources.Request_Company_URL_Asmx, EnteredUrl));
+                    if (!enteredUrl.EndsWith(".asmx", StringComparison.OrdinalIgnoreCase))
+                        throw new WarningException(string.Format(Resources.Request_Company_URL_Asmx, enteredUrl));
 
-                    if (!EnteredUrl.HasHttpScheme() && !EnteredUrl.HasHttpsScheme())
-                        url = "https://" + EnteredUrl;
+                    if (!enteredUrl.HasHttpScheme() && !enteredUrl.HasHttpsScheme())
+                        url = "https://" + enteredUrl;
                     else
-                        url = EnteredUrl;
+                        url = enteredUrl;
 
-                    user = mUsername.Text;
-                    password = mPassword.Text;
+                    user = enteredUser;
+                    password = enteredPassword;
                 }
 
                 return this.GetVersionInfo(new CurrentUserData(user, password, url), fromFormFlow);
