@@ -77,16 +77,22 @@ namespace Tests
             Assert.Throws<XmlException>(() => CUS.Parse(Link("<task><lang>EN</task>", false)));
         }
 
+        private static int FreeLoopbackPort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         [Fact]
         public async Task SendGetAreaResponse_PostsTheResponseDocument()
         {
             var task = (FASTask)CUS.Parse(Link(TaskXml("0.0.1"), false));
             Common.ProxySettings = new ProxySettings { Mode = ProxySettings.ProxyMode.NO_PROXY };
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = FreeLoopbackPort();
 
             var doc = new XmlDocument();
             string path = null;
@@ -150,10 +156,7 @@ namespace Tests
         public void SignAndSendResponse_SigningFailure_PostsOnlyTheCancel()
         {
             Common.ProxySettings = new ProxySettings { Mode = ProxySettings.ProxyMode.NO_PROXY };
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = FreeLoopbackPort();
 
             var results = new System.Collections.Concurrent.ConcurrentQueue<string>();
             using (var listener = new HttpListener())
